@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class LevelInfoData : MonoBehaviour
+{
+	public LevelInfo levelInfo;
+
+	public BrickTextureInfo brickTextureInfo;
+
+	public LevelColorInfo levelColorInfo;
+
+	public Transform previewObject;
+
+	public MeshRenderer brick;
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class LookAtCamera : MonoBehaviour 
+{
+	Transform targetTrans;
+	Transform trans;
+	
+	void Start()
+	{
+		trans = transform;
+		targetTrans = CameraMove.Instance.cameraTrans;
+	}
+	
+	void Update () 
+	{
+		trans.LookAt(targetTrans);
+	}
+}

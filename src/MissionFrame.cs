@@ -1,0 +1,297 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MissionFrame : MonoBehaviour
+{
+	public enum MissionFrameState
+	{
+		todo,
+		finished,
+		collected,
+		skipped
+	}
+
+	MissionFrameState myState;
+	int myIndex;
+
+	public GameObject[] stateObjects;
+	public GameObject rewardObject;
+	Transform rewardTrans;
+	public GameObject skipVideoAdObject;
+
+	Vector3 rewardWithSkipPos,
+	rewardWithoutSkipPos = new Vector3(380, -5, 0);
+
+	Transform trans;
+
+	Text buttonDescription;
+	Text buttonMissionProgress;
+	Image frameBg, progressFill, progressFillBg;
+	public Image[] colorObjects;
+    public Image[] secondColorObjects;
+
+    bool awaked = false;
+
+    MissionFrameState GetState(MissionsManager.ActiveMission mission)
+	{
+		if (mission.isSkipped == true)
+		{
+			return MissionFrameState.skipped;
+		}
+		else if (mission.isCollected == true)
+		{
+			return MissionFrameState.collected;
+		}
+		else if (mission.isDone)
+		{
+			return MissionFrameState.finished;
+		}
+		else
+		{
+			return MissionFrameState.todo;
+		}
+	}
+
+	void Awake()
+    {
+        if (awaked == true)
+        {
+            return;
+        }
+
+        awaked = true;
+        rewardTrans = rewardObject.transform;
+        rewardWithSkipPos = rewardTrans.localPosition;
+        trans = transform;
+
+        buttonDescription = trans.Find("TxtDexcription").GetComponent<Text>();
+
+		Transform tmp = trans.Find("TxtProgress");
+		if (tmp != null)
+		{
+			buttonMissionProgress = tmp.GetComponent<Text>();
+		}
+
+        tmp = null;
+        tmp = trans.Find("ProgressFill");
+		if (tmp != null)
+		{
+			progressFill = tmp.GetComponent<Image>();
+		}
+
+		tmp = null;
+		tmp = trans.Find("ProgressBg");
+		if (tmp != null)
+        {
+            progressFillBg = tmp.GetComponent<Image>();
+        }
+
+        frameBg = GetComponent<Image>();
+    }
+
+	public void SetIndex(int index)
+    {
+        if (awaked == false)
+        {
+            Awake();
+        }
+
+        myIndex = index;
+    }
+
+    public void UpdateView(MissionsManager.ActiveMission mission)
+    {
+        if (awaked == false)
+        {
+            Awake();
+        }
+
+        myState = GetState(mission);
+
+        buttonDescription.text = mission.GetTranslatedDescription();
+
+		if (buttonMissionProgress == null || progressFill == null || progressFillBg == null)
+		{
+			//do nothing
+		}
+		else if (mission.triggerType == MissionsManager.Mission.TriggerType.none || mission.missionScope == MissionsManager.Mission.MissionScope._none)
+		{
+			buttonMissionProgress.text = string.Empty;
+			progressFill.fillAmount = 0;
+			progressFillBg.enabled = false;
+		}
+		else
+		{
+			if (myState == MissionFrameState.todo)
+			{
+				progressFill.fillAmount = mission.GetMissionProgress() * 0.01f;
+			}
+			else
+			{
+				progressFill.fillAmount = 0;
+			}
+
+			progressFillBg.enabled = true;
+			buttonMissionProgress.text = mission.GetMissionProgressString();
+		}
+        
+        for (int i = 0; i < colorObjects.Length; i++)
+        {
+            colorObjects[i].color = MissionsManager.Instance.missionBoardController.buttonStateColors[(int)myState];
+        }
+
+        for (int i = 0; i < secondColorObjects.Length; i++)
+        {
+            secondColorObjects[i].color = MissionsManager.Instance.missionBoardController.buttonStateSecondColors[(int)myState];
+        }
+
+        for (int i = 0; i < stateObjects.Length; i++)
+		{
+			stateObjects[i].SetActive(i == (int)myState);
+		}
+
+		switch (myState)
+		{
+			case MissionFrameState.todo:
+				if (rewardObject != null)
+				{
+					rewardObject.SetActive(true);
+				}
+
+				if (skipVideoAdObject != null)
+				{
+					if (MissionsManager.Instance.missionBoardController.AllowWatchAd)
+					{
+						rewardTrans.localPosition = rewardWithSkipPos;
+						skipVideoAdObject.SetActive(true);
+					}
+					else
+					{
+						rewardTrans.localPosition = rewardWithoutSkipPos;
+						skipVideoAdObject.SetActive(false);
+					}
+				}
+				break;
+			case MissionFrameState.finished:
+				if (rewardObject != null)
+				{
+					rewardObject.SetActive(true);
+				}
+
+				if (skipVideoAdObject != null)
+				{
+					skipVideoAdObject.SetActive(false);
+				}
+
+				rewardTrans.localPosition = rewardWithSkipPos;
+				break;
+			case MissionFrameState.collected:
+				if (rewardObject != null)
+				{
+					rewardObject.SetActive(false);
+				}
+
+				if (skipVideoAdObject != null)
+				{
+					skipVideoAdObject.SetActive(false);
+				}
+
+				rewardTrans.localPosition = rewardWithSkipPos;
+				break;
+			case MissionFrameState.skipped:
+				if (rewardObject != null)
+				{
+					rewardObject.SetActive(false);
+				}
+
+				if (skipVideoAdObject != null)
+				{
+					skipVideoAdObject.SetActive(false);
+				}
+
+				rewardTrans.localPosition = rewardWithSkipPos;
+				break;
+		}
+	}
+
+	public void OnClick()
+	{
+		switch (myState)
+		{
+			case MissionFrameState.todo:
+				break;
+			case MissionFrameState.finished:
+				CollectMission(true);
+				break;
+			case MissionFrameState.collected:
+				break;
+		}
+	}
+
+	public void CollectMission(bool onClick)
+	{
+		if (onClick == true)
+		{
+			switch (BoardManager.Instance.currentBoard)
+			{
+				case BoardManager.Board.missions:
+					EventManager.TrackGAEvent(EventManager.GAEventType.ScrMissionScreen_CollectMission);
+					EventManager.TrackGAEvent(EventManager.GAEventType.MissionSystem_collect_MissionScreen);
+
+					BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
+											LevelManager.Instance.currentLevelInfo.levelName,
+											MissionsManager.Instance.PlayerLevel,
+											BELNERENInfocCalls.missionsSystemScene,
+											BELNERENInfocCalls.MissionsSystemComplete.complete_0,
+											BELNERENInfocCalls.MissionsSystemAction.collect_diamond);
+						
+					break;
+				case BoardManager.Board.gameOver:
+					EventManager.TrackGAEvent(EventManager.GAEventType.ScrEndGame_CollectMission, LevelManager.Instance.currentLevelInfo.levelName, GameManager.Instance.levelWin);
+					EventManager.TrackGAEvent(EventManager.GAEventType.MissionSystem_collect_EndScreen);
+
+					BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
+						LevelManager.Instance.currentLevelInfo.levelName,
+						MissionsManager.Instance.PlayerLevel,
+						BELNERENInfocCalls.MissionsSystemScene.enter_at_result_page,
+						BELNERENInfocCalls.MissionsSystemComplete.complete_0,
+						BELNERENInfocCalls.MissionsSystemAction.collect_diamond);
+					break;
+			}
+		}
+		else
+		{
+			EventManager.TrackGAEvent(EventManager.GAEventType.MissionSystem_collect_WithLevelUp);
+		}
+
+		SoundManager.Instance.Play(SoundManager.Sound.missionCollect, false);
+		MissionsManager.Instance.CollectMission(myIndex);
+		ParticlesManager.Instance.ShowParticles(new Color(1, 0.2f, 0f), rewardObject.transform.position, 50);
+		ParticlesManager.Instance.ShowDiamondsAnim(rewardObject.transform.position, 30, true);
+		
+		if (onClick == true)
+		{
+			GameDataManager.Instance.Save();
+		}
+	}
+
+	public void OnSkipVideoClick()
+	{
+        if (MissionsManager.Instance.missionBoardController.AllowWatchAd)
+        {
+            switch (BoardManager.Instance.currentBoard)
+            {
+                case BoardManager.Board.missions:
+                    EventManager.TrackGAEvent(EventManager.GAEventType.ScrMissionScreen_SkipMission);
+                    break;
+                case BoardManager.Board.gameOver:
+                    EventManager.TrackGAEvent(EventManager.GAEventType.ScrEndGame_SkipMission, LevelManager.Instance.currentLevelInfo.levelName, GameManager.Instance.levelWin);
+                    break;
+            }
+
+            SoundManager.Instance.Play(SoundManager.Sound.buttonDown, false);
+            MissionsManager.Instance.missionToUnlockByVideoAd = myIndex;
+            PluginsBinding.Instance.ShowVideo(PluginsBinding.BonusType.unlockMission, 0.5f);
+        }
+	}
+}

@@ -1,0 +1,63 @@
+using UnityEngine;
+
+public class SceneElementMove : SceneElementBase
+{
+	public int sctivateOnStepNo = 0; 	// od którego kroku planszy ma się uaktywnić
+	
+	public Vector3 moveVelocity;
+
+	Transform trans = null;
+	bool move = false;
+	
+	private void Start()
+	{
+		trans = transform;
+		move = false;
+		if( GameTimer.Instance == null ) {
+			Invoke( "Handle", 1.0f );
+		} else {
+			Handle();
+		}
+	}
+	
+	public override void DisableOnInvisible()
+	{
+		gameObject.SetActive( false );
+	}
+	
+	public override void Handle()
+	{
+		unhandled = false;
+		SceneElementsEventsController.Instance.AddElement( this );
+	}
+	
+	public override void Unhandle()
+	{
+		unhandled = true;
+	}
+	
+	public override void HandleOnStep( int stepNo )
+	{
+		if( unhandled )
+			return;
+
+		if (sctivateOnStepNo <= stepNo)
+		{
+			StartAnim();
+			Unhandle();
+		}
+	}
+	
+	void StartAnim()
+	{
+		move = true;
+	}
+	
+	void Update()
+	{
+		if (move)
+		{
+			trans.Translate(moveVelocity * Time.deltaTime);
+		}
+	}
+}
