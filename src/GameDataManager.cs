@@ -506,7 +506,7 @@ public class GameDataManager : MonoBehaviour
 		}
 	}
 
-	public static int PlayerPrefsGetInt(string key, int val, bool mergeMax = true, bool useCloud = true)
+	public static int PlayerPrefsGetInt(string key, int val = 0, bool mergeMax = true, bool useCloud = true)
 	{
 		var localVal = ObscuredPrefs.GetInt(key, val);
 

@@ -114,7 +114,7 @@ public class MissionFrame : MonoBehaviour
 		{
 			//do nothing
 		}
-		else if (mission.triggerType == MissionsManager.Mission.TriggerType.none || mission.missionScope == MissionsManager.Mission.MissionScope._none)
+		else if (mission.triggerType == MissionsManager.TriggerType.none || mission.missionScope == MissionsManager.MissionScope._none)
 		{
 			buttonMissionProgress.text = string.Empty;
 			progressFill.fillAmount = 0;

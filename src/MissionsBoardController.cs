@@ -380,7 +380,7 @@ public class MissionsBoardController : MonoBehaviour
                 yield return new WaitForSecondsRealtime(0.25f);
             }
 
-            if (MissionsManager.Instance.currentActiveMissions[i].missionScope == MissionsManager.ActiveMission.MissionScopeType.level)
+            if (MissionsManager.Instance.currentActiveMissions[i].missionScope == MissionsManager.MissionScope.perLevel)
             {
                 MissionsManager.Instance.SetMissionPerLevelAsUsed((int)MissionsManager.Instance.currentActiveMissions[i].type, MissionsManager.Instance.currentActiveMissions[i].levelID);
             }

@@ -427,7 +427,8 @@ public class MissionsManager : MonoBehaviour
 	public enum MissionScope
 	{
 		perLevel = 0,
-		global
+		global,
+		_none
 	}
 
 	//determines level condition (how to check success for mission)
@@ -435,7 +436,8 @@ public class MissionsManager : MonoBehaviour
 	{
 		exactly = 0,
 		exactlyOrBiggerThan,
-		exactlyOrLowerThan
+		exactlyOrLowerThan,
+		none
 	}
 
 	public int missionToUnlockByVideoAd;

@@ -266,7 +266,7 @@ public class PathMarker : MonoBehaviour {
 
         do
         {
-            if (BoardManager.Instance.currentBoard == BoardManager.BoardType.StartLevel)
+            if (BoardManager.Instance.currentBoard == BoardManager.Board.levelSelect)
             {
                 Hide();
                 yield break;
@@ -287,7 +287,7 @@ public class PathMarker : MonoBehaviour {
             currentTextMesh.color = Color.Lerp(c1, c0, factor);
             yield return null;
 
-            if (BoardManager.Instance.currentBoard == BoardManager.BoardType.StartLevel)
+            if (BoardManager.Instance.currentBoard == BoardManager.Board.levelSelect)
             {
                 Hide();
                 yield break;

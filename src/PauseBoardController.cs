@@ -26,7 +26,7 @@ public class PauseBoardController : MonoBehaviour
 	IEnumerator CountDown()
 	{
         countdownIsRunning = true;
-        BoardManager.Instance.boards[(int)BoardManager.BoardType.PausePanel].HideWithoutDimmers();
+        BoardManager.Instance.boards[(int)BoardManager.Board.pause].HideWithoutDimmers();
 
 		myTxtAnim.Show();
 		myTxt0.text = Translator.GetValidatedString(countdownMessageKey);

@@ -247,7 +247,7 @@ public class PlayerMovingTowards : MonoBehaviour {
 
 
         // assign end level death cause
-        if(ExponeaManager.Instance.endLevelParameters.deathCause == ExponeaManager.EndLevelParameters.DeathCause.unassigned)
+        if(ExponeaManager.Instance.endLevelParameters.deathCause == ExponeaManager.EndLevelParameters.DeathCause.none)
         {
             // missed turn
             if(currentPlayerBrick.myBehaviourType == Brick.BehaviourType.normal)

@@ -132,10 +132,10 @@ public class RedeemCodePanel : MonoBehaviour
 			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.maxComboExtreme, i, Math.Max(v, data.comboDarkMode[i]));
 			
 			var b = gdm.IsLevelPerfectCombo(i, false);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.perfectComboBadge, i, (b || data.combo[i] == l.maxCombo) ? 1 : 0);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectCombo, i, (b || data.combo[i] == l.maxCombo) ? 1 : 0);
 			
 			b = gdm.IsLevelPerfectCombo(i, true);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.perfectComboBadgeExtreme, i, (b || data.comboDarkMode[i] == l.maxCombo) ? 1 : 0);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectComboExtreme, i, (b || data.comboDarkMode[i] == l.maxCombo) ? 1 : 0);
 			
 			// Notes
 			v = gdm.GetLevelCrowns(i, false);

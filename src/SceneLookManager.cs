@@ -115,7 +115,7 @@ public class SceneLookManager : MonoBehaviour
         int result = 0;
         for (int i = 0; i < allSceneBricks.Length; i++)
         {
-            if (allSceneBricks[i].myBehaviourType == Brick.BehaviourType.turn && allSceneBricks[i].turnBrick != null)
+            if (allSceneBricks[i].myBehaviourType == Brick.BehaviourType.normal && allSceneBricks[i].turnBrick != null)
             {
                 result++;
             }

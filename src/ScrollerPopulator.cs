@@ -6,7 +6,7 @@ public class ScrollerPopulator : MonoBehaviour {
     public float baseScale = 1;
     
     public void Populate() {
-        var items = itemsType == CosmeticItem.ItemType.ball
+        var items = itemsType == CosmeticItem.ItemType.Ball
             ? Shop.InstantiateCosmeticItems(transform, Shop.Instance.Balls)
             : Shop.InstantiateCosmeticItems(transform, Shop.Instance.Hats);
         

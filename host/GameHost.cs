@@ -1,0 +1,94 @@
+// The start: does Unity's part and no more. Registers the scenes' builders, loads "Loading" as Unity
+// loads the first scene, runs frames on the stand-in's fixed clock and carries out a script's input.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+	public static class GameHost
+	{
+		public static readonly string[] levelScenes = { "Level1", "Level2" };
+
+		// Starts the game with its saved data in dataPath.
+		public static void Start(string dataPath)
+		{
+			Engine.Reset();
+			Application.persistentDataPath = dataPath;
+			SceneManager.RegisterBuilder("Loading", () => SceneFile.Build("Loading"));
+			SceneManager.RegisterBuilder("Main", () => SceneFile.Build("Main"));
+			foreach (string level in levelScenes) SceneManager.RegisterBuilder(level, () => SceneFile.Build(level));
+			SceneManager.LoadSceneAsync("Loading", LoadSceneMode.Single);
+			Engine.Step();
+		}
+
+		// Carries out one line of a script; returns what it prints.
+		public static string Run(string line)
+		{
+			string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#")) return null;
+			switch (words[0])
+			{
+				case "wait":
+					Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+					return null;
+				case "tap":
+					var at = words.Length > 2 ? new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0) : new Vector3(Screen.width / 2, Screen.height / 2, 0);
+					Input.SetMouse(true, at);
+					Engine.Step();
+					Input.SetMouse(false, at);
+					Engine.Step();
+					return null;
+				case "press":
+					return Press(words[1], words.Skip(2).ToArray());
+				case "show":
+					return Show();
+				case "print":
+					return words[1] + " = " + Member(words[1]);
+				default:
+					throw new ArgumentException("Unknown script line: " + line);
+			}
+		}
+
+		// What a button's onClick would call: a method of the active component of that type.
+		static string Press(string target, string[] args)
+		{
+			string typeName = target.Substring(0, target.LastIndexOf('.')), method = target.Substring(target.LastIndexOf('.') + 1);
+			Object comp = Object.FindObjectOfType(SceneFile.FindType(typeName));
+			if (comp == null) return "press " + target + ": no active " + typeName;
+			MethodInfo m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+				.First(x => x.Name == method && x.GetParameters().Length == args.Length);
+			object[] values = m.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+			object result = m.Invoke(m.IsStatic ? null : comp, values);
+			if (result is System.Collections.IEnumerator routine) ((MonoBehaviour)comp).StartCoroutine(routine);
+			Engine.Step();
+			return null;
+		}
+
+		// The current board and the texts that the screen shows.
+		public static string Show()
+		{
+			var lines = new List<string> { "board: " + (BoardManager.Instance != null ? BoardManager.Instance.currentBoard.ToString() : "-") };
+			foreach (Text t in Object.FindObjectsOfType<Text>())
+				if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add("  " + t.transform.parent?.name + "/" + t.name + ": " + t.text);
+			return string.Join("\n", lines);
+		}
+
+		// A field or property of the active component of a type, e.g. GameManager.paused.
+		public static object Member(string path)
+		{
+			string typeName = path.Substring(0, path.LastIndexOf('.')), member = path.Substring(path.LastIndexOf('.') + 1);
+			Type type = SceneFile.FindType(typeName);
+			object target = Object.FindObjectOfType(type);
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+			FieldInfo f = type.GetField(member, all);
+			return f != null ? f.GetValue(f.IsStatic ? null : target) : type.GetProperty(member, all).GetValue(target);
+		}
+	}
+}

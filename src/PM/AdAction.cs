@@ -1,0 +1,2 @@
+// the plugin's callback without arguments (readiness, ads, in-apps, logins)
+public delegate void AdAction();

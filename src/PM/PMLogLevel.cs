@@ -1,0 +1,10 @@
+namespace PM.Utils
+{
+	public enum PMLogLevel
+	{
+		LOW,
+		NORMAL,
+		HIGH,
+		HIGHEST
+	}
+}

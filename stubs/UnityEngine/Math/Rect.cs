@@ -1,0 +1,18 @@
+// Stand-in for Unity's Rect (UnityEngine): position and size, Contains, and Unity's ToString.
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Rect
+	{
+		public float x, y, width, height;
+
+		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+
+		public bool Contains(Vector2 point) =>
+			point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
+
+		public override string ToString() => string.Format(CultureInfo.InvariantCulture,
+			"(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+	}
+}

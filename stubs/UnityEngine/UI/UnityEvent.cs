@@ -1,0 +1,40 @@
+// Stand-in for Unity's UnityEvent and UnityAction (UnityEngine.Events): runtime listeners plus the
+// persistent calls a scene file holds (a target and a method name, called by name).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	[Serializable]
+	public class UnityEvent
+	{
+		[Serializable]
+		class PersistentCall { public Object target; public string methodName; }
+
+		List<PersistentCall> persistent = new List<PersistentCall>();
+		[NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
+
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+		public void RemoveAllListeners() { listeners.Clear(); }
+
+		public int GetPersistentEventCount() { return persistent.Count; }
+		public Object GetPersistentTarget(int index) { return persistent[index].target; }
+
+		// The host's scene builder: a call the scene file would hold.
+		public void AddPersistentListener(Object target, string methodName)
+		{
+			persistent.Add(new PersistentCall { target = target, methodName = methodName });
+		}
+
+		public void Invoke()
+		{
+			foreach (PersistentCall call in persistent.ToArray())
+				if (call.target) Engine.Call(call.target, call.methodName, new object[0]);
+			foreach (UnityAction listener in listeners.ToArray()) listener();
+		}
+	}
+}
