@@ -74,9 +74,11 @@ namespace Host
 		// The current board and the texts that the screen shows.
 		public static string Show()
 		{
-			var lines = new List<string> { "board: " + (BoardManager.Instance != null ? BoardManager.Instance.currentBoard.ToString() : "-") };
-			foreach (Text t in Object.FindObjectsOfType<Text>())
-				if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add("  " + t.transform.parent?.name + "/" + t.name + ": " + t.text);
+			BoardManager boards = BoardManager.Instance;
+			var lines = new List<string> { "board: " + (boards != null ? boards.currentBoard.ToString() : "-") };
+			if (boards != null)
+				foreach (Text t in boards.boards[(int)boards.currentBoard].GetComponentsInChildren<Text>())
+					if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add("  " + t.transform.parent.name + "/" + t.name + ": " + t.text);
 			return string.Join("\n", lines);
 		}
 

@@ -34,7 +34,7 @@ namespace Host
 			foreach (JsonNode p in data["prefabs"]?.AsArray() ?? new JsonArray())
 				SceneManager.BuildPrefab(() => file.prefabs[(string)p["name"]] = file.Create(p.AsObject(), null));
 			foreach (JsonNode o in data["objects"].AsArray()) file.roots.Add(file.Create(o.AsObject(), null));
-			foreach (Action link in file.links) link();
+			for (int i = 0; i < file.links.Count; i++) file.links[i]();
 			return file.roots;
 		}
 
@@ -53,6 +53,7 @@ namespace Host
 		{
 			var go = new GameObject((string)o["name"]);
 			if (parent != null) go.transform.SetParent(parent, false);
+			if (parent is RectTransform || o["components"]?["Canvas"] != null) go.AddComponent<RectTransform>();
 			if (o["active"] != null) go.SetActive((bool)o["active"]);
 			if (o["layer"] != null) go.layer = LayerMask.NameToLayer((string)o["layer"]);
 			if (o["tag"] != null) go.tag = (string)o["tag"];
@@ -75,12 +76,17 @@ namespace Host
 				foreach (FieldInfo f in t.GetFields(InstanceFields))
 				{
 					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) continue;
-					if (values != null && values.TryGetPropertyValue(f.Name, out JsonNode node)) f.SetValue(target, Value(node, f.FieldType, f.GetValue(target)));
+					if (values != null && values.TryGetPropertyValue(f.Name, out JsonNode node)) f.SetValue(target, Value(node, f.FieldType, f.GetValue(target), target as Component, f.Name));
 					else if (f.GetValue(target) == null) f.SetValue(target, Default(f.FieldType, f.Name, target as Component));
 				}
-			if (target is Component comp && target.GetType().Namespace != null && values != null)
+			if (target.GetType().Namespace != null && values != null)
 				foreach (var v in values)
 				{
+					if (target is Animation anim && v.Key == "clips")
+					{
+						foreach (JsonNode clip in v.Value.AsArray()) anim.AddClip(new AnimationClip { name = (string)clip }, (string)clip);
+						continue;
+					}
 					PropertyInfo p = target.GetType().GetProperty(v.Key);
 					if (p != null) p.SetValue(target, Value(v.Value, p.PropertyType, p.GetValue(target)));
 					else target.GetType().GetField(v.Key).SetValue(target, Value(v.Value, target.GetType().GetField(v.Key).FieldType));
@@ -101,21 +107,33 @@ namespace Host
 				return instance;
 			}
 			if (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine") || type == typeof(Object)) return null;
-			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-			{
-				var placeholder = new GameObject(fieldName);
-				placeholder.transform.SetParent(owner.transform, false);
-				return type == typeof(GameObject) ? placeholder : type == typeof(Transform) ? placeholder.transform : (object)placeholder.AddComponent(type);
-			}
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) return Child(type, fieldName, owner);
 			if (type.IsAbstract) return null;
 			var asset = (Object)Activator.CreateInstance(type, true);
 			asset.name = fieldName;
 			return asset;
 		}
 
-		object Value(JsonNode node, Type type, object current = null)
+		// A child object named after the field, holding a component of the field's type ("+" in the file,
+		// "+Image,Button" adds those components too).
+		object Child(Type type, string name, Component owner, string extra = "")
+		{
+			var child = new GameObject(name);
+			child.transform.SetParent(owner.transform, false);
+			if (owner.transform is RectTransform) child.AddComponent<RectTransform>();
+			foreach (string t in extra.Split(',', StringSplitOptions.RemoveEmptyEntries)) child.AddComponent(FindType(t));
+			if (type == typeof(GameObject)) return child;
+			if (type == typeof(Transform)) return child.transform;
+			Component c = child.AddComponent(type);
+			links.Add(() => Fill(c, null));
+			return c;
+		}
+
+		object Value(JsonNode node, Type type, object current = null, Component owner = null, string fieldName = null)
 		{
 			if (node == null) return null;
+			if (owner != null && node.GetValueKind() == System.Text.Json.JsonValueKind.String && ((string)node).StartsWith("+"))
+				return Child(type, fieldName, owner, ((string)node).Substring(1));
 			if (type == typeof(string)) return (string)node;
 			if (type == typeof(bool)) return (bool)node;
 			if (type.IsEnum) return node.GetValueKind() == System.Text.Json.JsonValueKind.String ? Enum.Parse(type, (string)node) : Enum.ToObject(type, (long)node);
@@ -141,20 +159,43 @@ namespace Host
 			{
 				Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 				IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
-				foreach (JsonNode item in node.AsArray()) items.Add(Value(item, element));
+				foreach (JsonNode item in node.AsArray()) items.Add(Value(item, element, null, owner, fieldName + items.Count));
 				if (!type.IsArray) return items;
 				Array arr = Array.CreateInstance(element, items.Count);
 				items.CopyTo(arr, 0);
 				return arr;
 			}
-			object obj = current ?? Activator.CreateInstance(type, true);
+			object obj = current ?? (type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type, true) : Activator.CreateInstance(type, new object[] { null }));
 			Fill(obj, node.AsObject());
 			return obj;
 		}
 
+		// An asset's prefabs that the repo cannot hold (models): a blank model, an object with an empty mesh.
+		static void BlankModels(object asset)
+		{
+			if (asset is IList list) { foreach (object item in list) BlankModels(item); return; }
+			if (asset == null || asset is string || asset.GetType().IsPrimitive || asset.GetType().IsEnum) return;
+			foreach (FieldInfo f in asset.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (f.FieldType == typeof(GameObject) && f.GetValue(asset) == null)
+					f.SetValue(asset, SceneManager.BuildPrefab(() =>
+					{
+						var model = new GameObject(f.Name);
+						new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(model.transform, false);
+						return model;
+					}));
+				else if (!typeof(Object).IsAssignableFrom(f.FieldType) && !f.FieldType.IsValueType) BlankModels(f.GetValue(asset));
+			}
+		}
+
 		Object Reference(string text, Type type)
 		{
-			if (text.StartsWith("res:")) return Resources.Load(text.Substring(4), type);
+			if (text.StartsWith("res:"))
+			{
+				Object asset = Resources.Load(text.Substring(4), type);
+				BlankModels(asset);
+				return asset;
+			}
 			GameObject go;
 			if (text.StartsWith("@prefab:")) go = prefabs[text.Substring(8)];
 			else
