@@ -16,6 +16,11 @@ namespace Host
 	{
 		public static readonly string[] levelScenes = { "Level1", "Level2" };
 
+		public static string loadedScenes
+		{
+			get { return string.Join(",", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)); }
+		}
+
 		// Starts the game with its saved data in dataPath.
 		public static void Start(string dataPath)
 		{

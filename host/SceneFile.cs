@@ -20,7 +20,7 @@ namespace Host
 	public class SceneFile
 	{
 		const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-		static readonly Assembly[] assemblies = { typeof(GameManager).Assembly, typeof(GameObject).Assembly };
+		static readonly Assembly[] assemblies = { typeof(GameManager).Assembly, typeof(GameObject).Assembly, typeof(SceneFile).Assembly };
 
 		readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 		readonly List<GameObject> roots = new List<GameObject>();
@@ -41,7 +41,7 @@ namespace Host
 		public static Type FindType(string name)
 		{
 			foreach (Assembly a in assemblies)
-				foreach (string ns in new[] { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.Video." })
+				foreach (string ns in new[] { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.Video.", "Host." })
 				{
 					Type t = a.GetType(ns + name);
 					if (t != null) return t;

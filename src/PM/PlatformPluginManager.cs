@@ -16,7 +16,7 @@ public abstract class PlatformPluginManager : MonoBehaviour
 	protected bool isLandscape;
 	protected float xmlUpdateIntervalHours;
 	protected string xmlUrl;
-	protected bool doubleAdsOn = true;
+	protected bool doubleAdsOn;
 
 	private bool adsBlocked;
 	private bool adsBlockedAfterInapp;

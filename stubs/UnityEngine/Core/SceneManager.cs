@@ -47,6 +47,7 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static int sceneCount { get { return loaded.Count; } }
+		public static Scene GetSceneAt(int index) { return loaded[index]; }
 		public static Scene GetActiveScene() { return active; }
 		public static Scene GetSceneByName(string name) { return loaded.FirstOrDefault(s => s.name == name); }
 		public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.scene = scene; }

@@ -1,0 +1,33 @@
+// Runs the game as its start does (the host program, a process of its own, so each run begins with
+// fresh state as on a device) with a script of input lines, and returns what it printed.
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Game.Tests
+{
+	public static class GameRun
+	{
+		public static string NewData()
+		{
+			return Path.Combine(Path.GetTempPath(), "dancingball-tests", Guid.NewGuid().ToString("N"));
+		}
+
+		// Starts the game with the saved data in data (a new folder when null) and runs the script.
+		public static string Run(string data, params string[] script)
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllLines(file, script);
+			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+			foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), file, "--data", data ?? NewData() })
+				start.ArgumentList.Add(arg);
+			using (Process host = Process.Start(start))
+			{
+				string output = host.StandardOutput.ReadToEnd() + host.StandardError.ReadToEnd();
+				host.WaitForExit();
+				File.Delete(file);
+				return output;
+			}
+		}
+	}
+}
