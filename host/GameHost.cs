@@ -87,15 +87,21 @@ namespace Host
 			return string.Join("\n", lines);
 		}
 
-		// A field or property of the active component of a type, e.g. GameManager.paused.
+		// A field or property of the active component of a type (or a static one), and of what it holds in
+		// turn, e.g. GameManager.paused or RedeemCodePanel.settingsButton.activeSelf.
 		public static object Member(string path)
 		{
-			string typeName = path.Substring(0, path.LastIndexOf('.')), member = path.Substring(path.LastIndexOf('.') + 1);
-			Type type = SceneFile.FindType(typeName);
+			string[] names = path.Split('.');
+			Type type = SceneFile.FindType(names[0]);
 			object target = Object.FindObjectOfType(type);
 			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-			FieldInfo f = type.GetField(member, all);
-			return f != null ? f.GetValue(f.IsStatic ? null : target) : type.GetProperty(member, all).GetValue(target);
+			foreach (string member in names.Skip(1))
+			{
+				FieldInfo f = type.GetField(member, all);
+				target = f != null ? f.GetValue(target) : type.GetProperty(member, all).GetValue(target);
+				type = target?.GetType();
+			}
+			return target;
 		}
 	}
 }
