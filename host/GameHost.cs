@@ -36,7 +36,8 @@ namespace Host
 		// Carries out one line of a script; returns what it prints.
 		public static string Run(string line)
 		{
-			string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			// a word in double quotes may hold spaces (a popup button's title)
+			string[] words = System.Text.RegularExpressions.Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
 			if (words.Length == 0 || words[0].StartsWith("#")) return null;
 			switch (words[0])
 			{
@@ -61,11 +62,12 @@ namespace Host
 			}
 		}
 
-		// What a button's onClick would call: a method of the active component of that type.
+		// What a button's onClick would call: a method of the active component of that type, or of the
+		// component a member path holds (one of several buttons, e.g. MissionsBoardController.missionFrames.2.OnClick).
 		static string Press(string target, string[] args)
 		{
 			string typeName = target.Substring(0, target.LastIndexOf('.')), method = target.Substring(target.LastIndexOf('.') + 1);
-			Object comp = Object.FindObjectOfType(SceneFile.FindType(typeName));
+			Object comp = typeName.Contains('.') ? (Object)Member(typeName) : Object.FindObjectOfType(SceneFile.FindType(typeName));
 			if (comp == null) return "press " + target + ": no active " + typeName;
 			MethodInfo m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 				.First(x => x.Name == method && x.GetParameters().Length == args.Length);
@@ -97,8 +99,18 @@ namespace Host
 			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 			foreach (string member in names.Skip(1))
 			{
+				if (target is System.Collections.IList list && int.TryParse(member, out int index))
+				{
+					// an element of an array or list, e.g. ShopSlotMeshBuilder.SlotCovers.2.vertexCount
+					target = list[index];
+					type = target?.GetType();
+					continue;
+				}
+				if (type == null) return null;
 				FieldInfo f = type.GetField(member, all);
-				target = f != null ? f.GetValue(target) : type.GetProperty(member, all).GetValue(target);
+				PropertyInfo p = f == null ? type.GetProperty(member, all) : null;
+				if (target == null && !(f != null ? f.IsStatic : p.GetGetMethod(true).IsStatic)) return null;
+				target = f != null ? f.GetValue(target) : p.GetValue(target);
 				type = target?.GetType();
 			}
 			return target;

@@ -151,8 +151,24 @@ namespace Host
 			{
 				var ev = (UnityEvent)(current ?? Activator.CreateInstance(type));
 				foreach (JsonNode call in node.AsArray())
-					ev.AddPersistentListener((Object)Value(call["target"], typeof(Object)), (string)call["method"]);
+				{
+					// the inspector's call targets the object's component that has the method (else the object itself)
+					var target = (Object)Value(call["target"], typeof(Object));
+					string method = (string)call["method"];
+					if (target is GameObject go && go.GetType().GetMethod(method) == null)
+						target = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == method)) ?? target;
+					// an argument set in the inspector ("arg"), of the type of the method's parameter
+					object arg = call["arg"] == null ? null : Value(call["arg"], target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(m => m.Name == method && m.GetParameters().Length == 1).GetParameters()[0].ParameterType);
+					ev.AddPersistentListener(target, method, arg);
+				}
 				return ev;
+			}
+			if (typeof(Object).IsAssignableFrom(type) && node is JsonObject data)
+			{
+				// an asset written out in the file (a mesh's data)
+				var asset = (Object)Activator.CreateInstance(type, true);
+				Fill(asset, data);
+				return asset;
 			}
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)node, type);
 			if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))

@@ -96,6 +96,7 @@ public class LanguageManager : MonoBehaviour
         }
 
         currentLanguage = Translator.usedLanguage;
+        UpdateBoard();
     }
 
     private void HandleLanguageChanged(string newLangName)

@@ -38,7 +38,7 @@ public class PluginsBinding : MonoBehaviour
 	private BonusType bonusType;
 
 	[EnumArray ( typeof ( ProductName ) )]
-	private string[] inAppId = new string[] { "buyEnergy", "infinityEnergy24h", "smallDiamondsPack", "mediumDiamondsPack", "bigDiamondsPack" };
+	private string[] inAppId = new string[] { "buyEnergy", "infinityEnergy24h", "smallDiamondsPack", "mediumDiamondsPack", "bigDiamondsPack", "starterPack", "proPack" };
 	[EnumArray ( typeof ( ProductName ) )]
 	private string[] debugPricesForEditor = new string[] { "$2.19 editor", "$5.49 editoreditor editor", "1.88 PLN", "22.88 PLN", "541.79 PLN", "3.33 PLN", "33.33 PLN" };
 	[EnumArray ( typeof ( ProductName ) )]

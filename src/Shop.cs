@@ -502,7 +502,7 @@ public class Shop : MonoBehaviour
             }
         }
 
-        items = rollUnique
+        items = rollUnique && anyIgnored
             ? items.Where(x => x.rarity == result && !x.IsUnlocked).ToList()
             : items.Where(x => x.rarity == result).ToList();
 

@@ -213,14 +213,21 @@ public abstract class PlatformPluginManager : MonoBehaviour
 		PluginManager.OnInitInappsSuccessfull();
 	}
 
+	// the store answers on a later frame, as the native store does
 	protected void OnPurchaseSucesfull(string key, bool isRestored)
 	{
-		PluginManager.OnPurchaseSucesfull(key, isRestored);
+		StartCoroutine(NextFrame(() => PluginManager.OnPurchaseSucesfull(key, isRestored)));
 	}
 
 	protected void OnRestoreInappsSuccesssfull()
 	{
-		PluginManager.OnRestoreInappsSuccessfull();
+		StartCoroutine(NextFrame(PluginManager.OnRestoreInappsSuccessfull));
+	}
+
+	private IEnumerator NextFrame(System.Action answer)
+	{
+		yield return null;
+		answer();
 	}
 
 	#endregion

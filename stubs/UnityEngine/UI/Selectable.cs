@@ -28,6 +28,6 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public string text = "";
+		public string text { get; set; } = "";
 	}
 }

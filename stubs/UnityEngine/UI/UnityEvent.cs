@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 	public class UnityEvent
 	{
 		[Serializable]
-		class PersistentCall { public Object target; public string methodName; }
+		class PersistentCall { public Object target; public string methodName; public object argument; }
 
 		List<PersistentCall> persistent = new List<PersistentCall>();
 		[NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
@@ -24,16 +24,16 @@ namespace UnityEngine.Events
 		public int GetPersistentEventCount() { return persistent.Count; }
 		public Object GetPersistentTarget(int index) { return persistent[index].target; }
 
-		// The host's scene builder: a call the scene file would hold.
-		public void AddPersistentListener(Object target, string methodName)
+		// The host's scene builder: a call the scene file would hold (with the inspector's argument, if any).
+		public void AddPersistentListener(Object target, string methodName, object argument = null)
 		{
-			persistent.Add(new PersistentCall { target = target, methodName = methodName });
+			persistent.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
 		}
 
 		public void Invoke()
 		{
 			foreach (PersistentCall call in persistent.ToArray())
-				if (call.target) Engine.Call(call.target, call.methodName, new object[0]);
+				if (call.target) Engine.Call(call.target, call.methodName, call.argument == null ? new object[0] : new[] { call.argument });
 			foreach (UnityAction listener in listeners.ToArray()) listener();
 		}
 	}

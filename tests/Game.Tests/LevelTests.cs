@@ -1,0 +1,89 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Playing the levels of src/Resources/Scenes through level select, with taps on the beat
+	// (the steps of Levels/Level1.txt and Level2.txt at the levels' BPM).
+	public class LevelTests
+	{
+		static readonly string[] level1Beats = Taps(4.1, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2);
+
+		static string[] Taps(params double[] waits)
+		{
+			return waits.SelectMany(w => new[] { "wait " + w.ToString(System.Globalization.CultureInfo.InvariantCulture), "tap" }).ToArray();
+		}
+
+		// Chooses the level in level select (its place on the list) and plays it with the taps.
+		static string[] Play(int index, string[] taps)
+		{
+			return new[] { "wait 8" }.Concat(Enumerable.Repeat("press LevelSelectBoardController.NextLevelButton", index))
+				.Concat(new[] { "press LevelSelectBoardController.StartButton", "wait 4", "press GameManager.StartLevelGameplay" })
+				.Concat(taps).Concat(new[] { "wait 5", "show", "print GameManager.levelWin", "print EnergyManager.CurrentEnergy" }).ToArray();
+		}
+
+		[Fact]
+		public void AWinUnlocksTheNextLevelAndPlaysIt()
+		{
+			string[] level2Beats = Taps(4.9167, 0.8667, 0.2667, 0.8667, 2.3667, 0.5667, 1.4667, 0.8667, 1.1667, 1.1667, 0.2667);
+			string output = GameRun.Run(null, Play(1, level2Beats).Concat(new[] { "press GameManager.GamePlayNextLevel", "wait 2",
+				"press LevelSelectBoardController.StartButton", "wait 4",
+				"print LevelManager.currentLevelInfo.levelName", "print GameHost.loadedScenes" }).ToArray());
+			Assert.Contains("EnergyManager.CurrentEnergy = 15\n", output);
+			Assert.Contains("gameoverProgressTxt: 100%", output);
+			Assert.Contains("GameManager.levelWin = True", output);
+			Assert.Contains("LevelManager.currentLevelInfo.levelName = Prelude", output);
+			Assert.Contains("GameHost.loadedScenes = Main,Level2\n", output);
+		}
+
+		[Fact]
+		public void ALockedLevelDoesNotStartAndAnUnlockedOneDoes()
+		{
+			string output = GameRun.Run(null, "wait 8", "press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.NextLevelButton",
+				"press LevelSelectBoardController.StartButton", "wait 4", "print GameHost.loadedScenes", "print BoardManager.currentBoard",
+				"press LevelSelectBoardController.PreviousLevelButton", "press LevelSelectBoardController.StartButton", "wait 4", "print GameHost.loadedScenes");
+			Assert.Contains("GameHost.loadedScenes = Main\n", output);
+			Assert.Contains("BoardManager.currentBoard = levelSelect\n", output);
+			Assert.Contains("GameHost.loadedScenes = Main,Level2\n", output);
+		}
+
+		[Fact]
+		public void AMissedTapEndsTheRunAtThePercentReachedAndSavesTheBest()
+		{
+			string data = GameRun.NewData();
+			string[] missedJump = level1Beats.Take(4).Concat(Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
+			string output = GameRun.Run(data, Play(0, missedJump));
+			Assert.Contains("GameManager.levelWin = False", output);
+			Assert.Contains("gameoverProgressTxt: 46%", output);
+			Assert.Contains("gameoverBestProgressTxt: Best 46%", output);
+			Assert.Contains("EnergyManager.CurrentEnergy = 14\n", output);
+			Assert.Contains("levelProgressTxt: 46%", GameRun.Run(data, "wait 8", "show"));
+		}
+
+		[Fact]
+		public void PauseStopsTheBallAndResumeGoesOnAfterTheCountdown()
+		{
+			string output = GameRun.Run(null, "wait 8", "press LevelManager.StartLevelButtonPressed 0", "wait 4", "press GameManager.StartLevelGameplay",
+				"wait 2", "press GameManager.SetPauseButton", "print PlayerMovingTowards.currentPlayerBrick.arrayDepth", "wait 2",
+				"print PlayerMovingTowards.currentPlayerBrick.arrayDepth", "press GameManager.PauseButtonResume", "wait 0.5",
+				"print PlayerMovingTowards.currentPlayerBrick.arrayDepth", "wait 4", "print PlayerMovingTowards.currentPlayerBrick.arrayDepth");
+			string[] depths = output.Split('\n').Where(l => l.StartsWith("PlayerMovingTowards")).Select(l => l.Split('=')[1].Trim()).ToArray();
+			Assert.Equal(4, depths.Length);
+			Assert.Equal(depths[0], depths[1]);
+			Assert.Equal(depths[0], depths[2]);
+			Assert.True(int.Parse(depths[3]) > int.Parse(depths[0]));
+		}
+
+		[Fact]
+		public void HardModeStartsTheLevelWithTheDarkLook()
+		{
+			string data = GameRun.NewData();
+			GameRun.Run(data, Play(0, level1Beats));
+			string output = GameRun.Run(data, "wait 8", "press ExtremeModeSwitch.Switch", "wait 1", "print GameManager.UseHardMode",
+				"press LevelSelectBoardController.StartButton", "wait 4", "press VideoTutorialController.ButtonClicked", "wait 4",
+				"print HardModeManager.brickMaterial.shader.name");
+			Assert.Contains("GameManager.UseHardMode = True", output);
+			Assert.Contains("HardModeManager.brickMaterial.shader.name = Custom/Dark Mode Fade/PRC/Diffuse", output);
+		}
+	}
+}
