@@ -26,6 +26,7 @@ namespace Host
 		{
 			Engine.Reset();
 			Application.persistentDataPath = dataPath;
+			PM.TimeServer.Start("http://127.0.0.1:8791/");
 			SceneManager.RegisterBuilder("Loading", () => SceneFile.Build("Loading"));
 			SceneManager.RegisterBuilder("Main", () => SceneFile.Build("Main"));
 			foreach (string level in levelScenes) SceneManager.RegisterBuilder(level, () => SceneFile.Build(level));

@@ -4,6 +4,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+// One game at a time: the runs share this machine's time-server port.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
 	public static class GameRun
