@@ -118,16 +118,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RateMeStaysHiddenWithFewerThanFourLevelsDoneAndItsButtonsAnswer()
+		public void RateMeShowsOnceFourLevelsAreDoneAndItsButtonsAnswer()
 		{
 			string output = GameRun.Run(null, Menu, "press GameDataManager.SetIntPerLevelPrefs progress 0 100",
 				"press GameDataManager.SetIntPerLevelPrefs progress 1 100", "press GameDataManager.SetIntPerLevelPrefs progress 2 100",
-				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard",
-				"press BoardManager.SwitchBoard rateMe 0", "press RateMeController.YesButton", "print BoardManager.currentBoard", "wait 1.1",
+				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard", "press GameDataManager.SetIntPerLevelPrefs progress 3 100",
+				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard", "press RateMeController.YesButton", "print BoardManager.currentBoard",
+				"wait 1.1", "press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard",
 				"press BoardManager.SwitchBoard rateMe 0", "press RateMeController.NoButton", "print BoardManager.currentBoard").Replace("\r", "");
 			Assert.Contains("> press RateMeController.ShowIfNeeded\n> print BoardManager.currentBoard\nBoardManager.currentBoard = levelSelect", output);
+			Assert.Contains("> press RateMeController.ShowIfNeeded\n> print BoardManager.currentBoard\nBoardManager.currentBoard = rateMe", output);
 			Assert.Contains("> press RateMeController.YesButton\n[PM] DisplayAppInStore NOT IMPLEMENTED FOR EDITOR", output);
-			Assert.Equal(3, output.Split("BoardManager.currentBoard = levelSelect").Length - 1);
+			Assert.Equal(1, output.Split("BoardManager.currentBoard = rateMe").Length - 1);
+			Assert.Equal(4, output.Split("BoardManager.currentBoard = levelSelect").Length - 1);
 		}
 
 		[Fact]
