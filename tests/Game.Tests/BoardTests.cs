@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Xunit;
 
@@ -24,7 +25,7 @@ namespace Game.Tests
 			{
 				if (run > 0) script.AddRange(new[] { "press GameManager.GameRestartCurrentLevel", "wait 4" });
 				script.Add("press GameManager.StartLevelGameplay");
-				foreach (string wait in new[] { "4.1", "0.9667", "0.9667", "1.2", "0.9667", "0.9667" }) script.AddRange(new[] { "wait " + wait, "tap" });
+				script.AddRange(GameRun.Level1Beats.Take(12));
 				script.AddRange(new[] { "wait 4", "print BoardManager.currentBoard" });
 			}
 			script.AddRange(new[] { "press ContinueFromCheckpointController.WatchVideoButton", "wait 3", "print BoardManager.currentBoard",

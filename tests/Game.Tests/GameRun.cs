@@ -11,6 +11,17 @@ namespace Game.Tests
 {
 	public static class GameRun
 	{
+		// The taps on the beat of Level 1 (Desert, Levels/Level1.txt at 120 BPM), from the press of GameManager.StartLevelGameplay.
+		public static readonly string[] Level1Beats = Taps(4.1, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2);
+
+		// A tap after each wait (seconds of game time).
+		public static string[] Taps(params double[] waits)
+		{
+			var lines = new System.Collections.Generic.List<string>();
+			foreach (double wait in waits) lines.AddRange(new[] { "wait " + wait.ToString(System.Globalization.CultureInfo.InvariantCulture), "tap" });
+			return lines.ToArray();
+		}
+
 		public static string NewData()
 		{
 			return Path.Combine(Path.GetTempPath(), "dancingball-tests", Guid.NewGuid().ToString("N"));

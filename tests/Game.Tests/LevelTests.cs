@@ -7,12 +7,7 @@ namespace Game.Tests
 	// (the steps of Levels/Level1.txt and Level2.txt at the levels' BPM).
 	public class LevelTests
 	{
-		static readonly string[] level1Beats = Taps(4.1, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2);
-
-		static string[] Taps(params double[] waits)
-		{
-			return waits.SelectMany(w => new[] { "wait " + w.ToString(System.Globalization.CultureInfo.InvariantCulture), "tap" }).ToArray();
-		}
+		static readonly string[] level1Beats = GameRun.Level1Beats;
 
 		// Chooses the level in level select (its place on the list) and plays it with the taps.
 		static string[] Play(int index, string[] taps)
@@ -25,7 +20,7 @@ namespace Game.Tests
 		[Fact]
 		public void AWinUnlocksTheNextLevelAndPlaysIt()
 		{
-			string[] level2Beats = Taps(4.9167, 0.8667, 0.2667, 0.8667, 2.3667, 0.5667, 1.4667, 0.8667, 1.1667, 1.1667, 0.2667);
+			string[] level2Beats = GameRun.Taps(4.9167, 0.8667, 0.2667, 0.8667, 2.3667, 0.5667, 1.4667, 0.8667, 1.1667, 1.1667, 0.2667);
 			string output = GameRun.Run(null, Play(1, level2Beats).Concat(new[] { "press GameManager.GamePlayNextLevel", "wait 2",
 				"press LevelSelectBoardController.StartButton", "wait 4",
 				"print LevelManager.currentLevelInfo.levelName", "print GameHost.loadedScenes" }).ToArray());
@@ -51,7 +46,7 @@ namespace Game.Tests
 		public void AMissedTapEndsTheRunAtThePercentReachedAndSavesTheBest()
 		{
 			string data = GameRun.NewData();
-			string[] missedJump = level1Beats.Take(4).Concat(Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
+			string[] missedJump = level1Beats.Take(4).Concat(GameRun.Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
 			string output = GameRun.Run(data, Play(0, missedJump));
 			Assert.Contains("GameManager.levelWin = False", output);
 			Assert.Contains("gameoverProgressTxt: 46%", output);

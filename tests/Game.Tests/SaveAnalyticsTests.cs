@@ -89,8 +89,7 @@ namespace Game.Tests
 		[Fact]
 		public void AWonRunCountsItsTapsAndReportsTheFirstCompletedLevel()
 		{
-			string[] beats = { "4.1", "0.9667", "0.9667", "1.2", "0.9667", "0.9667", "0.9667", "0.7333", "1.2" };
-			string output = GameRun.Run(null, StartDesert.Concat(beats.SelectMany(w => new[] { "wait " + w, "tap" })).Concat(new[] { "wait 5",
+			string output = GameRun.Run(null, StartDesert.Concat(GameRun.Level1Beats).Concat(new[] { "wait 5",
 				"print ExponeaManager.endLevelParameters.deathCause", "print ExponeaManager.endLevelParameters.perfectTaps",
 				"print ExponeaManager.endLevelParameters.perfectTapsJump", "print ExponeaManager.endLevelParameters.tapsTotalCount" }).ToArray());
 			Assert.Contains("progress=100, maxCombo=9, crowns=3", output);

@@ -10,7 +10,7 @@ namespace Game.Tests
 
 		// Desert (first on level select) played to the win with taps on the beat (Levels/Level1.txt at 120 BPM).
 		static readonly string[] desertWin = new[] { Menu, "press LevelSelectBoardController.StartButton", "wait 4", "press GameManager.StartLevelGameplay" }
-			.Concat(new[] { 4.1, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2 }.SelectMany(w => new[] { "wait " + w.ToString(System.Globalization.CultureInfo.InvariantCulture), "tap" }))
+			.Concat(GameRun.Level1Beats)
 			.Concat(new[] { "wait 5", "print GameManager.levelWin" }).ToArray();
 
 		[Fact]
