@@ -94,7 +94,7 @@ namespace UnityEngine
 		}
 
 		// An object (and its children) became active in the hierarchy: Awake then OnEnable.
-		internal static void Activate(GameObject go, bool includeCloned)
+		internal static void Activate(GameObject go)
 		{
 			if (!go.activeInHierarchy) return;
 			foreach (Component c in go.GetComponentsInChildren(typeof(Component), false).ToArray()) AwakeAndEnable(c);

@@ -54,7 +54,7 @@ namespace UnityEngine
 			if (active == value || destroyed) return;
 			bool wasActive = activeInHierarchy;
 			active = value;
-			if (!wasActive && activeInHierarchy) Engine.Activate(this, true);
+			if (!wasActive && activeInHierarchy) Engine.Activate(this);
 			else if (wasActive && !activeInHierarchy) Engine.Deactivate(this);
 		}
 

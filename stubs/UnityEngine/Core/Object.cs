@@ -125,7 +125,7 @@ namespace UnityEngine
 			copy.transform.localPosition = original.transform.position;
 			copy.transform.localRotation = original.transform.rotation;
 			copy.transform.localScale = original.transform.localScale;
-			Engine.Activate(copy, false);
+			Engine.Activate(copy);
 			return copy;
 		}
 

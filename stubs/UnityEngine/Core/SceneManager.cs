@@ -74,7 +74,7 @@ namespace UnityEngine.SceneManagement
 				finally { sceneBeingBuilt = null; }
 				scene.data.loaded = true;
 				foreach (GameObject go in GameObject.all.ToArray())
-					if (go.scene == scene && go.transform.parent == null) Engine.Activate(go, true);
+					if (go.scene == scene && go.transform.parent == null) Engine.Activate(go);
 				op.isDone = true;
 			};
 			Engine.frameActions.Add(load);

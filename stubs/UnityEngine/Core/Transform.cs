@@ -63,7 +63,7 @@ namespace UnityEngine
 				rotation = rot;
 				localScl = p == null ? scale : Vector3.Scale(scale, Inverse(p.lossyScale));
 			}
-			if (!wasActive && gameObject.activeInHierarchy) Engine.Activate(gameObject, true);
+			if (!wasActive && gameObject.activeInHierarchy) Engine.Activate(gameObject);
 			else if (wasActive && !gameObject.activeInHierarchy) Engine.Deactivate(gameObject);
 		}
 
