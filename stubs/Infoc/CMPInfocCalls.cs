@@ -1,8 +1,11 @@
-// Stand-in for the infoc analytics SDK's CMPInfocCalls: each report logs its event name and the values handed in; retry counts and the session id are kept in PlayerPrefs.
+// Stand-in for the infoc analytics SDK's CMPInfocCalls, and through InfocCalls<T> for BELNERENInfocCalls: each report logs its event name and the values handed in; each of the two keeps its own state (missions scene, lives source, and in PlayerPrefs the session id and retry counts).
 using System;
 using UnityEngine;
 
-public class CMPInfocCalls
+public class CMPInfocCalls : InfocCalls<CMPInfocCalls> { }
+
+// The reports and state of one infoc class T: static fields are per T, PlayerPrefs keys are prefixed by T's name (CMPInfocCalls keeps the plain keys).
+public class InfocCalls<T>
 {
 	public enum MissionsSystemScene { main_page, enter_at_result_page, pause_scene, result_page }
 	public enum MissionsSystemComplete { complete_0, complete_4 }
@@ -20,24 +23,25 @@ public class CMPInfocCalls
 	public enum AdsAction { succes_show, fail_show }
 
 	const string Sdk = "infoc";
+	static readonly string Key = "infoc_" + (typeof(T) == typeof(CMPInfocCalls) ? "" : typeof(T).Name + "_");
 
 	public static MissionsSystemScene missionsSystemScene;
 	public static GetLivesSource getLivesSource;
 
 	public static int infocSessionID
 	{
-		get { return PlayerPrefs.GetInt("infoc_session_id", 0); }
-		set { PlayerPrefs.SetInt("infoc_session_id", value); }
+		get { return PlayerPrefs.GetInt(Key + "session_id", 0); }
+		set { PlayerPrefs.SetInt(Key + "session_id", value); }
 	}
 
 	public static int retryAmountForLevelID(int levelID, string difficulty)
 	{
-		return PlayerPrefs.GetInt("infoc_retry_" + levelID + "_" + difficulty, 0);
+		return PlayerPrefs.GetInt(Key + "retry_" + levelID + "_" + difficulty, 0);
 	}
 
 	public static void retryAmountIncreaseForLevelID(int levelID, string difficulty)
 	{
-		PlayerPrefs.SetInt("infoc_retry_" + levelID + "_" + difficulty, retryAmountForLevelID(levelID, difficulty) + 1);
+		PlayerPrefs.SetInt(Key + "retry_" + levelID + "_" + difficulty, retryAmountForLevelID(levelID, difficulty) + 1);
 	}
 
 	public static void DancingBallPublic() { InfocLog.Send(Sdk, nameof(DancingBallPublic), "sessionID", infocSessionID); }
