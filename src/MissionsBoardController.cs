@@ -524,7 +524,7 @@ public class MissionsBoardController : MonoBehaviour
             for (int i = 0; i < missionFramesTrans.Length; i++)
             {
                 missionFramesTrans[i].localPosition = Vector3.Lerp(missionFramesTrans[i].localPosition, showPoss[i], buttonsSpeed[i] * Time.unscaledDeltaTime);
-                if (i == 4)
+                if (i == missionFramesTrans.Length - 1)
                 {
                     if (Mathf.Abs(missionFramesTrans[i].localPosition.x) < 2)
                     {
