@@ -20,7 +20,7 @@ namespace Game.Tests
 		[Fact]
 		public void EveryThirdGameOverPastTheCheckpointOffersAVideoThatContinuesFromIt()
 		{
-			var script = new List<string> { "wait 8", "press LevelSelectBoardController.StartButton", "wait 4" };
+			var script = new List<string> { "wait 8", "press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.StartButton", "wait 4" };
 			for (int run = 0; run < 3; run++)
 			{
 				if (run > 0) script.AddRange(new[] { "press GameManager.GameRestartCurrentLevel", "wait 4" });

@@ -43,7 +43,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheKrakenPlaysOnItsBrickAndTheWaterFlows()
 		{
-			string output = GameRun.Run(null, "wait 8", "press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.StartButton", "wait 4",
+			string output = GameRun.Run(null, "wait 8", "press GameDataManager.SetIntPerLevelPrefs levelUnlocked 1 1", "press LevelManager.StartLevelButtonPressed 1", "wait 4",
 				"print KrakenCutScene.anim.isPlaying", "print UnderwaterRay.transform.position", "print WaterUVAnim.materialInstance.mainTextureOffset.y",
 				"press VideoTutorialController.ButtonClicked", "press GameManager.StartLevelGameplay", "wait 2.5",
 				"print KrakenCutScene.anim.isPlaying", "print UnderwaterRay.transform.position", "print WaterUVAnim.materialInstance.mainTextureOffset.y",

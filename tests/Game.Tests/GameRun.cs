@@ -22,9 +22,19 @@ namespace Game.Tests
 			return lines.ToArray();
 		}
 
-		public static string NewData()
+		// An empty data folder: the game's first start.
+		public static string FirstStartData()
 		{
 			return Path.Combine(Path.GetTempPath(), "dancingball-tests", Guid.NewGuid().ToString("N"));
+		}
+
+		// A player's data after the first start: Prelude's video tutorial seen and closed (the run ends before
+		// Prelude loads), so that the game starts on the level select.
+		public static string NewData()
+		{
+			string data = FirstStartData();
+			Run(data, "wait 8", "press VideoTutorialController.ButtonClicked", "wait 1", "press VideoTutorialController.ButtonClicked");
+			return data;
 		}
 
 		// Starts the game with the saved data in data (a new folder when null) and runs the script.

@@ -20,14 +20,13 @@ namespace Game.Tests
 		[Fact]
 		public void AWinUnlocksTheNextLevelAndPlaysIt()
 		{
-			string[] level2Beats = GameRun.Taps(4.9167, 0.8667, 0.2667, 0.8667, 2.3667, 0.5667, 1.4667, 0.8667, 1.1667, 1.1667, 0.2667);
-			string output = GameRun.Run(null, Play(1, level2Beats).Concat(new[] { "press GameManager.GamePlayNextLevel", "wait 2",
+			string output = GameRun.Run(null, Play(1, level1Beats).Concat(new[] { "press GameManager.GamePlayNextLevel", "wait 2",
 				"press LevelSelectBoardController.StartButton", "wait 4",
 				"print LevelManager.currentLevelInfo.levelName", "print GameHost.loadedScenes" }).ToArray());
 			Assert.Contains("EnergyManager.CurrentEnergy = 15\n", output);
 			Assert.Contains("gameoverProgressTxt: 100%", output);
 			Assert.Contains("GameManager.levelWin = True", output);
-			Assert.Contains("LevelManager.currentLevelInfo.levelName = Prelude", output);
+			Assert.Contains("LevelManager.currentLevelInfo.levelName = Cave", output);
 			Assert.Contains("GameHost.loadedScenes = Main,Level2\n", output);
 		}
 
@@ -39,7 +38,7 @@ namespace Game.Tests
 				"press LevelSelectBoardController.PreviousLevelButton", "press LevelSelectBoardController.StartButton", "wait 4", "print GameHost.loadedScenes");
 			Assert.Contains("GameHost.loadedScenes = Main\n", output);
 			Assert.Contains("BoardManager.currentBoard = levelSelect\n", output);
-			Assert.Contains("GameHost.loadedScenes = Main,Level2\n", output);
+			Assert.Contains("GameHost.loadedScenes = Main,Level1\n", output);
 		}
 
 		[Fact]
@@ -47,7 +46,7 @@ namespace Game.Tests
 		{
 			string data = GameRun.NewData();
 			string[] missedJump = level1Beats.Take(4).Concat(GameRun.Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
-			string output = GameRun.Run(data, Play(0, missedJump));
+			string output = GameRun.Run(data, Play(1, missedJump));
 			Assert.Contains("GameManager.levelWin = False", output);
 			Assert.Contains("gameoverProgressTxt: 46%", output);
 			Assert.Contains("gameoverBestProgressTxt: Best 46%", output);
@@ -67,18 +66,6 @@ namespace Game.Tests
 			Assert.Equal(depths[0], depths[1]);
 			Assert.Equal(depths[0], depths[2]);
 			Assert.True(int.Parse(depths[3]) > int.Parse(depths[0]));
-		}
-
-		[Fact]
-		public void HardModeStartsTheLevelWithTheDarkLook()
-		{
-			string data = GameRun.NewData();
-			GameRun.Run(data, Play(0, level1Beats));
-			string output = GameRun.Run(data, "wait 8", "press ExtremeModeSwitch.Switch", "wait 1", "print GameManager.UseHardMode",
-				"press LevelSelectBoardController.StartButton", "wait 4", "press VideoTutorialController.ButtonClicked", "wait 4",
-				"print HardModeManager.brickMaterial.shader.name");
-			Assert.Contains("GameManager.UseHardMode = True", output);
-			Assert.Contains("HardModeManager.brickMaterial.shader.name = Custom/Dark Mode Fade/PRC/Diffuse", output);
 		}
 	}
 }

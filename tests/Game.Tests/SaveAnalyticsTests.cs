@@ -25,12 +25,12 @@ namespace Game.Tests
 				"print MissionsManager.Instance.missionBoardController.Diamonds");
 			Assert.Contains("Diamonds = 7500", first);
 
-			// the third level (Prelude) is locked on a new device
+			// the third level (Cave) is locked on a new device
 			string second = GameRun.Run(data, Menu, "print MissionsManager.Instance.missionBoardController.Diamonds",
 				"press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.NextLevelButton", "show",
 				"print LevelSelectBoardController.lockedObject.activeSelf");
 			Assert.Contains("Diamonds = 7500", second);
-			Assert.Contains("levelNameTxt: Prelude", second);
+			Assert.Contains("levelNameTxt: Cave", second);
 			Assert.Contains("lockedObject.activeSelf = False", second);
 			Assert.DoesNotContain("Exception", first + second);
 			// the cloud copy holds the same values
@@ -47,7 +47,7 @@ namespace Game.Tests
 
 			// another device got further in a level and spent its diamonds
 			Dictionary<string, string> cloud = ReadCloud(data);
-			cloud["progress0"] = "70";
+			cloud["progress2"] = "70";
 			cloud["diamonds"] = "100";
 			File.WriteAllText(Path.Combine(data, "CloudSave.json"), JsonSerializer.Serialize(cloud));
 

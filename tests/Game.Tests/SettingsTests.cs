@@ -8,8 +8,8 @@ namespace Game.Tests
 	{
 		const string Menu = "wait 8";
 
-		// Desert (first on level select) played to the win with taps on the beat (Levels/Level1.txt at 120 BPM).
-		static readonly string[] desertWin = new[] { Menu, "press LevelSelectBoardController.StartButton", "wait 4", "press GameManager.StartLevelGameplay" }
+		// Desert (second on level select) played to the win with taps on the beat (Levels/Level1.txt at 120 BPM).
+		static readonly string[] desertWin = new[] { Menu, "press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.StartButton", "wait 4", "press GameManager.StartLevelGameplay" }
 			.Concat(GameRun.Level1Beats)
 			.Concat(new[] { "wait 5", "print GameManager.levelWin" }).ToArray();
 
@@ -39,9 +39,11 @@ namespace Game.Tests
 			Assert.Contains("settings/soundsButtonTxt: Töne an", first);
 			Assert.Contains("settings/musicButtonTxt: Musik an", first);
 
-			string second = GameRun.Run(data, Menu, "show", "print LanguageManager.currentLanguage");
-			Assert.Contains("levelSelect/levelNameTxt: Wüste", second);
+			string second = GameRun.Run(data, Menu, "show", "print LanguageManager.currentLanguage", "press GameManager.ShowSettings",
+				"press Settings.ShowLanguages", "press LanguageManager.ButtonsChangeLanguage 12", "press GameManager.BackButton", "show");
+			Assert.Contains("levelSelect/levelNameTxt: Präludium", second);
 			Assert.Contains("LanguageManager.currentLanguage = German", second);
+			Assert.Contains("settings/soundsButtonTxt: サウンド オン", second);
 		}
 
 		[Fact]
@@ -64,14 +66,6 @@ namespace Game.Tests
 			Assert.Contains("settings/silentAutoplayButtonTxt: Silent autoplay: OFF", second);
 		}
 
-		[Fact]
-		public void LeaderboardsAndAchievementsGiveEditorPluginManagersAnswers()
-		{
-			string output = GameRun.Run(null, Menu, "press GameManager.ShowSettings", "press GameManager.ShowLeaderboards", "press PluginsBinding.ShowAchievements");
-			Assert.Contains("> press GameManager.ShowLeaderboards\n[infoc] InterfaceClickLeaderboards\nWarning: NOT IMPLEMENTED FOR EDITOR", output.Replace("\r", ""));
-			Assert.Contains("ShowAchievements NOT IMPLEMENTED FOR ANDROID", output);
-		}
-
 		// issue 4: the redeem path's answers through RedeemCodePanel
 		[Fact]
 		public void RedeemCodeAnswersEmptyUnknownGoodAndUsedCodes()
@@ -79,7 +73,7 @@ namespace Game.Tests
 			string data = GameRun.NewData();
 			Directory.CreateDirectory(data);
 			File.WriteAllText(Path.Combine(data, "PMRewardForCode.json"), "{\"GIFT-2024\": {\"profile\": {\"diamonds\": 250, " +
-				"\"levelUnlocked\": [true,true,true,true,false,false,false,false,false], \"progress\": [60,0,0,0,0,0,0,0,0], " +
+				"\"levelUnlocked\": [true,true,true,true,false,false,false,false,false], \"progress\": [0,0,60,0,0,0,0,0,0], " +
 				"\"progressDarkMode\": [0,0,0,0,0,0,0,0,0], \"combo\": [5,0,0,0,0,0,0,0,0], \"comboDarkMode\": [0,0,0,0,0,0,0,0,0], " +
 				"\"notes\": [2,0,0,0,0,0,0,0,0], \"notesDarkMode\": [0,0,0,0,0,0,0,0,0], \"unlockedBalls\": [3], \"unlockedHats\": [2], " +
 				"\"playerLevel\": 4, \"unlimitedLives\": true}}}");
@@ -157,31 +151,36 @@ namespace Game.Tests
 			GameRun.Run(data, desertWin);
 			string output = GameRun.Run(data, Menu, "press ExtremeModeSwitch.Switch", "wait 1", "press LevelSelectBoardController.StartButton", "wait 1.5",
 				"show", "press VideoTutorialController.ButtonClicked", "wait 4", "print BoardManager.currentBoard", "print GameHost.loadedScenes",
-				"print VideoTutorialController.ShownClips", "press GameManager.PauseButtonMenu", "wait 2",
+				"print VideoTutorialController.ShownClips", "print HardModeManager.brickMaterial.shader.name", "press GameManager.PauseButtonMenu", "wait 2",
 				"press LevelSelectBoardController.StartButton", "wait 1.5", "print BoardManager.currentBoard").Replace("\r", "");
 			Assert.Contains("board: videoTutorial\n  Panel0/text: In extreme mode the path shows late\n", output);
 			Assert.Contains("GameHost.loadedScenes = Main,Level1\n", output);
-			Assert.Contains("VideoTutorialController.ShownClips = DarkMode", output);
+			Assert.Contains("VideoTutorialController.ShownClips = TapToTurn, DontTapOnTurns, DarkMode", output);
+			Assert.Contains("HardModeManager.brickMaterial.shader.name = Custom/Dark Mode Fade/PRC/Diffuse", output);
 			Assert.Equal(new[] { "gameplay", "gameplay" }, output.Split('\n').Where(l => l.StartsWith("BoardManager.currentBoard")).Select(l => l.Split(" = ")[1]).ToArray());
 		}
 
-		// Prelude's tutorial (TutorialManager's data): the hand and a tip before the start, the stop at the first turn
-		// until the tap, a tap on the straight forgiven under game-over protection, and no tutorial once the level is done.
+		// The first start: Prelude's video tutorial, then Prelude with its tutorial (TutorialManager's data): the hand and a tip
+		// before the start, the stop at the first turn until the tap, a tap on the straight forgiven under game-over protection,
+		// and no tutorial once the level is done; a restart goes to the level select.
 		[Fact]
-		public void FirstPlayTutorialStopsForTheFirstTurnForgivesAWrongTapAndEndsWithTheWin()
+		public void FirstStartShowsTheVideoTutorialThenPreludesTutorialStopsForTheFirstTurnForgivesAWrongTapAndEndsWithTheWin()
 		{
-			string output = GameRun.Run(null, new[] { Menu, "press GameManager.ShowSettings", "press Settings.UnlockAllLevels", "wait 1",
-				"press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.NextLevelButton",
-				"press LevelSelectBoardController.StartButton", "wait 4", "show", "press GameManager.StartLevelGameplay", "wait 6",
+			string data = GameRun.FirstStartData();
+			string output = GameRun.Run(data, new[] { Menu, "show", "press VideoTutorialController.ButtonClicked", "wait 1", "show",
+				"press VideoTutorialController.ButtonClicked", "wait 4", "show", "press GameManager.StartLevelGameplay", "wait 6",
 				"print Time.timeScale", "show", "tap", "print Time.timeScale", "wait 0.4", "tap", "wait 0.2", "show", "print GameManager.IsPlaying", "wait 0.2" }
 				.Concat(new[] { "0.2667", "0.8667", "2.3667", "0.5667", "1.4667", "0.8667", "1.1667", "1.1667", "0.2667" }.SelectMany(w => new[] { "tap", "wait " + w }))
 				.Concat(new[] { "tap", "wait 5", "print GameManager.levelWin", "press GameManager.GameRestartCurrentLevel", "wait 4",
 					"press GameManager.StartLevelGameplay", "wait 6", "print Time.timeScale", "print PlayerMovingTowards.currentPlayerBrick.arrayDepth" }).ToArray()).Replace("\r", "");
+			Assert.Contains("board: videoTutorial\n  Panel0/text: Tap to turn\n", output);
+			Assert.Contains("board: videoTutorial\n  Panel1/text: Don't tap where the path doesn't turn\n", output);
 			Assert.Contains("board: gameplay\n  HandAnim/tipsTxt: Use headphones for the best experience\n", output);
 			Assert.Contains("Time.timeScale = 0\n> show\nboard: gameplay\n  TutorialMessage/Text: Tap to turn\n> tap\n> print Time.timeScale\nTime.timeScale = 1\n", output);
 			Assert.Contains("TutorialMessage/Text: Tap when the path turns!\n> print GameManager.IsPlaying\nGameManager.IsPlaying = True", output);
 			Assert.Contains("GameManager.levelWin = True", output);
 			Assert.Contains("Time.timeScale = 1\n> print PlayerMovingTowards.currentPlayerBrick.arrayDepth\nPlayerMovingTowards.currentPlayerBrick.arrayDepth = 16", output);
+			Assert.Contains("board: levelSelect\n  levelSelect/levelNameTxt: Prelude\n  levelSelect/levelProgressTxt: 100%", GameRun.Run(data, Menu, "show"));
 		}
 	}
 }

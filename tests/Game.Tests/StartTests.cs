@@ -9,7 +9,7 @@ namespace Game.Tests
 		{
 			string data = GameRun.NewData();
 			string first = GameRun.Run(data, "wait 8", "print PluginManager.IsPluginManagerReady", "print GameHost.loadedScenes", "show",
-				"press GameDataManager.SetIntPerLevelPrefs progress 0 40");
+				"press GameDataManager.SetIntPerLevelPrefs progress 2 40");
 			Assert.Contains("PluginManager is ready", first);
 			Assert.Contains("PluginManager.IsPluginManagerReady = True", first);
 			Assert.Contains("GameHost.loadedScenes = Main", first);
