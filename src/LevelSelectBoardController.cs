@@ -93,6 +93,11 @@ public class LevelSelectBoardController : MonoBehaviour
 
         UpdateLevelView();
         EnableMusic();
+
+        if (GameManager.Instance.shopTutorialController.CanShow())
+        {
+            GameManager.Instance.shopTutorialController.Show();
+        }
     }
 
     private IEnumerator ShowNextLevelCor()
