@@ -70,7 +70,7 @@ namespace Host
 			string typeName = target.Substring(0, target.LastIndexOf('.')), method = target.Substring(target.LastIndexOf('.') + 1);
 			Object comp = typeName.Contains('.') ? (Object)Member(typeName) : Object.FindObjectOfType(SceneFile.FindType(typeName));
 			if (comp == null) return "press " + target + ": no active " + typeName;
-			MethodInfo m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+			MethodInfo m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
 				.First(x => x.Name == method && x.GetParameters().Length == args.Length);
 			object[] values = m.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
 			object result = m.Invoke(m.IsStatic ? null : comp, values);

@@ -21,6 +21,7 @@ namespace Host
 				if (!line.StartsWith("#") && line.Trim().Length > 0) System.Console.WriteLine("> " + line);
 				string output = GameHost.Run(line);
 				if (output != null) System.Console.WriteLine(output);
+				if (UnityEngine.Application.quitRequested) break;
 			}
 			return 0;
 		}

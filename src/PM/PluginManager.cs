@@ -139,6 +139,11 @@ public static class PluginManager
 	public static void BuyInapp(string key, string source, string itemName)
 	{
 		PMLogger.Log("BuyInapp " + key + " (" + itemName + ") from " + source, PMLogLevel.HIGH, null);
+		if (!PM.AppStore.Pay(key))
+		{
+			PurchaseInappFailEvent?.Invoke(key);
+			return;
+		}
 		platform.BuyInapp(key);
 	}
 

@@ -12,11 +12,6 @@ namespace Game.Tests
 		static readonly string[] globalCounters = new[] { "turn", "brick", "tapPerfect", "tabBad", "tapGood", "jump", "teleport" }
 			.Select(c => "press MissionsManager.AddMissionCounter " + c + " 10000").ToArray();
 
-		static string[] Script(params object[] lines)
-		{
-			return lines.SelectMany(l => l as string[] ?? new[] { (string)l }).ToArray();
-		}
-
 		// the device clock that the game reads (seconds since 1970, UTC)
 		static long Now()
 		{
@@ -27,7 +22,7 @@ namespace Game.Tests
 		public void EnergyStartsFromTheRemoteParameterAndRefillsByTimeAcrossARestart()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, Script("wait 8", "print EnergyManager.CurrentEnergy", spend5,
+			string first = GameRun.Run(data, GameRun.Script("wait 8", "print EnergyManager.CurrentEnergy", spend5,
 				"press GameManager.ShowEnergyPanel false", "wait 1", "show",
 				// the game stays closed for 250 s: the saved time of the next ball is that much earlier
 				"press GameDataManager.SetInt nextEnergyIncreaseTime " + (Now() + 120 - 250)));
@@ -51,13 +46,14 @@ namespace Game.Tests
 		[Fact]
 		public void RefillForDiamondsIsRefusedWithoutEnoughDiamonds()
 		{
-			string output = GameRun.Run(null, Script("wait 8", spend5, spend5,
+			string data = GameRun.NewData();
+			string output = GameRun.Run(data, GameRun.Script("wait 8", spend5, spend5,
 				"press GameManager.ShowEnergyPanel false", "wait 1", "show",
-				"press EnergyManager.AddEnergyBuy5For100Diamonds", "print EnergyManager.CurrentEnergy",
-				"press PluginsBinding.BuyProduct smallDiamondsPack", "wait 2", "press GameManager.BackButton", "wait 1",
+				"press EnergyManager.AddEnergyBuy5For100Diamonds", "print EnergyManager.CurrentEnergy", "press GameManager.BackButton", "wait 1",
+				GameRun.RedeemDiamonds(data, 7500),
 				"press GameManager.ShowEnergyPanel false", "wait 1", "show",
 				"press EnergyManager.AddEnergyBuy5For100Diamonds", "print EnergyManager.CurrentEnergy", "print MissionsBoardController.Diamonds"));
-			string[] parts = output.Split("> press PluginsBinding.BuyProduct");
+			string[] parts = output.Split("> press RedeemCodePanel.OkButtonClicked");
 			Assert.DoesNotContain("BuyForDiamonds/", parts[0]);
 			Assert.Contains("EnergyManager.CurrentEnergy = 5", parts[0]);
 			Assert.Contains("BuyForDiamonds/PriceTxt: 100", parts[1]);
@@ -69,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void RefillForAVideoFillsTheBalls()
 		{
-			string output = GameRun.Run(null, Script("wait 8", spend5, spend5, "press GameManager.ShowEnergyPanel false", "wait 1", "show",
+			string output = GameRun.Run(null, GameRun.Script("wait 8", spend5, spend5, "press GameManager.ShowEnergyPanel false", "wait 1", "show",
 				"press EnergyManager.ShowVideoToRefillEnergy", "wait 2", "show"));
 			Assert.Contains("BuyForVideo/IconTxt: +10", output);
 			Assert.Contains("VideoWatchedWithSuccess refillEnergy", output);
@@ -84,7 +80,7 @@ namespace Game.Tests
 		{
 			// the last ball spent by a lost run (a run without taps misses the first turn); the start of the next
 			// run shows the energy board, then the first time the energy tutorial, whose OK refills the balls
-			string output = GameRun.Run(null, Script("wait 8", spend5, spend5, Enumerable.Repeat("press EnergyManager.DecreaseEnergy", 4).ToArray(),
+			string output = GameRun.Run(null, GameRun.Script("wait 8", spend5, spend5, Enumerable.Repeat("press EnergyManager.DecreaseEnergy", 4).ToArray(),
 				"press LevelManager.StartLevelButtonPressed 0", "wait 6", "press GameManager.StartLevelGameplay", "wait 20",
 				"print EnergyManager.CurrentEnergy", "press GameManager.GameRestartCurrentLevel", "wait 6",
 				"press GameManager.StartLevelGameplay", "print GameManager.IsPlaying", "show", "wait 1.5", "show",
@@ -104,7 +100,7 @@ namespace Game.Tests
 		public void InfiniteEnergyFor24hSpendsNoBallAndLastsOverARestartUntilItsEnd()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, "wait 8", "press PluginsBinding.BuyProduct infinityEnergy24h", "wait 2",
+			string first = GameRun.Run(data, "wait 8", "press GameManager.ShowSettings", "press Settings.AddFullEnergy24h", "wait 2",
 				"press GameManager.ShowEnergyPanel false", "wait 1", "show",
 				"press EnergyManager.DecreaseEnergy", "print EnergyManager.CurrentEnergy");
 			Assert.Contains("Infinite/Txt: INFINITE", first);
@@ -134,7 +130,7 @@ namespace Game.Tests
 		public void MissionsShownThenABallSpentAndAMissionCompletedInPlayAndCollected()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, Script("wait 8", "press GameManager.ShowMissionsPanel", "wait 1", "show", printMissions));
+			string first = GameRun.Run(data, GameRun.Script("wait 8", "press GameManager.ShowMissionsPanel", "wait 1", "show", printMissions));
 			Assert.Equal(4, Regex.Matches(first, "TxtDexcription: ").Count);
 			Assert.Matches("TxtDexcription: Get to 20% in \"(Desert|Cave)\"\n +MissionFrame(\\(Clone\\))?/TxtProgress: 0/20", first);
 			Assert.Matches("MissionsTime/Txt: TIME LEFT <color=#ffff00ff>(30:00|29:5\\d)</color>", first);
@@ -159,9 +155,9 @@ namespace Game.Tests
 		public void TheChestWhenAllMissionsAreDoneThenTheNotificationPrompt()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, Script("wait 8", printMissions));
+			string first = GameRun.Run(data, GameRun.Script("wait 8", printMissions));
 			int finish = Find(first, "Finish_Level_X_for_at_least_Y_percent"), combo = Find(first, "Make_at_least_combo_Y_in_level_X");
-			string output = GameRun.Run(data, Script("wait 8", globalCounters,
+			string output = GameRun.Run(data, GameRun.Script("wait 8", globalCounters,
 				"press MissionsBoardController.missionFrames." + combo + ".OnSkipVideoClick", "wait 2",
 				"press LevelManager.StartLevelButtonPressed " + LevelOf(first, finish), "wait 6", "press GameManager.StartLevelGameplay", "wait 20",
 				"print MissionsManager.WaitingForOpenChest", "press GameManager.ShowMissionsPanel", "wait 2", "show",
@@ -190,7 +186,7 @@ namespace Game.Tests
 			string data = GameRun.NewData();
 			GameRun.Run(data, "wait 8", "press GameDataManager.SetIntPerLevelPrefs progress 0 100", "press GameDataManager.SetIntPerLevelPrefs progress 1 100",
 				"press GameDataManager.SetInt nextMissionsChangeTime 0");
-			string second = GameRun.Run(data, Script("wait 8", printMissions));
+			string second = GameRun.Run(data, GameRun.Script("wait 8", printMissions));
 			int crowns = Find(second, "Get_exctatly_X_crowns_in_level_Y"), combo = Find(second, "Make_at_least_combo_Y_in_level_X");
 			Assert.NotEqual(LevelOf(second, crowns), LevelOf(second, combo));
 			string output = GameRun.Run(data, "wait 8", "press LevelManager.StartLevelButtonPressed " + LevelOf(second, crowns), "wait 6",
@@ -231,7 +227,7 @@ namespace Game.Tests
 		public void NewMissionsAfterTheirIntervalAcrossARestart()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, Script("wait 8", globalCounters, "print MissionsBoardController.Diamonds",
+			string first = GameRun.Run(data, GameRun.Script("wait 8", globalCounters, "print MissionsBoardController.Diamonds",
 				"press GameDataManager.SetInt nextMissionsChangeTime " + (Now() - 1)));
 			string second = GameRun.Run(data, "wait 8", "press GameManager.ShowMissionsPanel", "wait 1", "show", "print MissionsBoardController.Diamonds");
 			Assert.Contains("MissionsBoardController.Diamonds = 0", first);

@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 // One game at a time: the runs share this machine's time-server port.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +21,25 @@ namespace Game.Tests
 			var lines = new System.Collections.Generic.List<string>();
 			foreach (double wait in waits) lines.AddRange(new[] { "wait " + wait.ToString(System.Globalization.CultureInfo.InvariantCulture), "tap" });
 			return lines.ToArray();
+		}
+
+		// Script lines, and arrays of them, in one script.
+		public static string[] Script(params object[] lines)
+		{
+			return lines.SelectMany(l => l as string[] ?? new[] { (string)l }).ToArray();
+		}
+
+		// Diamonds as the game gives them without a purchase: a redeem code, written into the redeem server's records in
+		// data; the lines redeem it from the level select and come back to it.
+		public static string[] RedeemDiamonds(string data, int diamonds)
+		{
+			string none = "[" + string.Join(",", Enumerable.Repeat("0", 9)) + "]";
+			File.WriteAllText(Path.Combine(data, "PMRewardForCode.json"), "{\"DIAMONDS\": {\"profile\": {\"diamonds\": " + diamonds +
+				", \"levelUnlocked\": [" + string.Join(",", Enumerable.Repeat("false", 9)) + "], \"progress\": " + none + ", \"progressDarkMode\": " + none +
+				", \"combo\": " + none + ", \"comboDarkMode\": " + none + ", \"notes\": " + none + ", \"notesDarkMode\": " + none +
+				", \"unlockedBalls\": [], \"unlockedHats\": [], \"playerLevel\": 0, \"unlimitedLives\": false}}}");
+			return new[] { "press GameManager.ShowSettings", "press RedeemCodePanel.Show", "press InputField.set_text DIAMONDS",
+				"press RedeemCodePanel.OkButtonClicked", "wait 0.5", "press GameManager.BackButton", "wait 1.1", "press GameManager.BackButton", "wait 1" };
 		}
 
 		// An empty data folder: the game's first start.

@@ -21,8 +21,8 @@ namespace Game.Tests
 		public void SaveSurvivesARestart()
 		{
 			string data = GameRun.NewData();
-			string first = GameRun.Run(data, Menu, "press PluginsBinding.BuyProduct smallDiamondsPack", "press Settings.UnlockAllLevels",
-				"print MissionsManager.Instance.missionBoardController.Diamonds");
+			string first = GameRun.Run(data, GameRun.Script(Menu, GameRun.RedeemDiamonds(data, 7500), "press GameManager.ShowSettings", "press Settings.UnlockAllLevels",
+				"print MissionsManager.Instance.missionBoardController.Diamonds"));
 			Assert.Contains("Diamonds = 7500", first);
 
 			// the third level (Cave) is locked on a new device
@@ -43,7 +43,7 @@ namespace Game.Tests
 		public void CloudCopyMergesAsTheLargerNumber()
 		{
 			string data = GameRun.NewData();
-			GameRun.Run(data, Menu, "press PluginsBinding.BuyProduct smallDiamondsPack");
+			GameRun.Run(data, GameRun.Script(Menu, GameRun.RedeemDiamonds(data, 7500)));
 
 			// another device got further in a level and spent its diamonds
 			Dictionary<string, string> cloud = ReadCloud(data);
@@ -63,8 +63,7 @@ namespace Game.Tests
 				"press GameManager.BackButton", "press PluginsBinding.BuyProduct mediumDiamondsPack");
 			Assert.Contains("[infoc] InterfaceClickLives", output);
 			Assert.Contains("[infoc] Ads: scene=get_free_hp, type=empty, action=succes_show, isVideo=True", output);
-			Assert.Contains("[infoc] CurrencyCirculation: action=produce, amount=15000, produceSource=diamond_packPurchase", output);
-			Assert.Contains("[infoc] Purchase: item=medium_diamond_pack, action=success", output);
+			Assert.Contains("[infoc] Purchase: item=medium_diamond_pack, action=fail", output);
 		}
 
 		static readonly string[] StartDesert = { Menu, "press LevelManager.StartLevelButtonPressed 0", "wait 4", "press GameManager.StartLevelGameplay" };

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using Host;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -62,9 +64,9 @@ namespace Game.Tests
 		public void DuplicateTurnsIntoDustByRarityAndTenDustMakeAFreeGoldTicket()
 		{
 			string data = SavedShop(-1, "press GameDataManager.SetInt dust 9");
-			string output = GameRun.Run(data, "wait 8", "press PluginsBinding.BuyProduct bigDiamondsPack", "press GameManager.ShowShop", "wait 1.5",
+			string output = GameRun.Run(data, GameRun.Script("wait 8", GameRun.RedeemDiamonds(data, 75000), "press GameManager.ShowShop", "wait 1.5",
 				"press Shop.ButtonRoll 0", "wait 7.5", "press Shop.OpenBall", "wait 2", "show", "wait 3", "show", "print MissionsBoardController.Diamonds",
-				"press Shop.ButtonRoll 1", "wait 6", "print MissionsBoardController.Diamonds", "print Shop.FreeTickets");
+				"press Shop.ButtonRoll 1", "wait 6", "print MissionsBoardController.Diamonds", "print Shop.FreeTickets"));
 
 			Assert.Contains("Labels/duplicateText: DUPLICATE", output);
 			string rarity = Regex.Match(output, "rarityLabel/Text: (NORMAL|RARE|LEGENDARY)").Groups[1].Value;
@@ -99,42 +101,62 @@ namespace Game.Tests
 			Assert.Contains("Shop/objectName: Disco Ball 0/4", output);
 		}
 
+		// The store on this machine answers every purchase unpaid: the failure's event, nothing credited, the welcome offer kept.
 		[Fact]
-		public void TheStarterPacksPurchaseCreditsItAndEndsTheWelcomeOffer()
+		public void UnpaidPurchasesFailCreditNothingAndKeepTheWelcomeOffer()
 		{
 			string data = GameRun.NewData();
-			string output = GameRun.Run(data, "wait 8", "press GameManager.ShowDiamondShop", "wait 1", "show",
-				"press WellcomeOfferButton.OnButtonOfferPressed", "wait 1", "show", "press MissionsManager.BuyStarterPack",
-				"print MissionsBoardController.Diamonds", "print EnergyManager.CurrentEnergy", "press GameManager.ShowDiamondShop", "wait 1.5", "show");
+			string output = GameRun.Run(data, "wait 8", "print PluginsBinding.priceTexts.0.text",
+				"press PluginsBinding.BuyProduct mediumDiamondsPack", "print MissionsBoardController.Diamonds",
+				"press GameManager.ShowDiamondShop", "wait 1", "show", "press WellcomeOfferButton.OnButtonOfferPressed", "wait 1", "show",
+				"press MissionsManager.BuyStarterPack", "print MissionsBoardController.Diamonds", "print EnergyManager.CurrentEnergy");
+			Assert.Contains("PluginsBinding.priceTexts.0.text = $2.19 editor", output);
 			Assert.Contains("SmallPack/PriceTxt: 1.88 PLN", output);
 			Assert.Matches("WellcomeOfferButton/TimerTxt: 4[78]:", output);
 			Assert.Contains("StarterPack/PriceTxt: 3.33 PLN", output);
 			Assert.Contains("[PM] BuyInapp starterPack (Starter Pack) from wellcome_offer", output);
-			Assert.Contains("MissionsBoardController.Diamonds = 2000", output);
-			Assert.Contains("EnergyManager.CurrentEnergy = 35", output);
-			Assert.Single(Regex.Matches(output, "TimerTxt"));
+			Assert.Contains("Purchase: item=medium_diamond_pack, action=fail", output);
+			Assert.Equal(2, Regex.Matches(output, "MissionsBoardController.Diamonds = 0\n").Count);
+			Assert.Contains("EnergyManager.CurrentEnergy = 15", output);
 			Assert.DoesNotContain("Exception", output);
 
-			Assert.DoesNotContain("TimerTxt", GameRun.Run(data, "wait 8", "press GameManager.ShowDiamondShop", "wait 1.5", "show"));
+			Assert.Contains("TimerTxt", GameRun.Run(data, "wait 8", "press GameManager.ShowDiamondShop", "wait 1.5", "show"));
 		}
 
+		// Only a test's own code makes the store pay: the game runs in this test's process, through the host's GameHost.
 		[Fact]
-		public void EachPackCreditsItsDiamondsAFailedPurchaseNothingAndRestoreGoesBackToSettings()
+		public void PaidPurchasesCreditTheirPacksEndTheWelcomeOfferAndRestore()
 		{
-			string output = GameRun.Run(null, "wait 8", "print PluginsBinding.priceTexts.0.text",
-				"press PluginsBinding.BuyProduct smallDiamondsPack", "print MissionsBoardController.Diamonds",
-				"press PluginsBinding.BuyProduct mediumDiamondsPack", "print MissionsBoardController.Diamonds",
-				"press PluginsBinding.BuyProduct bigDiamondsPack", "print MissionsBoardController.Diamonds",
-				"press PluginsBinding.PurchaseFailed smallDiamondsPack", "print MissionsBoardController.Diamonds",
-				"press GameManager.ShowSettings", "wait 1", "press GameManager.RestoreIAppButton", "wait 1", "show");
-			Assert.Contains("PluginsBinding.priceTexts.0.text = $2.19 editor", output);
-			Assert.Contains("MissionsBoardController.Diamonds = 7500\n", output);
-			Assert.Contains("MissionsBoardController.Diamonds = 22500\n", output);
-			Assert.Equal(2, Regex.Matches(output, "MissionsBoardController.Diamonds = 97500\n").Count);
-			Assert.Contains("CAN'T SHOW POPUP!", output.Substring(output.IndexOf("PurchaseFailed")));
-			Assert.Contains("Purchase: item=small_diamond_pack, action=fail", output);
-			Assert.Contains("board: settings\n", output);
-			Assert.Contains("RestorePurchases/Text: restore purchases", output);
+			var log = new StringWriter();
+			System.Console.SetOut(log);
+			PM.AppStore.paysPurchases = true;
+			GameHost.Start(GameRun.NewData());
+			var output = new List<string>();
+			foreach (string line in new[] { "wait 8", "press PluginsBinding.BuyProduct mediumDiamondsPack", "print MissionsBoardController.Diamonds",
+				"press GameManager.ShowDiamondShop", "wait 1", "press WellcomeOfferButton.OnButtonOfferPressed", "wait 1",
+				"press MissionsManager.BuyStarterPack", "print MissionsBoardController.Diamonds", "print EnergyManager.CurrentEnergy",
+				"press PluginsBinding.BuyProduct infinityEnergy24h", "print EnergyManager.currentState",
+				"press GameManager.ShowDiamondShop", "wait 1.5", "show", "press GameManager.ShowSettings", "wait 1" })
+				output.Add(GameHost.Run(line));
+			PluginsBinding.Instance.RestoreInapps();
+			output.Add(GameHost.Run("print PluginsBinding.restorePurchaseButtonTxt.text"));
+			GameHost.Run("wait 1");
+			output.Add(GameHost.Run("print PluginsBinding.restorePurchaseButtonTxt.text"));
+			var store = (PlatformPluginManager)UnityEngine.Object.FindObjectOfType(typeof(EditorPluginManager));
+			PM.AppStore.paysPurchases = false;
+			System.Console.SetOut(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+
+			Assert.Equal("MissionsBoardController.Diamonds = 15000", output[2]);
+			Assert.Equal("MissionsBoardController.Diamonds = 17000", output[8]);
+			Assert.Equal("EnergyManager.CurrentEnergy = 35", output[9]);
+			Assert.Equal("EnergyManager.currentState = infinite24h", output[11]);
+			Assert.DoesNotContain("TimerTxt", output[14]);
+			Assert.Equal("PluginsBinding.restorePurchaseButtonTxt.text = restoring...", output[17]);
+			Assert.Equal("PluginsBinding.restorePurchaseButtonTxt.text = restore purchases", output[18]);
+			Assert.True(store.IsInappBought("mediumDiamondsPack") && !store.IsInappBought("smallDiamondsPack"));
+			Assert.Contains("[infoc] CurrencyCirculation: action=produce, amount=15000, produceSource=diamond_packPurchase", log.ToString());
+			Assert.Contains("[infoc] Purchase: item=medium_diamond_pack, action=success", log.ToString());
+			Assert.DoesNotContain("Exception", log.ToString());
 		}
 	}
 }
