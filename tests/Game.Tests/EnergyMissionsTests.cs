@@ -135,7 +135,7 @@ namespace Game.Tests
 			Assert.Matches("TxtDexcription: Get to 20% in \"(Desert|Cave)\"\n +MissionFrame(\\(Clone\\))?/TxtProgress: 0/20", first);
 			Assert.Matches("MissionsTime/Txt: TIME LEFT <color=#ffff00ff>(30:00|29:5\\d)</color>", first);
 
-			// the first start draws "get to 20% in" an unlocked level; a run without taps gets to 31%
+			// the first start draws "get to 20% in" an unlocked level; a run without taps gets to 31%, past the 20% diamond
 			int mission = Find(first, "Finish_Level_X_for_at_least_Y_percent"), level = LevelOf(first, mission);
 			string play = GameRun.Run(data, "wait 8", "press LevelManager.StartLevelButtonPressed " + level, "wait 6", "press GameManager.StartLevelGameplay",
 				"wait 20", "show", "print EnergyManager.CurrentEnergy", "print MissionsManager.UncollectedMissionsCount",
@@ -147,7 +147,7 @@ namespace Game.Tests
 			Assert.Contains("EnergyManager.CurrentEnergy = 14", play);
 			Assert.Contains("MissionsManager.UncollectedMissionsCount = 1", play);
 			Assert.Contains("MissionsManager.UncollectedMissionsCount = 0", play);
-			Assert.Contains("MissionsBoardController.Diamonds = 25", play);
+			Assert.Contains("MissionsBoardController.Diamonds = 50", play);
 			Assert.Contains("MissionsManager.ExperiencePoints = 100", play);
 		}
 
@@ -168,9 +168,9 @@ namespace Game.Tests
 			Assert.Contains("MissionsManager.WaitingForOpenChest = True", shows[0]);
 			Assert.Contains("OpenChest/Txt: OPEN CHEST", shows[1]);
 			Assert.Equal(3, Regex.Matches(shows[1], "Finished/Txt: COLLECT").Count);
-			// three rewards of 25 and the chest's 100 diamonds; 400 exp is a level up
+			// the 20% diamond, three rewards of 25 and the chest's 100 diamonds; 400 exp is a level up
 			Assert.Contains("board: registerLocalNotifications", shows[2]);
-			Assert.Contains("MissionsBoardController.Diamonds = 175", shows[2]);
+			Assert.Contains("MissionsBoardController.Diamonds = 200", shows[2]);
 			Assert.Contains("MissionsManager.PlayerLevel = 2", shows[2]);
 			Assert.Contains("RegisterPush", shows[2]);
 			Assert.Contains("board: missions", shows[3]);

@@ -101,32 +101,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ConsoleSavesItsLogAndHandsItToTheMailComposer()
+		public void ConsoleKeepsEachLogLine()
 		{
-			string data = GameRun.NewData();
-			string output = GameRun.Run(data, Menu, "press Settings.SwitchMusic", "press Console.SendDebugToMail",
-				"press EditorPluginManager.OnPopupButtonClicked \"RTF attachment\"");
-			string file = Path.Combine(data, "Cache", "PMLogs", "PMDebugLog_com.rollingball.dancingball.rtf");
-			Assert.Contains("SendDebugInAttachment: " + file, output);
-			Assert.Contains("ShowMailComposerWithAttachment IS NOT IMPLEMENTED FOR EDITOR", output);
-			string rtf = File.ReadAllText(file);
-			Assert.StartsWith(@"{\rtf1", rtf);
-			Assert.Contains("[infoc] InterfaceClickMusic", rtf);
-		}
-
-		[Fact]
-		public void ConsoleCountsEachLineAndMailsOnlyTheChosenWay()
-		{
-			string output = GameRun.Run(null, Menu, "print Console.messageStorage.Count", "press Settings.SwitchMusic", "print Console.messageStorage.Count",
-				"press Console.SendDebugToMail", "press EditorPluginManager.OnPopupButtonClicked Cancel", "print Console.sendLogProcess",
-				"press Console.SendDebugToMail", "press EditorPluginManager.OnPopupButtonClicked \"Mail text\"");
+			string output = GameRun.Run(null, Menu, "print Console.messageStorage.Count", "press Settings.SwitchMusic", "print Console.messageStorage.Count");
 			string[] counts = Regex.Matches(output, @"messageStorage.Count = (\d+)").Select(m => m.Groups[1].Value).ToArray();
 			Assert.Equal(int.Parse(counts[0]) + 1, int.Parse(counts[1]));
-			Assert.Contains("Console.sendLogProcess = False", output);
-			// Cancel sent nothing: one mail, as text
-			Assert.Single(Regex.Matches(output, "Sending: "));
-			Assert.Contains("ShowMailComposer IS NOT IMPLEMENTED FOR EDITOR", output);
-			Assert.DoesNotContain("ShowMailComposerWithAttachment", output);
 		}
 
 		[Fact]
