@@ -56,17 +56,5 @@ namespace Game.Tests
 			Assert.Contains("mainTextureOffset.y = 0.74", output);
 			Assert.Contains("mainTextureOffset.y = 1.38", output);
 		}
-
-		[Fact]
-		public void ARestartForgetsTheOldElementsAndStartsThemAgain()
-		{
-			string output = GameRun.Run(null, "wait 8", "press LevelManager.StartLevelButtonPressed 0", "wait 4", "press GameManager.StartLevelGameplay",
-				"wait 6", "print BoardManager.currentBoard", "press GameManager.GameRestartCurrentLevel", "wait 4",
-				"print SceneElementsEventsController.sceneElementTab.Count", Tab + "2.gameObject.activeSelf", "print RenderSettings.fogStartDistance");
-			Assert.Contains("BoardManager.currentBoard = gameOver", output);
-			Assert.Contains("sceneElementTab.Count = 10", output);
-			Assert.Contains("sceneElementTab.2.gameObject.activeSelf = False", output);
-			Assert.Contains("RenderSettings.fogStartDistance = 60", output);
-		}
 	}
 }

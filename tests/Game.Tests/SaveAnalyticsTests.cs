@@ -69,11 +69,13 @@ namespace Game.Tests
 		static readonly string[] StartDesert = { Menu, "press LevelManager.StartLevelButtonPressed 0", "wait 4", "press GameManager.StartLevelGameplay" };
 
 		[Fact]
-		public void ALostRunReportsItsPercentCauseAndRetries()
+		public void ALostRunReportsItsPercentCauseAndRetriesAndTheRestartStartsTheDecorAgain()
 		{
 			// no tap: the ball falls at the first turn
 			string output = GameRun.Run(null, StartDesert.Concat(new[] { "wait 6", "print ExponeaManager.endLevelParameters.deathCause",
 				"print ExponeaManager.endLevelParameters.levelResult", "press GameManager.GameRestartCurrentLevel", "wait 4",
+				"print SceneElementsEventsController.sceneElementTab.Count", "print SceneElementsEventsController.sceneElementTab.2.gameObject.activeSelf",
+				"print RenderSettings.fogStartDistance",
 				"press GameManager.StartLevelGameplay", "print ExponeaManager.startLevelParameters.startCause", "wait 6",
 				"print ExponeaManager.startLevelParameters.losses_before" }).ToArray());
 			Assert.Contains("[infoc] LevelData: levelID=0, levelName=Desert, difficulty=normal, playerLevel=1, ballName=Classic Ball, hatName=No Hat, progress=31, maxCombo=0, crowns=0, retryAmount=0", output);
@@ -83,6 +85,10 @@ namespace Game.Tests
 			Assert.Contains("startCause = retry", output);
 			Assert.Contains("progress=31, maxCombo=0, crowns=0, retryAmount=1", output);
 			Assert.Contains("losses_before = 2", output);
+			// the restart forgets the old decor elements (Desert's cactus under the sand again) and the changed fog
+			Assert.Contains("sceneElementTab.Count = 10", output);
+			Assert.Contains("sceneElementTab.2.gameObject.activeSelf = False", output);
+			Assert.Contains("RenderSettings.fogStartDistance = 60", output);
 		}
 
 		[Fact]
