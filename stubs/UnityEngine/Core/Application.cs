@@ -70,22 +70,19 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		// Lines also go to standard output unless a host or test turns this off.
-		public static bool echo = true;
 		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Write(message, LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
-		public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 
 		static void Write(object message, LogType type)
 		{
 			string text = message == null ? "Null" : message.ToString();
-			if (echo) System.Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-			Application.RaiseLog(text, type == LogType.Exception ? ((Exception)message).StackTrace ?? "" : "", type);
+			System.Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			Application.RaiseLog(text, "", type);
 		}
 	}
 }
