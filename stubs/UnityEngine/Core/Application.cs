@@ -75,6 +75,7 @@ namespace UnityEngine
 		public static void Log(object message) { Write(message, LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
+		public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 
@@ -82,7 +83,7 @@ namespace UnityEngine
 		{
 			string text = message == null ? "Null" : message.ToString();
 			System.Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-			Application.RaiseLog(text, "", type);
+			Application.RaiseLog(text, type == LogType.Exception ? ((Exception)message).StackTrace ?? "" : "", type);
 		}
 	}
 }
