@@ -13,7 +13,7 @@ namespace UnityEngine
 	{
 		public const float FrameStep = 1f / 60f;
 
-		internal class Invocation { public MonoBehaviour owner; public string method; public float due, repeat; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float due; }
 		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -39,16 +39,10 @@ namespace UnityEngine
 			ApplyDestroys();
 		}
 
-		// Runs frames for the given seconds of the fixed clock (unscaled).
+		// Runs frames for the given seconds of the fixed clock (unscaled), none after Application.Quit.
 		public static void Run(float seconds)
 		{
-			for (int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameStep)); frames > 0; frames--) Step();
-		}
-
-		// Calls a message (OnApplicationPause, OnApplicationFocus, OnApplicationQuit ...) on every live script.
-		public static void Broadcast(string message, params object[] args)
-		{
-			foreach (Behaviour b in Live()) if (b.isActiveAndEnabled) Send(b, message, args);
+			for (int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameStep)); frames > 0 && !Application.quitRequested; frames--) Step();
 		}
 
 		static Behaviour[] Live() { return behaviours.Where(b => !b.destroyed).ToArray(); }
@@ -161,7 +155,7 @@ namespace UnityEngine
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			if (routine == null) return null;
-			var co = new Coroutine { owner = owner, root = routine, methodName = methodName };
+			var co = new Coroutine { owner = owner, methodName = methodName };
 			co.stack.Push(routine);
 			if (!owner.gameObject.activeInHierarchy)
 			{
@@ -205,9 +199,9 @@ namespace UnityEngine
 			coroutines.Remove(co);
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time)
 		{
-			invokes.Add(new Invocation { owner = owner, method = method, due = Time.time + time, repeat = repeat });
+			invokes.Add(new Invocation { owner = owner, method = method, due = Time.time + time });
 		}
 
 		static void RunInvokes()
@@ -215,7 +209,7 @@ namespace UnityEngine
 			foreach (Invocation i in invokes.ToArray())
 			{
 				if (i.due > Time.time || !invokes.Contains(i)) continue;
-				if (i.repeat > 0) i.due += i.repeat; else invokes.Remove(i);
+				invokes.Remove(i);
 				if (i.owner) Call(i.owner, i.method, new object[0]);
 			}
 		}
@@ -241,7 +235,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
@@ -296,6 +289,5 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 	}
 }

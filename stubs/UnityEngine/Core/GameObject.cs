@@ -16,7 +16,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, null, true) { }
 		public GameObject(string name, params Type[] components) : this(name)
 		{
@@ -57,8 +56,6 @@ namespace UnityEngine
 			if (!wasActive && activeInHierarchy) Engine.Activate(this);
 			else if (wasActive && !activeInHierarchy) Engine.Deactivate(this);
 		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		void AttachComponent(Component c)
 		{
@@ -126,19 +123,7 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
-			if (name.Contains("/"))
-			{
-				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-				GameObject root = all.FirstOrDefault(g => !g.destroyed && g.transform.parent == null && g.name == parts[0]);
-				Transform found = root == null ? null : root.transform.Find(parts[1]);
-				return found != null && found.gameObject.activeInHierarchy ? found.gameObject : null;
-			}
 			return all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
 		}
 	}
 }

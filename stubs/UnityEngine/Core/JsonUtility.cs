@@ -27,11 +27,6 @@ namespace UnityEngine
 			return Fill(obj, JsonNode.Parse(json) as JsonObject);
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			Fill(objectToOverwrite, JsonNode.Parse(json) as JsonObject);
-		}
-
 		static IEnumerable<FieldInfo> Fields(Type type)
 		{
 			var chain = new List<Type>();

@@ -45,7 +45,6 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			Engine.ScheduleDestroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -76,13 +75,6 @@ namespace UnityEngine
 			T copy = (T)Instantiate((Object)original);
 			GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
 			if (go != null && parent != null) go.transform.SetParent(parent, worldPositionStays);
-			return copy;
-		}
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			T copy = (T)Instantiate((Object)original);
-			GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
-			if (go != null) { go.transform.position = position; go.transform.rotation = rotation; }
 			return copy;
 		}
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object

@@ -25,7 +25,6 @@ namespace UnityEngine
 			catch (Exception e) { return Task.FromException<string>(e); }
 		}
 
-		public bool isDone { get { return download.IsCompleted; } }
 		public override bool keepWaiting { get { return !download.IsCompleted; } }
 		public string text { get { return download.IsCompletedSuccessfully ? download.Result : ""; } }
 		public string error { get { return download.IsFaulted ? download.Exception.InnerException.Message : null; } }

@@ -153,7 +153,6 @@ namespace UnityEngine
 			return state;
 		}
 
-		public void Stop() { foreach (AnimationState s in states) s.Stop(); }
 		public void Stop(string name) { this[name]?.Stop(); }
 		public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Collider, BoxCollider, SphereCollider and Physics (UnityEngine): colliders as
+// Stand-in for Unity's Collider, BoxCollider and Physics (UnityEngine): colliders as
 // world-space boxes (their bounds); rays against those boxes; each frame OnTriggerEnter(Collider) to the
 // scripts of both objects when two colliders' boxes begin to overlap and at least one is a trigger.
 using System;
@@ -45,14 +45,6 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override Bounds LocalBox { get { return new Bounds(center, size); } }
-	}
-
-	public class SphereCollider : Collider
-	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-
-		internal override Bounds LocalBox { get { return new Bounds(center, Vector3.one * (radius * 2f)); } }
 	}
 
 	public static class Physics

@@ -26,7 +26,6 @@ namespace UnityEngine
 		Color[] pixels;
 
 		Texture2D() { }
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : base(width, height) { format = textureFormat; }
 
 		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;

@@ -18,8 +18,6 @@ namespace UnityEngine.Events
 		[NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 
 		public int GetPersistentEventCount() { return persistent.Count; }
 		public Object GetPersistentTarget(int index) { return persistent[index].target; }
