@@ -1,4 +1,3 @@
-public enum LeaderboardTimeScope
-{
-	all
+public enum LeaderboardTimeScope {
+    all
 }

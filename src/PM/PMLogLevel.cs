@@ -1,10 +1,8 @@
-namespace PM.Utils
-{
-	public enum PMLogLevel
-	{
-		LOW,
-		NORMAL,
-		HIGH,
-		HIGHEST
-	}
+namespace PM.Utils {
+    public enum PMLogLevel {
+        LOW,
+        NORMAL,
+        HIGH,
+        HIGHEST
+    }
 }

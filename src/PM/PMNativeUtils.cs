@@ -1,17 +1,13 @@
 using UnityEngine;
 
-namespace PM.Utils
-{
-	public static class PMNativeUtils
-	{
-		public static string GetBundleIdentifier()
-		{
-			return Application.identifier;
-		}
+namespace PM.Utils {
+    public static class PMNativeUtils {
+        public static string GetBundleIdentifier() {
+            return Application.identifier;
+        }
 
-		public static string GetAppVersion()
-		{
-			return Application.version;
-		}
-	}
+        public static string GetAppVersion() {
+            return Application.version;
+        }
+    }
 }
