@@ -20,12 +20,16 @@ namespace Game.Tests
 		[Fact]
 		public void AWinUnlocksTheNextLevelAndPlaysIt()
 		{
-			string output = GameRun.Run(null, Play(1, level1Beats).Concat(new[] { "press GameManager.GamePlayNextLevel", "wait 2",
+			string output = GameRun.Run(null, Play(1, level1Beats).Concat(new[] { "print MissionsBoardController.Diamonds",
+				"print SceneDiamondsRewardManager.diamonds.0.gameObject.activeSelf", "press GameManager.GamePlayNextLevel", "wait 2",
 				"press LevelSelectBoardController.StartButton", "wait 4",
 				"print LevelManager.currentLevelInfo.levelName", "print GameHost.loadedScenes" }).ToArray());
 			Assert.Contains("EnergyManager.CurrentEnergy = 15\n", output);
 			Assert.Contains("gameoverProgressTxt: 100%", output);
 			Assert.Contains("GameManager.levelWin = True", output);
+			// the four diamonds on the path (the 20% one taken too), the three crowns' and the perfect combo's
+			Assert.Contains("MissionsBoardController.Diamonds = 300", output);
+			Assert.Contains("diamonds.0.gameObject.activeSelf = False", output);
 			Assert.Contains("LevelManager.currentLevelInfo.levelName = Cave", output);
 			Assert.Contains("GameHost.loadedScenes = Main,Level2\n", output);
 		}

@@ -117,11 +117,13 @@ namespace Game.Tests
 			string output = GameRun.Run(null, Menu, "press GameDataManager.SetIntPerLevelPrefs progress 0 100",
 				"press GameDataManager.SetIntPerLevelPrefs progress 1 100", "press GameDataManager.SetIntPerLevelPrefs progress 2 100",
 				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard", "press GameDataManager.SetIntPerLevelPrefs progress 3 100",
-				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard", "press RateMeController.YesButton", "print BoardManager.currentBoard",
+				"press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard", "show", "press RateMeController.YesButton", "print BoardManager.currentBoard",
 				"wait 1.1", "press RateMeController.ShowIfNeeded", "print BoardManager.currentBoard",
 				"press BoardManager.SwitchBoard rateMe 0", "press RateMeController.NoButton", "print BoardManager.currentBoard").Replace("\r", "");
 			Assert.Contains("> press RateMeController.ShowIfNeeded\n> print BoardManager.currentBoard\nBoardManager.currentBoard = levelSelect", output);
 			Assert.Contains("> press RateMeController.ShowIfNeeded\n> print BoardManager.currentBoard\nBoardManager.currentBoard = rateMe", output);
+			// the safe variant, as the remote parameters ask
+			Assert.Contains("board: rateMe\n  Safe/Txt: Please take a moment to rate Dancing Ball. Thanks for your support!\n  Yes/Txt: RATE\n  No/Txt: NO, THANKS\n", output);
 			Assert.Contains("> press RateMeController.YesButton\n[PM] DisplayAppInStore NOT IMPLEMENTED FOR EDITOR", output);
 			Assert.Equal(1, output.Split("BoardManager.currentBoard = rateMe").Length - 1);
 			Assert.Equal(4, output.Split("BoardManager.currentBoard = levelSelect").Length - 1);
@@ -135,12 +137,15 @@ namespace Game.Tests
 				"press ScreenshotController.ShareButton", "print BoardManager.currentBoard", "print ScreenshotButton.myState",
 				"press ScreenshotController.BackFromShareBoard", "print BoardManager.currentBoard",
 				"wait 1.1", "press ScreenshotController.ShareButton", "press ScreenshotController.ShareButton",
-				"print BoardManager.currentBoard", "print ScreenshotButton.myState" }).ToArray());
+				"print BoardManager.currentBoard", "print ScreenshotButton.myState", "press GameManager.ShowLevelsBoard", "wait 2",
+				"print ScreenshotController.screenshotButton.gameObject.activeSelf" }).ToArray());
 			string screenshot = Path.Combine(data, "screenshot.png");
 			Assert.True(File.Exists(screenshot));
 			Assert.Contains("GameManager.levelWin = True", output);
 			string[] states = output.Split('\n').Where(l => l.StartsWith("ScreenshotButton.myState") || l.StartsWith("BoardManager.currentBoard")).Select(l => l.Split(" = ")[1].Trim()).ToArray();
 			Assert.Equal(new[] { "showPreview", "share", "closeUp", "gameOver", "gameOver", "showPreview" }, states);
+			// the game-over board takes the share button with it
+			Assert.Contains("ScreenshotController.screenshotButton.gameObject.activeSelf = False", output);
 			Assert.Contains("[EditorPluginManager] OpenSharePanel: " + screenshot + " | Download this game for free at: ", output);
 		}
 

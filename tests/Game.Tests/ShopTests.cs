@@ -64,10 +64,12 @@ namespace Game.Tests
 		public void DuplicateTurnsIntoDustByRarityAndTenDustMakeAFreeGoldTicket()
 		{
 			string data = SavedShop(-1, "press GameDataManager.SetInt dust 9");
-			string output = GameRun.Run(data, GameRun.Script("wait 8", GameRun.RedeemDiamonds(data, 75000), "press GameManager.ShowShop", "wait 1.5",
+			string output = GameRun.Run(data, GameRun.Script("wait 8", GameRun.RedeemDiamonds(data, 75000), "print BoardManager.currentBoard", "press GameManager.ShowShop", "wait 1.5",
 				"press Shop.ButtonRoll 0", "wait 7.5", "press Shop.OpenBall", "wait 2", "show", "wait 3", "show", "print MissionsBoardController.Diamonds",
 				"press Shop.ButtonRoll 1", "wait 6", "print MissionsBoardController.Diamonds", "print Shop.FreeTickets"));
 
+			// enough diamonds for a ticket: the lottery tutorial when the level select comes up
+			Assert.Contains("BoardManager.currentBoard = shopTutorial", output);
 			Assert.Contains("Labels/duplicateText: DUPLICATE", output);
 			string rarity = Regex.Match(output, "rarityLabel/Text: (NORMAL|RARE|LEGENDARY)").Groups[1].Value;
 			int dust = 9 + (rarity == "NORMAL" ? 1 : rarity == "RARE" ? 2 : 5) - 10;
