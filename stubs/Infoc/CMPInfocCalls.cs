@@ -1,10 +1,10 @@
-// Stand-in for the infoc analytics SDK's CMPInfocCalls, and through InfocCalls<T> for BELNERENInfocCalls: each report logs its event name and the values handed in; each of the two keeps its own state (missions scene, lives source, and in PlayerPrefs the session id and retry counts).
+// Stand-in for the infoc analytics SDK's CMPInfocCalls, and through InfocCalls<T> for BELNERENInfocCalls: each report logs its event name and the values handed in; each of the two keeps its own state (missions scene, lives source, and in PlayerPrefs the retry counts); the session id in PlayerPrefs is the app's, one for both.
 using System;
 using UnityEngine;
 
 public class CMPInfocCalls : InfocCalls<CMPInfocCalls> { }
 
-// The reports and state of one infoc class T: static fields are per T, PlayerPrefs keys are prefixed by T's name (CMPInfocCalls keeps the plain keys).
+// The reports and state of one infoc class T: static fields are per T, the retry counts' PlayerPrefs keys are prefixed by T's name (CMPInfocCalls keeps the plain keys).
 public class InfocCalls<T>
 {
 	public enum MissionsSystemScene { main_page, enter_at_result_page, pause_scene, result_page }
@@ -30,8 +30,8 @@ public class InfocCalls<T>
 
 	public static int infocSessionID
 	{
-		get { return PlayerPrefs.GetInt(Key + "session_id", 0); }
-		set { PlayerPrefs.SetInt(Key + "session_id", value); }
+		get { return PlayerPrefs.GetInt("infoc_session_id", 0); }
+		set { PlayerPrefs.SetInt("infoc_session_id", value); }
 	}
 
 	public static int retryAmountForLevelID(int levelID, string difficulty)
