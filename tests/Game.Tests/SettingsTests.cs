@@ -172,14 +172,16 @@ namespace Game.Tests
 		public void FirstStartShowsTheVideoTutorialThenPreludesTutorialStopsForTheFirstTurnForgivesAWrongTapAndEndsWithTheWin()
 		{
 			string data = GameRun.FirstStartData();
-			string output = GameRun.Run(data, new[] { Menu, "show", "press VideoTutorialController.ButtonClicked", "wait 1", "show",
+			string output = GameRun.Run(data, new[] { Menu, "show", "print VideoTutorialController.subPanels.0.videoPlayer.isPlaying", "press VideoTutorialController.ButtonClicked", "wait 1", "show",
 				"press VideoTutorialController.ButtonClicked", "wait 4", "show", "press GameManager.StartLevelGameplay", "wait 6",
-				"print Time.timeScale", "show", "tap", "print Time.timeScale", "wait 0.4", "tap", "wait 0.2", "show", "print GameManager.IsPlaying", "wait 0.2" }
+				"print TutorialObject.sprites.0.enabled", "print Time.timeScale", "show", "tap", "print Time.timeScale", "wait 0.4", "tap", "wait 0.2", "show", "print GameManager.IsPlaying", "wait 0.2" }
 				.Concat(new[] { "0.2667", "0.8667", "2.3667", "0.5667", "1.4667", "0.8667", "1.1667", "1.1667", "0.2667" }.SelectMany(w => new[] { "tap", "wait " + w }))
 				.Concat(new[] { "tap", "wait 5", "print GameManager.levelWin", "press GameManager.GameRestartCurrentLevel", "wait 4",
 					"press GameManager.StartLevelGameplay", "wait 6", "print Time.timeScale", "print PlayerMovingTowards.currentPlayerBrick.arrayDepth" }).ToArray()).Replace("\r", "");
 			Assert.Contains("board: videoTutorial\n  Panel0/text: Tap to turn\n", output);
 			Assert.Contains("board: videoTutorial\n  Panel1/text: Don't tap where the path doesn't turn\n", output);
+			Assert.Contains("videoPlayer.isPlaying = True", output);
+			Assert.Contains("TutorialObject.sprites.0.enabled = True", output);
 			Assert.Contains("board: gameplay\n  HandAnim/tipsTxt: Use headphones for the best experience\n", output);
 			Assert.Contains("Time.timeScale = 0\n> show\nboard: gameplay\n  TutorialMessage/Text: Tap to turn\n> tap\n> print Time.timeScale\nTime.timeScale = 1\n", output);
 			Assert.Contains("TutorialMessage/Text: Tap when the path turns!\n> print GameManager.IsPlaying\nGameManager.IsPlaying = True", output);
