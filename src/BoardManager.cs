@@ -72,7 +72,12 @@ public class BoardManager : MonoBehaviour
             boards[(int)currentBoard].Hide();
 
             int index = history.IndexOf(board);
-            if (index >= 0)
+            if (board == Board.levelSelect)
+            {
+                // the main menu is the root: nothing to go back to from it
+                history.Clear();
+            }
+            else if (index >= 0)
             {
                 history.RemoveRange(index, history.Count - index);
             }
