@@ -363,7 +363,7 @@ public class GameOverBoard : MonoBehaviour {
 		do {
 			missionsButtonsParent.localPosition = Vector3.Lerp(missionsButtonsParent.localPosition, targerPos, 4.0f * Time.deltaTime);
 			yield return null;
-		}while(missionsButtonsParent.localPosition.x > 0);
+		}while(missionsButtonsParent.localPosition.x > 5);
 		
 		missionsButtonsParent.localPosition = targerPos;
 	}

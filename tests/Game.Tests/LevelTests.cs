@@ -50,7 +50,11 @@ namespace Game.Tests
 		{
 			string data = GameRun.NewData();
 			string[] missedJump = level1Beats.Take(4).Concat(GameRun.Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
-			string output = GameRun.Run(data, Play(1, missedJump));
+			// the missions buttons slid away for the chest and back come to rest, and slide away again
+			string output = GameRun.Run(data, Play(1, missedJump).Concat(new[] { "press GameOverBoard.ShowOpenChestAnim", "wait 3",
+				"press GameOverBoard.RefreshBoard", "wait 3", "press GameOverBoard.ShowOpenChestAnim", "wait 3",
+				"print GameOverBoard.missionsButtonsParent.localPosition.x" }).ToArray());
+			Assert.Contains("GameOverBoard.missionsButtonsParent.localPosition.x = 2000\n", output);
 			Assert.Contains("GameManager.levelWin = False", output);
 			Assert.Contains("gameoverProgressTxt: 46%", output);
 			Assert.Contains("gameoverBestProgressTxt: Best 46%", output);
