@@ -233,13 +233,19 @@ public class VideoTutorialController : MonoBehaviour
         panelSwapFlag = false;
         lockInput = true;
         Init(currentLevelId);
-        currentClipData = GetNextClipForLevel(currentLevelId);
+        currentClipData = GetSpecificClip(clipsForLevelData.IndexOf(GetNextClipForLevel(currentLevelId)));
+        UpdateDotColors();
 
         if(currentClipData.specificPanelID == -1)
         {
             subPanels[0].SetData(currentClipData.clip, Translator.GetString(currentClipData.translatorKey));
             subPanels[0].SlideIn(() => lockInput = false);
             subPanels[1].HideImmediately();
+
+            foreach (var panel in specificPanels)
+            {
+                panel.HideImmediately();
+            }
         }
         else
         {
