@@ -50,6 +50,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 	[HideInInspector]public bool dontChangeButton = false;
 
 	Button myButton = null;
+	Action onCompleteAction = null;
 
     public GuiImageAnim[] relatedImageAnims;
     public GameObject[] relatedGameObjects;
@@ -107,7 +108,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 				gameObject.SetActive(false);
 		}
 
-        enabled = false;
+        enabled = show;
 
         if (DEBUG)
             Debug.LogError("END Start");
@@ -156,7 +157,8 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 
         Hide();
 
-        base.transform.Translate(hidePos);
+        trans.localPosition = hidePosLocal;
+        enabled = false;
 
         if (disableObjectOnHide)
             gameObject.SetActive(false);
@@ -242,8 +244,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 				relatedGameObjects[i].SetActive(true);
 			}
 
-		if(onComplete!=null)
-			onComplete();
+		onCompleteAction = onComplete;
 		
         if (DEBUG)
             Debug.LogError("GuiAnim: Show() END; gameObject.activeSelf = " + gameObject.activeSelf + ". this.enabled = " + enabled);
@@ -305,8 +306,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 		show = false;
 		enabled = true;
 		
-		if(onComplete != null)
-			onComplete();
+		onCompleteAction = onComplete;
 	}
 
 	void Update () 
@@ -329,6 +329,9 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 
 				if(DEBUG)
 					Debug.LogError ("1 this.enabled = false; trans.localPosition = "+trans.localPosition + " >>>> name = "+name);
+
+				if(onCompleteAction != null)
+					onCompleteAction();
 			}
 
 		}
@@ -348,6 +351,9 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 
                 if (disableObjectOnHide)
                     gameObject.SetActive(false);
+
+                if (onCompleteAction != null)
+                    onCompleteAction();
 			}
 		
 		}
