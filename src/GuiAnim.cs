@@ -64,10 +64,12 @@ public class GuiAnim : MonoBehaviour
 	
 	public void HideImmediately()
 	{
+		show=false;
 		if(useLocalPos)
 			trans.localPosition=hidePos;
 		else
 			trans.position=hidePos;
+		enabled=false;
 	}
 
 	public void EditPositions(Vector3 del)
@@ -173,7 +175,7 @@ public class GuiAnim : MonoBehaviour
 	public void FixShowPos()
 	{
 		if(useLocalPos)
-			trans.localPosition=showPos;
+			trans.localPosition=showPosLocal;
 		else
 			trans.position=showPos;
 		enabled=false;
