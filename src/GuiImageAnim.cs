@@ -88,6 +88,8 @@ public class GuiImageAnim : MonoBehaviour
 
     public void ShowWithoutAnim()
     {
+        if (!awaked)
+            Awake();
 
         if (button)
             button.interactable = true;
