@@ -6,8 +6,17 @@ public class MidButtonAnim : MonoBehaviour, IShowable
     [SerializeField]
     GameObject fill;
 
+    LTDescr hideTween;
+
     public void Show(Action onComplete = null)
     {
+        if (hideTween != null)
+        {
+            LeanTween.cancel(hideTween.id);
+            hideTween = null;
+            fill.SetActive(false);
+        }
+
         if (fill.activeSelf == true)
         {
             return;
@@ -25,8 +34,9 @@ public class MidButtonAnim : MonoBehaviour, IShowable
             return;
         }
 
-        LeanTween.scale(fill, Vector3.zero, 0.3f).setEaseInCubic().setOnComplete(() =>
+        hideTween = LeanTween.scale(fill, Vector3.zero, 0.3f).setEaseInCubic().setOnComplete(() =>
         {
+            hideTween = null;
             fill.SetActive(false);
         });
     }
