@@ -229,14 +229,14 @@ public class Scroller : MonoBehaviour {
         {
             for( int i=0; i<trans.childCount; i++)
             {
-                trans.GetChild( i).localPosition = new Vector3( -pozycje[i], 0, 0);
+                trans.GetChild( i).localPosition = scrollerType == Type.vertical ? new Vector3( 0, -pozycje[i], 0) : new Vector3( -pozycje[i], 0, 0);
             }
         }
 
         fromFirstToLastItemDistance = Mathf.Abs( itemsCount * itemsDeltaPosition);
 
-        maxPosition = pozycje[0];
-        minPosition = pozycje[pozycje.Length - 1];
+        maxPosition = pozycje.Length > 0 ? pozycje[0] : start;
+        minPosition = pozycje.Length > 0 ? pozycje[pozycje.Length - 1] : start;
 
         if( scrollbarIndicator)
         {
@@ -339,7 +339,7 @@ public class Scroller : MonoBehaviour {
 			m_oldmousePosition = Input.mousePosition;
 			starscrollIndex = GetSelectedIndex();
 			timeelapsed = Time.time;
-			distance = scrollerCamera.ScreenToWorldPoint( Input.mousePosition).x;
+			distance = scrollerType == Type.vertical ? scrollerCamera.ScreenToWorldPoint( Input.mousePosition).y : scrollerCamera.ScreenToWorldPoint( Input.mousePosition).x;
 			moved = false;
 
 			startscrollPosition = m_oldmousePosition;
@@ -364,7 +364,7 @@ public class Scroller : MonoBehaviour {
 			if( starscrollIndex == GetSelectedIndex())
 			{
 				timeelapsed = Time.time - timeelapsed;
-				distance = scrollerCamera.ScreenToWorldPoint( Input.mousePosition).x - distance;
+				distance = (scrollerType == Type.vertical ? scrollerCamera.ScreenToWorldPoint( Input.mousePosition).y : scrollerCamera.ScreenToWorldPoint( Input.mousePosition).x) - distance;
 
 				float speed = distance / timeelapsed;
 				if( speed > 10)
@@ -503,7 +503,7 @@ public class Scroller : MonoBehaviour {
             case Type.vertical: val = positionHelper.y + currentCarousselRotation * fromFirstToLastItemDistance;break;
         }
     
-        if( val > pozycje[0])
+        if( pozycje.Length == 0 || val > pozycje[0])
 		{
 			return 0;
 		}
@@ -535,7 +535,7 @@ public class Scroller : MonoBehaviour {
             case Type.vertical: val = positionHelper.y + currentCarousselRotation * fromFirstToLastItemDistance;break;
         }
 
-        if( val > pozycje[0])
+        if( pozycje.Length == 0 || val > pozycje[0])
         {
             return 0;
         }
@@ -566,7 +566,7 @@ public class Scroller : MonoBehaviour {
             case Type.vertical: val = trans.localPosition.y;break;
         }
     
-        if( val > pozycje[0])
+        if( pozycje.Length == 0 || val > pozycje[0])
 		{
 			return 0;
 		}
@@ -600,6 +600,6 @@ public class Scroller : MonoBehaviour {
             }
         }
 
-        return pozycje[elem];
+        return pozycje.Length > 0 ? pozycje[elem] : a;
 	}
 }
