@@ -175,6 +175,8 @@ public class Console : MonoBehaviour {
 				messagesToDisplay = limit;
 			}
 			linePositionInScroll = new float[messagesToDisplay+1];
+			labelText = new GUIContent[messagesToDisplay];
+			newMessageReceived = true;
 		}
 		if (!screenRecalculating && orientation != Screen.orientation) {
 			RecalculateScreen();
