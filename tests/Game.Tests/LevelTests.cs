@@ -62,6 +62,18 @@ namespace Game.Tests
 			Assert.Contains("levelProgressTxt: 46%", GameRun.Run(data, "wait 8", "show"));
 		}
 
+		// Leaving a level hides the perfect-taps panel at once at its hide position, the second time too.
+		[Fact]
+		public void LeavingALevelHidesThePerfectTapsPanelInPlace()
+		{
+			string output = GameRun.Run(null, "wait 8", "press LevelManager.StartLevelButtonPressed 0", "wait 4", "press GameManager.StartLevelGameplay", "wait 2",
+				"press GameManager.ShowLevelsBoard", "print PerfectTimeManager.guiAnim.transform.localPosition", "wait 2", "press LevelManager.StartLevelButtonPressed 0",
+				"wait 4", "press GameManager.ShowLevelsBoard", "print PerfectTimeManager.guiAnim.transform.localPosition");
+			string[] positions = output.Split('\n').Where(l => l.StartsWith("PerfectTimeManager")).ToArray();
+			Assert.Equal(2, positions.Length);
+			Assert.Equal(positions[0], positions[1]);
+		}
+
 		[Fact]
 		public void PauseStopsTheBallAndResumeGoesOnAfterTheCountdown()
 		{

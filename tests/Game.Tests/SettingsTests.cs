@@ -165,6 +165,17 @@ namespace Game.Tests
 			Assert.Equal(new[] { "gameplay", "gameplay" }, output.Split('\n').Where(l => l.StartsWith("BoardManager.currentBoard")).Select(l => l.Split(" = ")[1]).ToArray());
 		}
 
+		// Ocean's clips are Jumps and Teleports; with Jumps seen before, its video tutorial starts on Teleports, the last, whose button starts the level.
+		[Fact]
+		public void AVideoTutorialWhoseFirstClipWasSeenStartsOnTheNextAndEndsThere()
+		{
+			string output = GameRun.Run(null, Menu, "press GameDataManager.SetInt shownVideoClips 35", "press GameDataManager.SetIntPerLevelPrefs levelUnlocked 3 1",
+				"press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.NextLevelButton", "press LevelSelectBoardController.NextLevelButton",
+				"press LevelSelectBoardController.StartButton", "wait 4", "show", "press VideoTutorialController.ButtonClicked", "wait 4", "print BoardManager.currentBoard").Replace("\r", "");
+			Assert.Contains("board: videoTutorial\n  Panel0/text: Tap to teleport\n", output);
+			Assert.Contains("BoardManager.currentBoard = gameplay\n", output);
+		}
+
 		// The first start: Prelude's video tutorial, then Prelude with its tutorial (TutorialManager's data): the hand and a tip
 		// before the start, the stop at the first turn until the tap, a tap on the straight forgiven under game-over protection,
 		// and no tutorial once the level is done; a restart goes to the level select.
