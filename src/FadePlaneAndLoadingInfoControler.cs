@@ -44,6 +44,8 @@ public class FadePlaneAndLoadingInfoControler : MonoBehaviour {
 		currentColor = whitePlaneImage.color;
 		currentColor.a = 1f;
 		whitePlaneImage.color = currentColor;
+		factor = 1f;
+		enabledAlpha = 1f;
 		show = true;
 		ready = true;
 		whitePlaneImage.enabled = true;
