@@ -9,6 +9,8 @@ public class VideoTutorialSubPanel : VideoTutorialSubPanelBase
 
     [SerializeField] Text text;
 
+    RenderTexture rt;
+
     protected override void Awake()
     {
         if (!VideoTutorialController.AllClipsShown)
@@ -39,10 +41,19 @@ public class VideoTutorialSubPanel : VideoTutorialSubPanelBase
 
         var rawImg = GetComponentInChildren<RawImage>();
 
-        var rt = new RenderTexture(870, 1024, 0, RenderTextureFormat.ARGB32);
+        rt = new RenderTexture(870, 1024, 0, RenderTextureFormat.ARGB32);
         rawImg.texture = rt;
         
         player.targetTexture = rt;
+    }
+
+    void OnDestroy()
+    {
+        if (rt != null)
+        {
+            rt.Release();
+            Destroy(rt);
+        }
     }
 
     public override void SetData(VideoClip clip, string description)
