@@ -32,6 +32,10 @@ public class ExtremeModeSwitch : MonoBehaviour {
 		}
 	}
 
+	private void OnDisable() {
+		switching = false;
+	}
+
 	public void SwitchImmediately() {
 
 		switch(state) {
