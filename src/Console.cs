@@ -371,7 +371,7 @@ public class Console : MonoBehaviour {
 			PMLogger.LogWarning("FILE DOESN'T EXIST! " + filePath, this);
 		}
 
-		PluginManager.ShowMailComposerWithAttachment(filePath, "text/plain", fileName, emailAddress, subject, messageText + "\nFile: '" + fileName + "' - is in attachment.", false);
+		PluginManager.ShowMailComposerWithAttachment(filePath, "application/rtf", fileName, emailAddress, subject, messageText + "\nFile: '" + fileName + "' - is in attachment.", false);
 	}
 
 	int FindNext(string text) {
