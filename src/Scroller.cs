@@ -164,8 +164,11 @@ public class Scroller : MonoBehaviour {
 		}
 
 		//draw end point area line
-		start.x = gEnd;
-		end.x = gEnd;
+		switch( scrollerType)
+		{
+			case Type.horizontal: start.y = gEnd; end.y = gEnd;break;
+			case Type.vertical: start.x = gEnd; end.x = gEnd;break;
+		}
 		Debug.DrawLine( scrollerCamera.ScreenToWorldPoint( start), scrollerCamera.ScreenToWorldPoint( end), Color.blue);
 	}
 
@@ -487,7 +490,7 @@ public class Scroller : MonoBehaviour {
     {
         if( updateScrollbarIndicator)
         {
-            scrollbarIndicator.localPosition = Vector3.Lerp( scrollbarIndicatorMaxRightPos, scrollbarIndicatorMaxLeftPos, (minPosition - trans.localPosition.x) / minPosition);
+            scrollbarIndicator.localPosition = Vector3.Lerp( scrollbarIndicatorMaxRightPos, scrollbarIndicatorMaxLeftPos, (minPosition - (scrollerType == Type.vertical ? trans.localPosition.y : trans.localPosition.x)) / minPosition);
         }
     }
 
