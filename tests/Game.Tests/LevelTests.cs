@@ -50,7 +50,7 @@ namespace Game.Tests
 		{
 			string data = GameRun.NewData();
 			string[] missedJump = level1Beats.Take(4).Concat(GameRun.Taps(2.2)).Concat(level1Beats.Skip(8)).ToArray();
-			// the missions buttons slid away for the chest and back come to rest, and slide away again
+			// the missions buttons slide away for the chest, back to rest (RefreshBoard), then away again to their end
 			string output = GameRun.Run(data, Play(1, missedJump).Concat(new[] { "press GameOverBoard.ShowOpenChestAnim", "wait 3",
 				"press GameOverBoard.RefreshBoard", "wait 3", "press GameOverBoard.ShowOpenChestAnim", "wait 3",
 				"print GameOverBoard.missionsButtonsParent.localPosition.x" }).ToArray());
