@@ -50,6 +50,8 @@ public class RedeemCodePanel : MonoBehaviour
 		string id = inputField.text;
 		infoMessage.text = Translator.GetString("redeemProcessing");
 		PMRewardForCode.GetProfile(id);
+		PMRewardForCode.GetProfileSuccessEvent -= OnGetProfileSuccess;
+		PMRewardForCode.FailToGetProfileEvent -= OnGetProfileFail;
 		PMRewardForCode.GetProfileSuccessEvent += OnGetProfileSuccess; 
 		PMRewardForCode.FailToGetProfileEvent += OnGetProfileFail;
 	}
