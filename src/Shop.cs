@@ -541,7 +541,7 @@ public class Shop : MonoBehaviour
 
         if (string.IsNullOrEmpty(data))
         {
-            ImportLegacySaveData();
+            ImportLegacySaveData(ShopState.Balls);
             return;
         }
 
@@ -563,7 +563,7 @@ public class Shop : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError(e);
-            ImportLegacySaveData();
+            ImportLegacySaveData(ShopState.Balls);
         }
     }
 
@@ -573,7 +573,7 @@ public class Shop : MonoBehaviour
 
         if (string.IsNullOrEmpty(data))
         {
-            ImportLegacySaveData();
+            ImportLegacySaveData(ShopState.Hats);
             return;
         }
 
@@ -595,11 +595,12 @@ public class Shop : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError(e);
-            ImportLegacySaveData();
+            ImportLegacySaveData(ShopState.Hats);
         }
     }
 
-    private void ImportLegacySaveData()
+    // the balls load first: their import saves no hats, whose saved parts are not loaded yet
+    private void ImportLegacySaveData(ShopState loading)
     {
         foreach (var kv in Balls)
         {
@@ -622,7 +623,8 @@ public class Shop : MonoBehaviour
         }
 
         SaveBallsData();
-        SaveHatsData();
+        if (loading == ShopState.Hats)
+            SaveHatsData();
     }
 
     private void EquipObject()

@@ -60,6 +60,15 @@ namespace Game.Tests
 			Assert.Contains("Shop.equippedHat.itemName = No Hat", output);
 		}
 
+		// saved balls that can't be read are imported again; the saved hats stay
+		[Fact]
+		public void CorruptSavedBallsKeepTheSavedHats()
+		{
+			string data = SavedShop(-1, "press GameDataManager.PlayerPrefsSetString shopBallsData corrupt true");
+			string output = GameRun.Run(data, "wait 8", "press GameManager.ShowShop", "wait 1", "print ShopPreview.hatSlots.3.Item.IsUnlocked");
+			Assert.Contains("ShopPreview.hatSlots.3.Item.IsUnlocked = True", output);
+		}
+
 		[Fact]
 		public void DuplicateTurnsIntoDustByRarityAndTenDustMakeAFreeGoldTicket()
 		{
