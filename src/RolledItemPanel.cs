@@ -262,11 +262,14 @@ public class RolledItemPanel : MonoBehaviour
 		if (rolledObject == null)
 			return;
 
+		// the objects shown now: a new item may be set before the tween ends
+		var hiddenObject = rolledObject;
+		var hiddenParts = partsParent;
 		LeanTween.scale(rolledItemParent.gameObject, Vector3.zero, 0.4f).setOnComplete(() =>
 		{
-			Destroy(rolledObject.gameObject);
-			if (partsParent != null)
-				Destroy(partsParent.gameObject);
+			Destroy(hiddenObject.gameObject);
+			if (hiddenParts != null)
+				Destroy(hiddenParts.gameObject);
 		});
 	}
 }
