@@ -53,7 +53,7 @@ public class RolledItemPanel : MonoBehaviour
 		rolledObject.transform.parent = rolledItemParent;
 		
 		var meshFilter = rolledObject.GetComponentInChildren<MeshFilter>();
-		var bounds = meshFilter.mesh.bounds;
+		var bounds = meshFilter.sharedMesh.bounds;
 
 		rolledObject.transform.localPosition = Vector3.zero;
 		var size = bounds.size;

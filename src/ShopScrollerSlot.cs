@@ -94,7 +94,7 @@ public class ShopScrollerSlot : MonoBehaviour
         {
             return;
         }
-        Bounds bounds = meshFilter.mesh.bounds;
+        Bounds bounds = meshFilter.sharedMesh.bounds;
 
         Vector3 size = bounds.size;
         float scaleFactor = 1 / Mathf.Max(Mathf.Max(size.x, size.y), size.z);
