@@ -24,6 +24,7 @@ public class ShopPreview :MonoBehaviour, IShowable
         private Shop.ShopState lastState;
         private List<ShopScrollerSlot> ballSlots;
         private List<ShopScrollerSlot> hatSlots;
+        private List<ShopScrollerSlot> dummySlots;
         private bool initialized;
         private const float OrthoCameraTravelDistance = 5.0f; // the distance that the camera will move on the y axis when switching to the slider
         private const float CameraDistanceToObject = 10.0f;
@@ -330,6 +331,7 @@ public class ShopPreview :MonoBehaviour, IShowable
 
             ballSlots = new List<ShopScrollerSlot>();
             hatSlots = new List<ShopScrollerSlot>();
+            dummySlots = new List<ShopScrollerSlot>();
 
             var i = 0;
             
@@ -386,21 +388,25 @@ public class ShopPreview :MonoBehaviour, IShowable
             
             dummy.transform.localPosition = new Vector3(-6, 0f, 0f);
             dummy.InitializeAsDummy(CosmeticItem.Rarity.Default, CameraDistanceToObject);
+            dummySlots.Add(dummy);
             
             dummy = Instantiate(shopScrollerSlotPrefab, ballsTransform.GetChild(0)).GetComponent<ShopScrollerSlot>();
             
             dummy.transform.localPosition = new Vector3((ballSlots.Count - 1) * 2f + 5f + 1, 0f, 0f);
             dummy.InitializeAsDummy(CosmeticItem.Rarity.Legendary, CameraDistanceToObject);
+            dummySlots.Add(dummy);
             
             dummy = Instantiate(shopScrollerSlotPrefab, hatsTransform.GetChild(0)).GetComponent<ShopScrollerSlot>();
             
             dummy.transform.localPosition = new Vector3(-6, 0f, 0f);
             dummy.InitializeAsDummy(CosmeticItem.Rarity.Default, CameraDistanceToObject);
+            dummySlots.Add(dummy);
             
             dummy = Instantiate(shopScrollerSlotPrefab, hatsTransform.GetChild(0)).GetComponent<ShopScrollerSlot>();
             
             dummy.transform.localPosition = new Vector3((hatSlots.Count - 1) * 2f + 5f + 1, 0f, 0f);
             dummy.InitializeAsDummy(CosmeticItem.Rarity.Legendary, CameraDistanceToObject);
+            dummySlots.Add(dummy);
         }
 
         public void Reinitialize()
@@ -411,6 +417,11 @@ public class ShopPreview :MonoBehaviour, IShowable
             }
             
             foreach (var shopScrollerSlot in hatSlots)
+            {
+                Destroy(shopScrollerSlot.gameObject);
+            }
+            
+            foreach (var shopScrollerSlot in dummySlots)
             {
                 Destroy(shopScrollerSlot.gameObject);
             }

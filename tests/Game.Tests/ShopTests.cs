@@ -104,11 +104,13 @@ namespace Game.Tests
 			string output = GameRun.Run(null, "wait 8", "press GameManager.ShowShop", "wait 1",
 				"print ShopPreview.ballSlots.4.Item.NeededParts", "print ShopSlotMeshBuilder.SlotCovers.2.vertexCount",
 				"print ShopPreview.ballSlots.4.partMeshes.Length", "print ShopPreview.ballSlots.4.partMeshes.0.sharedMesh.vertexCount",
-				"press Shop.ShowBallsShop False", "wait 1", "press ShopPreview.SelectSlot 4", "wait 1.5", "show");
+				"print ShopPreview.ballsTransform.children.0.childCount", "press Shop.ShowBallsShop False", "wait 1", "press ShopPreview.SelectSlot 4", "wait 1.5", "show");
 			Assert.Contains("ShopPreview.ballSlots.4.Item.NeededParts = 4", output);
 			Assert.Contains("ShopSlotMeshBuilder.SlotCovers.2.vertexCount = 24", output);
 			Assert.Contains("ShopPreview.ballSlots.4.partMeshes.Length = 4", output);
 			Assert.Contains("ShopPreview.ballSlots.4.partMeshes.0.sharedMesh.vertexCount = 6", output);
+			// the rebuild for the new params leaves a slot for each ball and a dummy at each end
+			Assert.Contains("ShopPreview.ballsTransform.children.0.childCount = 7", output);
 			Assert.Contains("Shop/objectName: Disco Ball 0/4", output);
 		}
 
