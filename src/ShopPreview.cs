@@ -474,7 +474,7 @@ public class ShopPreview :MonoBehaviour, IShowable
         public void ShowImmediately()
         {
             gameObject.SetActive(true);
-            orthoCamera.gameObject.SetActive(false);
+            SetCamerasActive(true, false);
             
             previewTransform.gameObject.SetActive(false);
             
