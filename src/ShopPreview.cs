@@ -335,7 +335,7 @@ public class ShopPreview :MonoBehaviour, IShowable
 
             var i = 0;
             
-            var lastRarity = CosmeticItem.Rarity.Legendary;
+            CosmeticItem.Rarity? lastRarity = null;
             
             ballsCanvas.SetWidth(Shop.Instance.Balls.Count * 2);
             hatsCanvas.SetWidth(Shop.Instance.Hats.Count * 2);
@@ -361,6 +361,7 @@ public class ShopPreview :MonoBehaviour, IShowable
             }
 
             i = 0;
+            lastRarity = null;
             
             foreach (var itemPair in Shop.Instance.Hats)
             {
