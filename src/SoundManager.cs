@@ -164,6 +164,8 @@ public class SoundManager : MonoBehaviour
 		
 		musicSources[clipIndex].loop = musics[clipIndex].loop;
 		
+		musicClips[clipIndex] = Resources.Load(musicPath + musics[clipIndex].fileName) as AudioClip;
+		musicSources[clipIndex].clip = musicClips[clipIndex];
 		musicSources[clipIndex].Play();
 		
 		int prevPlayedMusic = currentPlayedMusicIndex;
@@ -275,6 +277,8 @@ public class SoundManager : MonoBehaviour
 			
 		musicSources[clipIndex].volume 	= 0.0f;
 		musicSources[clipIndex].loop = musics[clipIndex].loop;
+		musicClips[clipIndex] = Resources.Load(musicPath + musics[clipIndex].fileName) as AudioClip;
+		musicSources[clipIndex].clip = musicClips[clipIndex];
 		musicSources[clipIndex].Play();
 		float targetVolume = musics[clipIndex].volume;
 		
