@@ -267,7 +267,7 @@ public class EnergyManager : MonoBehaviour
 	}
 
 	bool CanShowBuyForDiamondsButton(){
-		return ParametersFromConfig.SHOW_REFILL_BY_DIAMONDS && MissionsManager.Instance.HasMoney (100) && !(ParametersFromConfig.GAME_START_ENERGY - CurrentEnergy < ParametersFromConfig.NUMBER_OF_BALLS_REFILL_BY_DIAMONDS);
+		return ParametersFromConfig.SHOW_REFILL_BY_DIAMONDS && MissionsManager.Instance.HasMoney (ParametersFromConfig.PRIZE_FOR_REFILL_WITH_DIAMONDS) && !(ParametersFromConfig.GAME_START_ENERGY - CurrentEnergy < ParametersFromConfig.NUMBER_OF_BALLS_REFILL_BY_DIAMONDS);
 	}
 
 	void Init(){
@@ -420,6 +420,7 @@ public class EnergyManager : MonoBehaviour
 				IncreaseEnergy ();
 				EventManager.LogResourcessEvent (EventManager.GACurrencyDef.energy, GAResourceFlowType.Source, EventManager.ResourceItemType.Recorvery, EventManager.ResourceItemID.Wait_Time, 1);
 				timeOfNextEnergyIncrease = GetNowSeconds () + ParametersFromConfig.GAME_ENERGY_INCREASE_INTERVAL_IN_SEC;	
+				SaveDataToPrefs ();
 				if (debug) {
 					Debug.LogWarning ("IN UPDATE() timeOfNextEnergyIncrease sets to: " + timeOfNextEnergyIncrease + " (GetNowSeconds()+ParametersFromConfig.GAME_ENERGY_INCREASE_INTERVAL_IN_SEC)");
 				}
@@ -668,7 +669,7 @@ public class EnergyManager : MonoBehaviour
 		int addEnergy = ParametersFromConfig.NUMBER_OF_BALLS_REFILL_BY_DIAMONDS;
 		UpdateNumberOfBallsRefillByDiamonds (addEnergy);
 		CurrentEnergy += addEnergy;
-		EventManager.LogResourcessEvent (EventManager.GACurrencyDef.energy, GAResourceFlowType.Source, EventManager.ResourceItemType.Diamonds, EventManager.ResourceItemID.Watch_Video, addEnergy);
+		EventManager.LogResourcessEvent (EventManager.GACurrencyDef.energy, GAResourceFlowType.Source, EventManager.ResourceItemType.Diamonds, EventManager.ResourceItemID.Energy_Buy, addEnergy);
 		if(CurrentEnergy >= ParametersFromConfig.GAME_START_ENERGY){
 			ChangeState (State.fullEnergy);
 		}
