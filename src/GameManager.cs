@@ -735,7 +735,7 @@ public class GameManager : MonoBehaviour
 
     public int GetNowDays()
     {
-        return System.Convert.ToInt32((System.DateTime.Now.ToUniversalTime() - this.janFirst1970).TotalDays);
+        return (System.DateTime.Now.ToUniversalTime() - this.janFirst1970).Days;
     }
 
     public void ShowTutorialControlls(float delay)
