@@ -49,6 +49,7 @@ public class LotteryMachine : MonoBehaviour
         var shakeState = ballAnim["ball_shake"];
         shakeState.time = 0;
         shakeState.weight = 1;
+        shakeState.enabled = true;
         ballAnim.Sample();
         shakeState.enabled = false;
 
