@@ -716,7 +716,7 @@ public class PluginsBinding : MonoBehaviour
 			{
 				break;
 			}
-		} while ( IsAnyVideoAdAvaileable ( "GAME" ) );
+		} while ( !IsAnyVideoAdAvaileable ( "GAME" ) );
 		counter = 5;
 		do
 		{
@@ -725,7 +725,7 @@ public class PluginsBinding : MonoBehaviour
 			{
 				break;
 			}
-		} while ( IsAnyVideoAdAvaileable ( "MENU" ) );
+		} while ( !IsAnyVideoAdAvaileable ( "MENU" ) );
 	}
 
 	private void ShowCachedEndGameAd ()
