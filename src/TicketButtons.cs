@@ -22,7 +22,7 @@ public class TicketButtons : MonoBehaviour
         ashesForTicket = newParams.ashesForTicket;
         slider.maxValue = ashesForTicket;
 
-        while (shop.Dust > ashesForTicket)
+        while (shop.Dust >= ashesForTicket)
         {
             shop.Dust -= ashesForTicket;
             ++shop.FreeTickets;
