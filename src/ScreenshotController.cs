@@ -196,6 +196,7 @@ public class ScreenshotController : MonoBehaviour
 
     private void CreateRenderTexture(int width, int height)
     {
+        DisposeRenderTexture();
         screenshotRenderTexture = new RenderTexture(width, height, 24);
         screenshotRenderTexture.autoGenerateMips = false;
     }
