@@ -754,7 +754,7 @@ public class ExponeaManager : MonoBehaviour {
 		dict["source"] = source.ToString();
 		dict["mission_name"] = mission_name;
 		dict["level_name"] = level_name;
-		dict["level_type"] = GameManager.Instance.UseHardMode;
+		dict["level_type"] = GameManager.Instance.UseHardMode ? "extreme" : "normal";
 		dict["ad_type"] = "reward video";
 	}
 
