@@ -110,6 +110,7 @@ namespace Host
 				if (type == null) return null;
 				FieldInfo f = type.GetField(member, all);
 				PropertyInfo p = f == null ? type.GetProperty(member, all) : null;
+				if (f == null && p == null) return null;
 				if (target == null && !(f != null ? f.IsStatic : p.GetGetMethod(true).IsStatic)) return null;
 				target = f != null ? f.GetValue(target) : p.GetValue(target);
 				type = target?.GetType();
