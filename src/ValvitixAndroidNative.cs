@@ -65,7 +65,7 @@ public class ValvitixAndroidNative : MonoBehaviour {
 
     public void OpenSharePanel (string msg, string subject, string panelTitle = "Sharing") {
 
-        _plugin.Call ("shareText", subject, msg, panelTitle);
+        _plugin?.Call ("shareText", subject, msg, panelTitle);
     }
 
     public void OpenSharePanel (string msg, string subject, Texture2D tex, string panelTitle = "Sharing") {
@@ -73,29 +73,29 @@ public class ValvitixAndroidNative : MonoBehaviour {
         byte[] bytes = tex.EncodeToPNG ();
         string b64 = Convert.ToBase64String (bytes);
 
-        _plugin.Call ("shareTextAndPicture", subject, msg, panelTitle, b64);
+        _plugin?.Call ("shareTextAndPicture", subject, msg, panelTitle, b64);
     }
 
     public void ShareWithWhatsApp (string msg) {
 
-        _plugin.Call ("shareViaWhatsApp", msg);
+        _plugin?.Call ("shareViaWhatsApp", msg);
     }
 
     public void ShareWithSMS (string msg) {
 
-        _plugin.Call ("shareViaSMS", msg);
+        _plugin?.Call ("shareViaSMS", msg);
     }
 
 
     public void CopyToClippboard (string msg) {
-        _plugin.Call ("copyToClipboard", msg);
+        _plugin?.Call ("copyToClipboard", msg);
     }
 
 
     public void ShareByFacebook (string msg, string subject, Texture2D tex, string panelTitle = "Sharing") {
         byte[] bytes = tex.EncodeToPNG ();
         string b64 = Convert.ToBase64String (bytes);
-        _plugin.Call ("ShowTweetComposer", msg , b64 , "YOUR_CONSUMER_KEY" , "YOUR_CONSUMER_SECRET");
+        _plugin?.Call ("ShowTweetComposer", msg , b64 , "YOUR_CONSUMER_KEY" , "YOUR_CONSUMER_SECRET");
     } 
 
 }
