@@ -198,6 +198,7 @@ namespace Host
 					{
 						var model = new GameObject(f.Name);
 						new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(model.transform, false);
+						model.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = new Mesh();
 						return model;
 					}));
 				else if (!typeof(Object).IsAssignableFrom(f.FieldType) && !f.FieldType.IsValueType) BlankModels(f.GetValue(asset));
