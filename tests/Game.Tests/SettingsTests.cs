@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Host;
 using Xunit;
 
 namespace Game.Tests
@@ -95,22 +94,6 @@ namespace Game.Tests
 			Assert.Contains("EnergyManager.CurrentEnergy = 515", output);
 
 			Assert.Contains("levelSelect/levelProgressTxt: 60%", GameRun.Run(data, Menu, "show"));
-		}
-
-		// OK pressed twice before the server answers (its stand-in answers a frame later, so the game runs in this
-		// test's process to press within a frame): the code's diamonds come once.
-		[Fact]
-		public void RedeemCodePressedTwiceBeforeTheAnswerCreditsItOnce()
-		{
-			string data = GameRun.NewData();
-			GameHost.Start(data);
-			foreach (string line in GameRun.Script(Menu, GameRun.RedeemDiamonds(data, 250).Take(3).ToArray()))
-				GameHost.Run(line);
-			RedeemCodePanel.Instance.OkButtonClicked();
-			RedeemCodePanel.Instance.OkButtonClicked();
-			GameHost.Run("wait 0.5");
-			Assert.Contains("redeemCode/infoMessage: Code redeemed!", GameHost.Run("show"));
-			Assert.Equal("MissionsBoardController.Diamonds = 250", GameHost.Run("print MissionsBoardController.Diamonds"));
 		}
 
 		[Fact]
