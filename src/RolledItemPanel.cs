@@ -53,7 +53,7 @@ public class RolledItemPanel : MonoBehaviour
 		rolledObject.transform.parent = rolledItemParent;
 		
 		var meshFilter = rolledObject.GetComponentInChildren<MeshFilter>();
-		var bounds = meshFilter.mesh.bounds;
+		var bounds = meshFilter.sharedMesh.bounds;
 
 		rolledObject.transform.localPosition = Vector3.zero;
 		var size = bounds.size;
@@ -262,11 +262,14 @@ public class RolledItemPanel : MonoBehaviour
 		if (rolledObject == null)
 			return;
 
+		// the objects shown now: a new item may be set before the tween ends
+		var hiddenObject = rolledObject;
+		var hiddenParts = partsParent;
 		LeanTween.scale(rolledItemParent.gameObject, Vector3.zero, 0.4f).setOnComplete(() =>
 		{
-			Destroy(rolledObject.gameObject);
-			if (partsParent != null)
-				Destroy(partsParent.gameObject);
+			Destroy(hiddenObject.gameObject);
+			if (hiddenParts != null)
+				Destroy(hiddenParts.gameObject);
 		});
 	}
 }
