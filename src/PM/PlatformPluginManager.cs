@@ -54,6 +54,7 @@ public abstract class PlatformPluginManager : MonoBehaviour {
         } else {
             PMLogger.LogWarning("Remote parameters not loaded from " + url + ": " + www.error, this);
         }
+        www.Dispose();
         PluginManager.OnRemoteParametersLoaded(parameters);
     }
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class WWW : CustomYieldInstruction
+	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task<string> download;
@@ -28,5 +28,7 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !download.IsCompleted; } }
 		public string text { get { return download.IsCompletedSuccessfully ? download.Result : ""; } }
 		public string error { get { return download.IsFaulted ? download.Exception.InnerException.Message : null; } }
+		// a managed download holds nothing native
+		public void Dispose() { }
 	}
 }
