@@ -261,6 +261,7 @@ public class GameTimer : MonoBehaviour
         if ( afterInput )
         {
             idealDepthTime -= currentStepInterval * 0.5f;
+            timeDiff = idealDepthTime - GameTime;
             PerfectTimeManager.Instance.ShowStroke( brick, Mathf.Abs( timeDiff ) );
         }
 

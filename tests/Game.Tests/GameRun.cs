@@ -13,7 +13,7 @@ namespace Game.Tests
 	public static class GameRun
 	{
 		// The taps on the beat of Level 1 (Desert, Levels/Level1.txt at 120 BPM), from the press of GameManager.StartLevelGameplay.
-		public static readonly string[] Level1Beats = Taps(4.1, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2);
+		public static readonly string[] Level1Beats = Taps(3.975, 0.9667, 0.9667, 1.2, 0.9667, 0.9667, 0.9667, 0.7333, 1.2);
 
 		// A tap after each wait (seconds of game time).
 		public static string[] Taps(params double[] waits)

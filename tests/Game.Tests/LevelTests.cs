@@ -27,6 +27,8 @@ namespace Game.Tests
 			Assert.Contains("EnergyManager.CurrentEnergy = 15\n", output);
 			Assert.Contains("gameoverProgressTxt: 100%", output);
 			Assert.Contains("GameManager.levelWin = True", output);
+			// each tap on the beat is perfect
+			Assert.Contains("longestCombo: PERFECT COMBO x 9", output);
 			// the four diamonds on the path (the 20% one taken too), the three crowns' and the perfect combo's
 			Assert.Contains("MissionsBoardController.Diamonds = 300", output);
 			Assert.Contains("diamonds.0.gameObject.activeSelf = False", output);
