@@ -626,7 +626,7 @@ public class GameTimer : MonoBehaviour
         } while ( tmp > slowDownMinValue );
 
         Time.timeScale = slowDownMinValue;
-        musicSource.pitch = 0f;
+        musicSource.pitch = slowDownMinValue;
     }
 
     public void DisableSlowDown()
