@@ -1085,6 +1085,7 @@ public class Brick : MonoBehaviour {
 			UnityEngine.Debug.Log(arrayDepth + " _prevBrick == null; name = " + this.name + ", (teleportPrevBrick == null) = " + 
 			                      (teleportPrevBrick == null) + ", (trans == null) = " + (trans == null) + 
 			                      ", (_prevBrick == null) = " + (_prevBrick == null));
+			return;
 		}
 		Vector3 normal = trans.position - _prevBrick.trans.position;
 		Vector3 dir = trans.forward;
