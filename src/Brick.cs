@@ -232,7 +232,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
@@ -247,7 +247,7 @@ public class Brick : MonoBehaviour {
 				barrier.Init();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
@@ -256,7 +256,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.Init();
 
-				if (prev == BehaviourType.teleport) {
+				if (prev == BehaviourType.teleport && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				if (Application.isEditor && !Application.isPlaying) {
@@ -284,7 +284,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
