@@ -1255,8 +1255,7 @@ public class Brick : MonoBehaviour {
 			} else {
 				if (Vector3.Dot(dirRight, Vector3.down) > 0.0001f) {
 					nextDir = dirRight;
-				} 
-				if (Vector3.Dot(dirRight, Vector3.back) > 0.0001f) {
+				} else if (Vector3.Dot(dirRight, Vector3.back) > 0.0001f) {
 					nextDir = dirRight;
 				} else {
 					nextDir = -dirRight;
