@@ -183,7 +183,7 @@ public class CameraRotationControler : MonoBehaviour
     //for specific brick
     public Quaternion GetRotationForSpecificBrick(Brick brick)
     {
-        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick.arrayDepth > interpolateRotation.Length || brick.GetTargetNextBrick() == null)
+        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick.arrayDepth >= interpolateRotation.Length || brick.GetTargetNextBrick() == null)
         { 
             return Quaternion.identity;
         }
@@ -242,7 +242,7 @@ public class CameraRotationControler : MonoBehaviour
     //for specific brick
     public float GetCameraDistanceForSpecificBrick(Brick brick)
     {
-        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick == null || brick.arrayDepth > interpolateRotation.Length || brick.GetTargetNextBrick() == null)
+        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick == null || brick.arrayDepth >= interpolateRotation.Length || brick.GetTargetNextBrick() == null)
         {
             return 0f;
         }
