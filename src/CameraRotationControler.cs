@@ -200,7 +200,7 @@ public class CameraRotationControler : MonoBehaviour
 
         if (arrayDepth > 0)
         {
-            for (int i = arrayDepth; i > 0; i--)
+            for (int i = arrayDepth; i >= 0; i--)
             {
                 if (interpolateRotation[i])
                 {
@@ -259,7 +259,7 @@ public class CameraRotationControler : MonoBehaviour
 
         if (arrayDepth > 0)
         {
-            for (int i = arrayDepth; i > 0; i--)
+            for (int i = arrayDepth; i >= 0; i--)
             {
                 if (interpolateRotation[i])
                 {
