@@ -339,6 +339,7 @@ public class LevelManager : MonoBehaviour
         if (tmpLevelID < 0)
         {
             tmpLevelID = getLevelInDevelopementColorsFromLevelWithID;
+            levelIndex = GetLevelIndexWithLevelID(tmpLevelID);
         }
 
         RenderSettings.ambientLight = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(tmpLevelID)].LevelInfoDataRef.levelColorInfo.ambientColor;        
