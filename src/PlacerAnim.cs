@@ -101,7 +101,7 @@ public class PlacerAnim : MonoBehaviour
 
     void OnDisable()
     {
-        HideImmediately();
+        if (factor < 1) HideImmediately();
     }
 
     void Update()
