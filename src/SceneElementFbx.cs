@@ -36,6 +36,7 @@ public class SceneElementFbx : SceneElementBase
 		s0 = Vector3.zero;
 		s1 = trans.localScale;
 		animScaleFactor = 0;
+		enabled = false;
 		
 		anim = GetComponent<Animation>();
 		if( GameTimer.Instance == null ) {
@@ -146,7 +147,7 @@ public class SceneElementFbx : SceneElementBase
 			alowToDisableAtInvisible = true;
 		}
 		
-		if (activateOnStepNo == stepNo && disableGameobjectOnStep < 0)
+		if (activateOnStepNo + delta == stepNo && disableGameobjectOnStep < 0)
 		{
 			// gdy nie ma ustawionego disable step
 			Unhandle();
