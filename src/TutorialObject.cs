@@ -17,7 +17,10 @@ public class TutorialObject : MonoBehaviour
     {
         trans = transform;
         defaultScale = trans.localScale;
-        trans.localScale = scale0;
+        if (showOnStepNo > 0)
+        {
+            trans.localScale = scale0;
+        }
         sprites = trans.GetComponentsInChildren<SpriteRenderer>();
         targetColor = sprites[0].color;
     }
