@@ -15,7 +15,7 @@ public static class UniversalShaderUtility
     public static List<Material> FindAllValidMaterials()
     {
         var materials = UnityEngine.Object.FindObjectsOfType<Renderer>()
-                                    .Where(m => m.sharedMaterial.shader.name == ShaderName)
+                                    .Where(m => m.sharedMaterial != null && m.sharedMaterial.shader.name == ShaderName)
                                     .Select(m => m.sharedMaterial)
                                     .ToList();
         return materials;
