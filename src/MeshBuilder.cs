@@ -51,8 +51,8 @@ public class MeshBuilder
 
         verticesList.AddRange(mesh.vertices);
         normalsList.AddRange(mesh.normals);
-        uvsList.AddRange(mesh.uv);
-        colorsList.AddRange(mesh.colors);
+        uvsList.AddRange(mesh.uv.Length > 0 ? mesh.uv : new Vector2[mesh.vertexCount]);
+        colorsList.AddRange(mesh.colors.Length > 0 ? mesh.colors : System.Linq.Enumerable.Repeat(Color.white, mesh.vertexCount));
         trianglesList.AddRange(mesh.triangles);
     }
 
