@@ -216,7 +216,7 @@ public class PathMarker : MonoBehaviour {
 
     private IEnumerator ShowCor()
     {
-        yield return 0.5f;
+        yield return new WaitForSeconds(0.5f);
 
         float factor = 0;
         float speed = 3f;
