@@ -165,6 +165,8 @@ public class PlayerMovingTowards : MonoBehaviour {
         projectorTrans.gameObject.SetActive(false);
         gameOver = false;
         currentPlayerBrick = null;
+        StopAllCoroutines();
+        waiting = false;
 
         enabled = false;
     }
