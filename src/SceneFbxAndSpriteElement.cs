@@ -85,8 +85,11 @@ public class SceneFbxAndSpriteElement : SceneElementBase
 	
 	void StartAnim()
 	{
-		fbxRenderer.enabled = false;
-		mySprite.enabled = true;
+		if( triggerToDisableFbxRendererAndEnableSprite <= 0 )
+		{
+			fbxRenderer.enabled = false;
+			mySprite.enabled = true;
+		}
 		factor = 0;
 		startAnimTime = Time.time;
 		enabled = true;
