@@ -19,5 +19,10 @@ public class DeepUnderwater : MonoBehaviour
         Graphics.Blit(source, destination, material);
     }
 
+    void OnDestroy()
+    {
+        DestroyImmediate(material);
+    }
+
 
 }

@@ -34,4 +34,9 @@ public class WaterUVAnim : MonoBehaviour
         uvV2.y += speed * Time.deltaTime;
         materialInstance.mainTextureOffset = uvV2;
     }
+
+    void OnDestroy()
+    {
+        Destroy(materialInstance);
+    }
 }

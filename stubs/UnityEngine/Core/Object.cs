@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object: names, Unity's null rules (a destroyed object == null),
-// Instantiate as a deep copy, Destroy at the end of the frame, FindObjectOfType over live objects.
+// Instantiate as a deep copy, Destroy at the end of the frame (DestroyImmediate at once), FindObjectOfType over live objects.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,6 +45,7 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			Engine.ScheduleDestroy(obj, t);
 		}
+		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
