@@ -48,6 +48,14 @@ public class HardModeManager : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if (LevelManager.Instance != null)
+        {
+            LevelManager.Instance.OnLevelLoadIsDone -= HandleOnLevelLoadIsDone;
+        }
+    }
+
     void OnDisable()
     {
         if (!initialized)
