@@ -232,7 +232,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
@@ -247,7 +247,7 @@ public class Brick : MonoBehaviour {
 				barrier.Init();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
@@ -256,7 +256,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.Init();
 
-				if (prev == BehaviourType.teleport) {
+				if (prev == BehaviourType.teleport && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				if (Application.isEditor && !Application.isPlaying) {
@@ -284,7 +284,7 @@ public class Brick : MonoBehaviour {
 				barrier.SetInactive();
 				toJumpOver.SetInactive();
 
-				if (prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) {
+				if ((prev == BehaviourType.teleport || prev == BehaviourType.stopAndWait) && teleportNextBrick != null) {
 					teleportNextBrick.teleportPrevBrick = null;
 				}
 				break;
@@ -1085,6 +1085,7 @@ public class Brick : MonoBehaviour {
 			UnityEngine.Debug.Log(arrayDepth + " _prevBrick == null; name = " + this.name + ", (teleportPrevBrick == null) = " + 
 			                      (teleportPrevBrick == null) + ", (trans == null) = " + (trans == null) + 
 			                      ", (_prevBrick == null) = " + (_prevBrick == null));
+			return;
 		}
 		Vector3 normal = trans.position - _prevBrick.trans.position;
 		Vector3 dir = trans.forward;
@@ -1254,8 +1255,7 @@ public class Brick : MonoBehaviour {
 			} else {
 				if (Vector3.Dot(dirRight, Vector3.down) > 0.0001f) {
 					nextDir = dirRight;
-				} 
-				if (Vector3.Dot(dirRight, Vector3.back) > 0.0001f) {
+				} else if (Vector3.Dot(dirRight, Vector3.back) > 0.0001f) {
 					nextDir = dirRight;
 				} else {
 					nextDir = -dirRight;

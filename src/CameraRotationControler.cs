@@ -183,7 +183,7 @@ public class CameraRotationControler : MonoBehaviour
     //for specific brick
     public Quaternion GetRotationForSpecificBrick(Brick brick)
     {
-        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick.arrayDepth > interpolateRotation.Length || brick.GetTargetNextBrick() == null)
+        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick.arrayDepth >= interpolateRotation.Length || brick.GetTargetNextBrick() == null)
         { 
             return Quaternion.identity;
         }
@@ -200,7 +200,7 @@ public class CameraRotationControler : MonoBehaviour
 
         if (arrayDepth > 0)
         {
-            for (int i = arrayDepth; i > 0; i--)
+            for (int i = arrayDepth; i >= 0; i--)
             {
                 if (interpolateRotation[i])
                 {
@@ -242,7 +242,7 @@ public class CameraRotationControler : MonoBehaviour
     //for specific brick
     public float GetCameraDistanceForSpecificBrick(Brick brick)
     {
-        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick == null || brick.arrayDepth > interpolateRotation.Length || brick.GetTargetNextBrick() == null)
+        if (interpolateRotation == null || interpolateRotation.Length == 0 || brick == null || brick.arrayDepth >= interpolateRotation.Length || brick.GetTargetNextBrick() == null)
         {
             return 0f;
         }
@@ -259,7 +259,7 @@ public class CameraRotationControler : MonoBehaviour
 
         if (arrayDepth > 0)
         {
-            for (int i = arrayDepth; i > 0; i--)
+            for (int i = arrayDepth; i >= 0; i--)
             {
                 if (interpolateRotation[i])
                 {

@@ -261,6 +261,7 @@ public class GameTimer : MonoBehaviour
         if ( afterInput )
         {
             idealDepthTime -= currentStepInterval * 0.5f;
+            timeDiff = idealDepthTime - GameTime;
             PerfectTimeManager.Instance.ShowStroke( brick, Mathf.Abs( timeDiff ) );
         }
 
@@ -625,7 +626,7 @@ public class GameTimer : MonoBehaviour
         } while ( tmp > slowDownMinValue );
 
         Time.timeScale = slowDownMinValue;
-        musicSource.pitch = 0f;
+        musicSource.pitch = slowDownMinValue;
     }
 
     public void DisableSlowDown()
