@@ -35,6 +35,7 @@ public class PerfectTimeMarker2 : MonoBehaviour
     Color[] colors;
 
     Color lastSetColor;
+    Color fadeFromColor;
 
     Mesh mesh;
 
@@ -219,6 +220,7 @@ public class PerfectTimeMarker2 : MonoBehaviour
                 break;
         }
         factor = 0;
+        fadeFromColor = lastSetColor;
         lightMesh.enabled = true;
 
         placerAnim.Stop(disableColor);
@@ -249,7 +251,7 @@ public class PerfectTimeMarker2 : MonoBehaviour
         } else if (factor < 1)
         {
             factor += Time.deltaTime * 0.133f * LevelManager.Instance.currentLevelInfo.strokeLightSpeed ;
-            SetMeshColor(Color.Lerp(lastSetColor, disableColor, factor));
+            SetMeshColor(Color.Lerp(fadeFromColor, disableColor, factor));
         } else
         {
             enabled = false;
