@@ -87,9 +87,9 @@ public class GameOverBoard : MonoBehaviour {
 		
 		show = true;
 		
-		BELNERENInfocCalls.missionsSystemScene = BELNERENInfocCalls.MissionsSystemScene.result_page;
+		CMPInfocCalls.missionsSystemScene = CMPInfocCalls.MissionsSystemScene.result_page;
 		{
-			BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,LevelManager.Instance.currentLevelInfo.levelName, MissionsManager.Instance.PlayerLevel, BELNERENInfocCalls.missionsSystemScene, BELNERENInfocCalls.MissionsSystemComplete.complete_0, BELNERENInfocCalls.MissionsSystemAction.display_interface);
+			CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,LevelManager.Instance.currentLevelInfo.levelName, MissionsManager.Instance.PlayerLevel, CMPInfocCalls.missionsSystemScene, CMPInfocCalls.MissionsSystemComplete.complete_0, CMPInfocCalls.MissionsSystemAction.display_interface);
 		}
 		
 		{
@@ -97,9 +97,9 @@ public class GameOverBoard : MonoBehaviour {
 			string hatName    = Shop.Instance.CurrentHatName();
 			string difficulty = GameManager.Instance.UseHardMode ? "extreme" : "normal";
 			
-			int sessionId = BELNERENInfocCalls.infocSessionID;
+			int sessionId = CMPInfocCalls.infocSessionID;
 			
-			BELNERENInfocCalls.LevelData(
+			CMPInfocCalls.LevelData(
 						(int)LevelManager.Instance.currentLevelInfo.levelID,
 						LevelManager.Instance.currentLevelInfo.levelName,
 						difficulty,
@@ -109,11 +109,11 @@ public class GameOverBoard : MonoBehaviour {
 						(int)GameplayProgressController.Instance.currentProgress,
 						(int)PerfectTimeManager.Instance.currentMaxCombo,
 						PerfectTimeManager.Instance.CrownsCount,
-						BELNERENInfocCalls.retryAmountForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, difficulty),
+						CMPInfocCalls.retryAmountForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, difficulty),
 						sessionId
 			);
 		}		
-		BELNERENInfocCalls.retryAmountIncreaseForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, GameManager.Instance.UseHardMode ? "extreme" : "normal");
+		CMPInfocCalls.retryAmountIncreaseForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, GameManager.Instance.UseHardMode ? "extreme" : "normal");
 	
 		if(!initialized) {
 			Init();
@@ -282,7 +282,7 @@ public class GameOverBoard : MonoBehaviour {
 		EventManager.TrackGAEvent(EventManager.GAEventType.ScrEndGame_openChestAvailable, LevelManager.Instance.currentLevelInfo.levelName, GameManager.Instance.levelWin);
 		
 		{
-			BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,LevelManager.Instance.currentLevelInfo.levelName, MissionsManager.Instance.PlayerLevel, BELNERENInfocCalls.MissionsSystemScene.result_page, BELNERENInfocCalls.MissionsSystemComplete.complete_4, BELNERENInfocCalls.MissionsSystemAction.open_chest);
+			CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,LevelManager.Instance.currentLevelInfo.levelName, MissionsManager.Instance.PlayerLevel, CMPInfocCalls.MissionsSystemScene.result_page, CMPInfocCalls.MissionsSystemComplete.complete_4, CMPInfocCalls.MissionsSystemAction.open_chest);
 		}
 		
 		StartCoroutine(AnimMissionButtonsParentToLeft());

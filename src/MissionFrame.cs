@@ -238,24 +238,24 @@ public class MissionFrame : MonoBehaviour
 					EventManager.TrackGAEvent(EventManager.GAEventType.ScrMissionScreen_CollectMission);
 					EventManager.TrackGAEvent(EventManager.GAEventType.MissionSystem_collect_MissionScreen);
 
-					BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
+					CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
 											LevelManager.Instance.currentLevelInfo.levelName,
 											MissionsManager.Instance.PlayerLevel,
-											BELNERENInfocCalls.missionsSystemScene,
-											BELNERENInfocCalls.MissionsSystemComplete.complete_0,
-											BELNERENInfocCalls.MissionsSystemAction.collect_diamond);
+											CMPInfocCalls.missionsSystemScene,
+											CMPInfocCalls.MissionsSystemComplete.complete_0,
+											CMPInfocCalls.MissionsSystemAction.collect_diamond);
 						
 					break;
 				case BoardManager.Board.gameOver:
 					EventManager.TrackGAEvent(EventManager.GAEventType.ScrEndGame_CollectMission, LevelManager.Instance.currentLevelInfo.levelName, GameManager.Instance.levelWin);
 					EventManager.TrackGAEvent(EventManager.GAEventType.MissionSystem_collect_EndScreen);
 
-					BELNERENInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
+					CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID,
 						LevelManager.Instance.currentLevelInfo.levelName,
 						MissionsManager.Instance.PlayerLevel,
-						BELNERENInfocCalls.MissionsSystemScene.enter_at_result_page,
-						BELNERENInfocCalls.MissionsSystemComplete.complete_0,
-						BELNERENInfocCalls.MissionsSystemAction.collect_diamond);
+						CMPInfocCalls.MissionsSystemScene.enter_at_result_page,
+						CMPInfocCalls.MissionsSystemComplete.complete_0,
+						CMPInfocCalls.MissionsSystemAction.collect_diamond);
 					break;
 			}
 		}

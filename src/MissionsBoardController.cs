@@ -194,8 +194,8 @@ public class MissionsBoardController : MonoBehaviour
     {
         if (onBoardShow)
         {
-            TaldaNiaCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID, LevelManager.Instance.currentLevelInfo.levelName,
-                    MissionsManager.Instance.PlayerLevel, TaldaNiaCalls.missionsSystemScene, TaldaNiaCalls.MissionsSystemComplete.complete_0, TaldaNiaCalls.MissionsSystemAction.display_interface);
+            CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID, LevelManager.Instance.currentLevelInfo.levelName,
+                    MissionsManager.Instance.PlayerLevel, CMPInfocCalls.missionsSystemScene, CMPInfocCalls.MissionsSystemComplete.complete_0, CMPInfocCalls.MissionsSystemAction.display_interface);
         }
 
         for (int i = 0; i < missionFrames.Length; i++)
@@ -350,8 +350,8 @@ public class MissionsBoardController : MonoBehaviour
         }
 
         EventManager.TrackGAEvent(EventManager.GAEventType.ScrMissionScreen_OpenChestTap);
-        TaldaNiaCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID, LevelManager.Instance.currentLevelInfo.levelName,
-                    MissionsManager.Instance.PlayerLevel, TaldaNiaCalls.missionsSystemScene, TaldaNiaCalls.MissionsSystemComplete.complete_4, TaldaNiaCalls.MissionsSystemAction.open_chest);
+        CMPInfocCalls.MissionsSystem((int)LevelManager.Instance.currentLevelInfo.levelID, LevelManager.Instance.currentLevelInfo.levelName,
+                    MissionsManager.Instance.PlayerLevel, CMPInfocCalls.missionsSystemScene, CMPInfocCalls.MissionsSystemComplete.complete_4, CMPInfocCalls.MissionsSystemAction.open_chest);
         
         openChestAnimCorIsRunning = true;
         StartCoroutine(StartOpenChestAnimCor());

@@ -115,12 +115,12 @@ public class SceneDiamondsRewardManager : MonoBehaviour
 			case SceneDiamondsRewardManager.LevelDiamondRewardType.crown_3:
 				EventManager.LogResourcessEvent(EventManager.GACurrencyDef.diamonds, GAResourceFlowType.Source, EventManager.ResourceItemType.progression, EventManager.ResourceItemID.crown_bonus, rewardValue);
 				ExponeaManager.Instance.TrackRewardEvent(ExponeaManager.RewardName.diamonds, ExponeaManager.RewardCauseType.level_crown, rewardValue);
-				BELNERENInfocCalls.CurrencyCirculation(BELNERENInfocCalls.CurrencyCirculationAction.produce, rewardValue, BELNERENInfocCalls.CurrencyCirculationProduceSource.level_achievement, BELNERENInfocCalls.CurrencyCirculationConsumeSource.none);
+				CMPInfocCalls.CurrencyCirculation(CMPInfocCalls.CurrencyCirculationAction.produce, rewardValue, CMPInfocCalls.CurrencyCirculationProduceSource.level_achievement, CMPInfocCalls.CurrencyCirculationConsumeSource.none);
 				break;
 			case SceneDiamondsRewardManager.LevelDiamondRewardType.perfectCombo:
 				EventManager.LogResourcessEvent(EventManager.GACurrencyDef.diamonds, GAResourceFlowType.Source, EventManager.ResourceItemType.progression, EventManager.ResourceItemID.perfect_bonus, rewardValue);
 				ExponeaManager.Instance.TrackRewardEvent(ExponeaManager.RewardName.diamonds, ExponeaManager.RewardCauseType.level_perfect_combo, rewardValue);
-				BELNERENInfocCalls.CurrencyCirculation(BELNERENInfocCalls.CurrencyCirculationAction.produce, rewardValue, BELNERENInfocCalls.CurrencyCirculationProduceSource.level_achievement, BELNERENInfocCalls.CurrencyCirculationConsumeSource.none);
+				CMPInfocCalls.CurrencyCirculation(CMPInfocCalls.CurrencyCirculationAction.produce, rewardValue, CMPInfocCalls.CurrencyCirculationProduceSource.level_achievement, CMPInfocCalls.CurrencyCirculationConsumeSource.none);
 				break;			
 			case SceneDiamondsRewardManager.LevelDiamondRewardType.progress_1:
 			case SceneDiamondsRewardManager.LevelDiamondRewardType.progress_2:
@@ -128,7 +128,7 @@ public class SceneDiamondsRewardManager : MonoBehaviour
 			case SceneDiamondsRewardManager.LevelDiamondRewardType.progress_4:
 				EventManager.LogResourcessEvent(EventManager.GACurrencyDef.diamonds, GAResourceFlowType.Source, EventManager.ResourceItemType.progression, EventManager.ResourceItemID.in_game_diamond_collect, rewardValue);
 				ExponeaManager.Instance.TrackRewardEvent(ExponeaManager.RewardName.diamonds, ExponeaManager.RewardCauseType.level_progression, rewardValue);
-				BELNERENInfocCalls.CurrencyCirculation(BELNERENInfocCalls.CurrencyCirculationAction.produce, rewardValue, BELNERENInfocCalls.CurrencyCirculationProduceSource.diamond_in_level, BELNERENInfocCalls.CurrencyCirculationConsumeSource.none);
+				CMPInfocCalls.CurrencyCirculation(CMPInfocCalls.CurrencyCirculationAction.produce, rewardValue, CMPInfocCalls.CurrencyCirculationProduceSource.diamond_in_level, CMPInfocCalls.CurrencyCirculationConsumeSource.none);
 				break;
 		}
 

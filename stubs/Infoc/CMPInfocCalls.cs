@@ -1,11 +1,8 @@
-// Stand-in for the infoc analytics SDK's CMPInfocCalls, and through InfocCalls<T> for BELNERENInfocCalls: each report logs its event name and the values handed in; each of the two keeps its own state (missions scene, lives source, and in PlayerPrefs the retry counts); the session id in PlayerPrefs is the app's, one for both.
+// Stand-in for the infoc analytics SDK's CMPInfocCalls: each report logs its event name and the values handed in; it keeps the missions scene and lives source, and in PlayerPrefs the retry counts and the app's session id.
 using System;
 using UnityEngine;
 
-public class CMPInfocCalls : InfocCalls<CMPInfocCalls> { }
-
-// The reports and state of one infoc class T: static fields are per T, the retry counts' PlayerPrefs keys are prefixed by T's name (CMPInfocCalls keeps the plain keys).
-public class InfocCalls<T>
+public class CMPInfocCalls
 {
 	public enum MissionsSystemScene { main_page, enter_at_result_page, pause_scene, result_page }
 	public enum MissionsSystemComplete { complete_0, complete_4 }
@@ -23,7 +20,7 @@ public class InfocCalls<T>
 	public enum AdsAction { succes_show, fail_show }
 
 	const string Sdk = "infoc";
-	static readonly string Key = "infoc_" + (typeof(T) == typeof(CMPInfocCalls) ? "" : typeof(T).Name + "_");
+	const string Key = "infoc_";
 
 	public static MissionsSystemScene missionsSystemScene;
 	public static GetLivesSource getLivesSource;
