@@ -549,31 +549,31 @@ public class Brick : MonoBehaviour {
 			colorDebug = Color.red;
 		}
 		int result = 0;
-		Brick tmp = null;
-		Brick tmp2 = null;
+		Brick sideBrick = null;
+		Brick aheadBrick = null;
 
-			tmp = GetBrick(rayDirection, colorDebug);
+			sideBrick = GetBrick(rayDirection, colorDebug);
 
-			if (tmp != null) {
-				tmp.name = tmp.name + string.Empty + UnityEngine.Random.Range(10, 100);
-                UnityEngine.Debug.Log("START return count: " + result + ", rayDirection = " + rayDirection + ", bTurn.name = " + tmp.name);
+			if (sideBrick != null) {
+				sideBrick.name = sideBrick.name + string.Empty + UnityEngine.Random.Range(10, 100);
+                UnityEngine.Debug.Log("START return count: " + result + ", rayDirection = " + rayDirection + ", bTurn.name = " + sideBrick.name);
 				return result;
 			}
 
-			tmp2 = GetBrick(playerForward, Color.yellow);
-			if (tmp2 == null) {
+			aheadBrick = GetBrick(playerForward, Color.yellow);
+			if (aheadBrick == null) {
 				return int.MaxValue;
 			}
 
 			for (int i = 0; i < 10; i++) {
 				result++;
-				tmp = tmp2.GetBrick(rayDirection, colorDebug);
-				if (tmp != null) {
+				sideBrick = aheadBrick.GetBrick(rayDirection, colorDebug);
+				if (sideBrick != null) {
 					UnityEngine.Debug.Log("return count: " + result + ", i = " + i + ", rayDirection = " + rayDirection);
 					return result;
 				}
-				tmp2 = tmp2.GetBrick(playerForward, Color.yellow);
-				if (tmp2 == null) {
+				aheadBrick = aheadBrick.GetBrick(playerForward, Color.yellow);
+				if (aheadBrick == null) {
 					return int.MaxValue;
 				}
 			}
