@@ -57,18 +57,18 @@ public class PlayerMovingTowards : MonoBehaviour {
 
     #endregion
 
-    public void SetRenderer(bool b)
+    public void SetRenderer(bool visible)
     {
         //ball
         if(currentMeshRendererFixed)
-            currentMeshRendererFixed.enabled = b;
+            currentMeshRendererFixed.enabled = visible;
 
         //hat
         if(hatRenderers != null)
         {
             for(int i = 0; i < hatRenderers.Length; i++)
             {
-                hatRenderers[i].enabled = b;
+                hatRenderers[i].enabled = visible;
             }
         }
     }
@@ -105,10 +105,7 @@ public class PlayerMovingTowards : MonoBehaviour {
 
     void FindFirstBrick()
     {
-        Brick closestBrick = SceneLookManager.Instance.GetBrickWithDepth(GameTimer.Instance.startStep);
-
-
-        currentPlayerBrick = closestBrick;
+        currentPlayerBrick = SceneLookManager.Instance.GetBrickWithDepth(GameTimer.Instance.startStep);
         
         trans.position = currentPlayerBrick.posCenter;
         tmpLookRotationVector = currentPlayerBrick.GetTargetNextBrick().pos0 - trans.position;
@@ -184,7 +181,7 @@ public class PlayerMovingTowards : MonoBehaviour {
         Debug.Log("[DoGo] PlayerMovingTowards.HandleGameStart: Time.time = "+Time.time);
 
         blockPlayerInput = false;
-        fallingPosY = gameOverSpeedMultiplierStartValue;
+        fallingSpeed = gameOverSpeedMultiplierStartValue;
         currentPlayerBrick.SetHighlight();
         projectorTrans.gameObject.SetActive(true);
         gameOver = false;
@@ -432,9 +429,9 @@ public class PlayerMovingTowards : MonoBehaviour {
 
         if(beforeGameover)
         {
-            targetPoint.y -= fallingPosY;
+            targetPoint.y -= fallingSpeed;
 
-            fallingPosY += fallingAcceleration;
+            fallingSpeed += fallingAcceleration;
 
             if(targetPoint.y < gameOverTriggerPosY)
             {
@@ -490,10 +487,10 @@ public class PlayerMovingTowards : MonoBehaviour {
                             }
                             else
                             {
-                                Vector3 A = currentPlayerBrick.trans.position - currentPlayerBrick.prevBrick.trans.position;
-                                Vector3 B = trans.position - currentPlayerBrick.trans.position;
+                                Vector3 brickDirection = currentPlayerBrick.trans.position - currentPlayerBrick.prevBrick.trans.position;
+                                Vector3 ballOffset = trans.position - currentPlayerBrick.trans.position;
 
-                                if(Vector3.Dot(B, A) > 0)
+                                if(Vector3.Dot(ballOffset, brickDirection) > 0)
                                 {
                                     //missed turn
                                     ExponeaManager.Instance.endLevelParameters.deathCause = ExponeaManager.EndLevelParameters.DeathCause.missed_turn;
@@ -654,7 +651,7 @@ public class PlayerMovingTowards : MonoBehaviour {
 
     float lastCSF = 0;
 
-    float fallingPosY = 0f;
+    float fallingSpeed = 0f;
     float fallingAcceleration = 0.04f;
 
     bool gameOver;
