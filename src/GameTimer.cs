@@ -366,7 +366,7 @@ public class GameTimer : MonoBehaviour
 
         float steps = beatStepsInterval;
         currentBPM = LevelManager.Instance.currentLevelInfo.BPM;
-        float bps = 60.0f / currentBPM;
+        float secondsPerBeat = 60.0f / currentBPM;
         currentStepInterval = ( 60.0f / currentBPM ) / steps;
 
         nextStepTime = currentStepInterval + StartTime;
@@ -609,21 +609,21 @@ public class GameTimer : MonoBehaviour
 
     IEnumerator SlowDownCor()
     {
-        float tmp = Time.timeScale;
+        float timeScale = Time.timeScale;
 
         do
         {
             yield return null;
-            tmp -= Time.unscaledDeltaTime * slowDownSpeed;
+            timeScale -= Time.unscaledDeltaTime * slowDownSpeed;
 
-            if ( tmp < slowDownMinValue )
+            if ( timeScale < slowDownMinValue )
             {
-                tmp = slowDownMinValue;
+                timeScale = slowDownMinValue;
             }
 
-            Time.timeScale = tmp;
-            musicSource.pitch = tmp;
-        } while ( tmp > slowDownMinValue );
+            Time.timeScale = timeScale;
+            musicSource.pitch = timeScale;
+        } while ( timeScale > slowDownMinValue );
 
         Time.timeScale = slowDownMinValue;
         musicSource.pitch = slowDownMinValue;
