@@ -335,17 +335,17 @@ public class LevelManager : MonoBehaviour
         }
         yield return new WaitForSeconds(0.1f);
         FadePlaneAndLoadingInfoControler.Instance.HideProgress();        
-        int tmpLevelID = levelID;
-        if (tmpLevelID < 0)
+        int colorsLevelID = levelID;
+        if (colorsLevelID < 0)
         {
-            tmpLevelID = getLevelInDevelopementColorsFromLevelWithID;
-            levelIndex = GetLevelIndexWithLevelID(tmpLevelID);
+            colorsLevelID = getLevelInDevelopementColorsFromLevelWithID;
+            levelIndex = GetLevelIndexWithLevelID(colorsLevelID);
         }
 
-        RenderSettings.ambientLight = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(tmpLevelID)].LevelInfoDataRef.levelColorInfo.ambientColor;        
+        RenderSettings.ambientLight = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(colorsLevelID)].LevelInfoDataRef.levelColorInfo.ambientColor;        
         CameraMove.Instance.gameCamera.clearFlags = CameraClearFlags.Color;
-        RenderSettings.fogColor = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(tmpLevelID)].LevelInfoDataRef.levelColorInfo.fogColor;
-        CameraMove.Instance.gameCamera.backgroundColor = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(tmpLevelID)].LevelInfoDataRef.levelColorInfo.fogColor;
+        RenderSettings.fogColor = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(colorsLevelID)].LevelInfoDataRef.levelColorInfo.fogColor;
+        CameraMove.Instance.gameCamera.backgroundColor = Instance.levelsInfoList[Instance.GetLevelIndexWithLevelID(colorsLevelID)].LevelInfoDataRef.levelColorInfo.fogColor;
         if (currentLevelInfo.fogDistanceStart == 0 && currentLevelInfo.fogDistanceEnd == 0)
         {
             RenderSettings.fog = false;
@@ -356,7 +356,7 @@ public class LevelManager : MonoBehaviour
             RenderSettings.fogStartDistance = currentLevelInfo.fogDistanceStart;
             RenderSettings.fogEndDistance = currentLevelInfo.fogDistanceEnd;
         }
-        GameColorManager.Instance.SetCurrentColorsDescriptionToLevelsDefaultColors(tmpLevelID);
+        GameColorManager.Instance.SetCurrentColorsDescriptionToLevelsDefaultColors(colorsLevelID);
 
         if (debug)
         {
