@@ -152,7 +152,7 @@ public class SceneLookManager : MonoBehaviour
 
         FirstBrick.SetArrayDepth(0);
 
-        List<Brick>[] tmpArray = new List<Brick>[1000];
+        List<Brick>[] bricksByDepth = new List<Brick>[1000];
 
         for (int i = 0; i < allSceneBricks.Length; i++)
         {
@@ -166,12 +166,12 @@ public class SceneLookManager : MonoBehaviour
                 cancelSaveScene = true;
                 continue;
             }
-            if (tmpArray[allSceneBricks[i].arrayDepth] == null)
+            if (bricksByDepth[allSceneBricks[i].arrayDepth] == null)
             {
-                tmpArray[allSceneBricks[i].arrayDepth] = new List<Brick>();
+                bricksByDepth[allSceneBricks[i].arrayDepth] = new List<Brick>();
             }
 
-            tmpArray[allSceneBricks[i].arrayDepth].Add(allSceneBricks[i]);
+            bricksByDepth[allSceneBricks[i].arrayDepth].Add(allSceneBricks[i]);
         }
 
         for (int i = 0; i < allSceneBricks.Length; i++)
@@ -221,7 +221,7 @@ public class SceneLookManager : MonoBehaviour
 
 		firstBrick.SetArrayDepth(0);
 
-        List<Brick>[] tmpArray = new List<Brick>[700];
+        List<Brick>[] bricksByDepth = new List<Brick>[700];
 
         for (int i = 0; i < tmpAllSceneBricks.Length; i++)
         {
@@ -235,21 +235,21 @@ public class SceneLookManager : MonoBehaviour
                 cancelSaveScene = true;
                 continue;
             }
-            if (tmpArray[tmpAllSceneBricks[i].arrayDepth] == null)
+            if (bricksByDepth[tmpAllSceneBricks[i].arrayDepth] == null)
             {
-                tmpArray[tmpAllSceneBricks[i].arrayDepth] = new List<Brick>();
+                bricksByDepth[tmpAllSceneBricks[i].arrayDepth] = new List<Brick>();
             }
 
-            tmpArray[tmpAllSceneBricks[i].arrayDepth].Add(tmpAllSceneBricks[i]);
+            bricksByDepth[tmpAllSceneBricks[i].arrayDepth].Add(tmpAllSceneBricks[i]);
         }
 
         firstBrick.InitFirstBrickArrayAfterSetDepth();
 
-        for (int i = 0; i < tmpArray.Length; i++)
+        for (int i = 0; i < bricksByDepth.Length; i++)
         {
-            if (tmpArray[i] != null)
+            if (bricksByDepth[i] != null)
             {
-                foreach (var item in tmpArray[i])
+                foreach (var item in bricksByDepth[i])
                 {
                     if (!item.firstBrick)
                     {
