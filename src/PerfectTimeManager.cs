@@ -105,8 +105,8 @@ public class PerfectTimeManager : MonoBehaviour
         }
 
         scale1 = new Vector3(1, 1, 1);
-        float sf = 1.1f;
-        scale2 = new Vector3(sf, sf, sf);
+        float scaleFactor = 1.1f;
+        scale2 = new Vector3(scaleFactor, scaleFactor, scaleFactor);
 
         InitCombo();
 	}
@@ -248,10 +248,10 @@ public class PerfectTimeManager : MonoBehaviour
 
     bool updateProgress;
     float targetProgress;
-    void SetProgress(float p)
+    void SetProgress(float progress)
     {
         updateProgress = true;
-        targetProgress = p;
+        targetProgress = progress;
     }
 
     void Update()
