@@ -157,15 +157,15 @@ public class ParticlesManager : MonoBehaviour {
         position.z = 1f;
         particles.transform.position = position;
 
-        float a = targetColor.a;
+        float alpha = targetColor.a;
 
-        Color startColor = new Color(1f, 1f, 1f, a);
+        Color startColor = new Color(1f, 1f, 1f, alpha);
 
         var col = particles.colorOverLifetime;
         col.enabled = true;
         
         Gradient grad = new Gradient();
-        grad.SetKeys(new GradientColorKey[] { new GradientColorKey(startColor, 0.0f), new GradientColorKey(targetColor, 0.1f) }, new GradientAlphaKey[] { new GradientAlphaKey(a, 0.0f), new GradientAlphaKey(a, 0.1f) });
+        grad.SetKeys(new GradientColorKey[] { new GradientColorKey(startColor, 0.0f), new GradientColorKey(targetColor, 0.1f) }, new GradientAlphaKey[] { new GradientAlphaKey(alpha, 0.0f), new GradientAlphaKey(alpha, 0.1f) });
         col.color = grad;
         particles.maxParticles = maxParticles;
         particles.Play();
@@ -187,15 +187,15 @@ public class ParticlesManager : MonoBehaviour {
         screenPosition.z = 1f;
         particles.transform.position = screenPosition;
 
-        float a = targetColor.a;
+        float alpha = targetColor.a;
 
-        Color startColor = new Color(1f, 1f, 1f, a);
+        Color startColor = new Color(1f, 1f, 1f, alpha);
 
         var col = particles.colorOverLifetime;
         col.enabled = true;
 
         Gradient grad = new Gradient();
-        grad.SetKeys(new GradientColorKey[] { new GradientColorKey(startColor, 0.0f), new GradientColorKey(targetColor, 0.1f) }, new GradientAlphaKey[] { new GradientAlphaKey(a, 0.0f), new GradientAlphaKey(a, 0.1f) });
+        grad.SetKeys(new GradientColorKey[] { new GradientColorKey(startColor, 0.0f), new GradientColorKey(targetColor, 0.1f) }, new GradientAlphaKey[] { new GradientAlphaKey(alpha, 0.0f), new GradientAlphaKey(alpha, 0.1f) });
         col.color = grad;
 
         particles.maxParticles = maxParticles;
@@ -212,9 +212,9 @@ public class ParticlesManager : MonoBehaviour {
         float offsetZ = 0;
         float z = 1f;
         Vector3 endPosition = diamondsAnimTarget.position;
-        int dvCount = diamondsValue / 3;
+        int diamondAnimsCount = diamondsValue / 3;
 
-        for (int i = 0; i < dvCount; i++)
+        for (int i = 0; i < diamondAnimsCount; i++)
         {
             startPosition.z = z + offsetZ;
             endPosition.z = z + offsetZ;
@@ -239,8 +239,8 @@ public class ParticlesManager : MonoBehaviour {
     {
         float offsetZ = 0;
         float z = 1f;
-        int dvCount = diamondsValue / 3;
-        for (int i = 0; i < dvCount; i++)
+        int diamondAnimsCount = diamondsValue / 3;
+        for (int i = 0; i < diamondAnimsCount; i++)
         {
             startPosition.z = z + offsetZ;
             endPosition.z = z + offsetZ;
