@@ -171,15 +171,13 @@ public class HardModeManager : MonoBehaviour
     private void SetHardMode()
     {
         brickRenderers = new List<Renderer>();
-        foreach (var v in bricks.Values)
+        foreach (var brick in bricks.Values)
         {
-            MeshRenderer mr = v.GetComponentInChildren<MeshRenderer>(true);
-            brickRenderers.Add(mr);
+            brickRenderers.Add(brick.GetComponentInChildren<MeshRenderer>(true));
         }
-        foreach (var v in duplicateBricks.Values)
+        foreach (var brick in duplicateBricks.Values)
         {
-            MeshRenderer mr = v.GetComponentInChildren<MeshRenderer>(true);
-            brickRenderers.Add(mr);
+            brickRenderers.Add(brick.GetComponentInChildren<MeshRenderer>(true));
         }
 
         mainCamera.backgroundColor = Color.black;
