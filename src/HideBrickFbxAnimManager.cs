@@ -55,7 +55,7 @@ public class HideBrickFbxAnimManager : MonoBehaviour
 			}
 			else
 			{
-				 animationTransBuffer[i] = (GameObject.Instantiate(anim[index])as GameObject).transform;
+				 animationTransBuffer[i] = GameObject.Instantiate(anim[index]).transform;
 			}
 			animationTransBuffer[i].parent = transform;
 			animationBuffer[i] = animationTransBuffer[i].GetComponent<Animation>();

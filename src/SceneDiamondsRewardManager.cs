@@ -57,7 +57,7 @@ public class SceneDiamondsRewardManager : MonoBehaviour
 			}
 			else
 			{
-				diamonds[i] = Instantiate(diamond) as DiamondOnPath;
+				diamonds[i] = Instantiate(diamond);
 				diamonds[i].transform.SetParent(transform, false);
 			}
 		}
