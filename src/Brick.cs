@@ -347,7 +347,7 @@ public class Brick : MonoBehaviour {
     	bool snapY = true;
     	bool snapZ = true;
     	for (int i = -1000; i < 1000; i++) {
-    		float value = (float)i * Brick.snapStep;
+    		float value = i * Brick.snapStep;
     		if (snapX && value > gizmosPosTmp.x) {
     			if (Mathf.Abs(gizmosPosTmp.x - (i - 1) * Brick.snapStep) < 
     					Mathf.Abs(gizmosPosTmp.x - value)) {

@@ -393,7 +393,7 @@ public class PlayerMovingTowards : MonoBehaviour {
 
     IEnumerator WaitingCoroutine(int steps)
     {
-        yield return new WaitForSeconds((float)steps * GameTimer.Instance.currentStepInterval);
+        yield return new WaitForSeconds(steps * GameTimer.Instance.currentStepInterval);
 
         waiting = false;
 
