@@ -27,7 +27,7 @@ namespace Game.Tests
 			Assert.Contains("SoundManager.sfx_on = False", second);
 		}
 
-		// issue 6: a language change changes the texts that the open screens show, and it is kept.
+		// A language change changes the texts that the open screens show, and it is kept.
 		[Fact]
 		public void ALanguageChangeChangesTheShownTextsAndIsKept()
 		{
@@ -66,7 +66,7 @@ namespace Game.Tests
 			Assert.Contains("settings/silentAutoplayButtonTxt: Silent autoplay: OFF", second);
 		}
 
-		// issue 4: the redeem path's answers through RedeemCodePanel
+		// The redeem path's answers through RedeemCodePanel
 		[Fact]
 		public void RedeemCodeAnswersEmptyUnknownGoodAndUsedCodes()
 		{
