@@ -89,7 +89,7 @@ namespace UnityEngine
 					miss = near > far;
 				}
 				if (miss || near < 0f || near > maxDistance) continue;
-				hits.Add(new RaycastHit { collider = c, distance = near, point = ray.GetPoint(near) });
+				hits.Add(new RaycastHit { collider = c, distance = near });
 			}
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
