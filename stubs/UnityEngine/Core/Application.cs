@@ -14,7 +14,7 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 
-		static string dataPath_;
+		static string persistentPath;
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
@@ -28,12 +28,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (dataPath_ == null) persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), identifier);
-				return dataPath_;
+				if (persistentPath == null) persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), identifier);
+				return persistentPath;
 			}
 			set
 			{
-				dataPath_ = value;
+				persistentPath = value;
 				Directory.CreateDirectory(value);
 				PlayerPrefs.Load();
 			}
