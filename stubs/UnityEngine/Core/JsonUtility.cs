@@ -71,7 +71,7 @@ namespace UnityEngine
 		static object Read(JsonNode node, Type type, object current)
 		{
 			if (type == typeof(string)) return node.GetValueKind() == JsonValueKind.String ? node.GetValue<string>() : node.ToJsonString();
-			if (type.IsEnum) return Enum.ToObject(type, node.GetValueKind() == JsonValueKind.String ? (object)Enum.Parse(type, node.GetValue<string>()) : node.GetValue<long>());
+			if (type.IsEnum) return Enum.ToObject(type, node.GetValueKind() == JsonValueKind.String ? Enum.Parse(type, node.GetValue<string>()) : node.GetValue<long>());
 			if (type == typeof(bool)) return node.GetValue<bool>();
 			if (type.IsPrimitive) return Convert.ChangeType(node.GetValue<double>(), type, CultureInfo.InvariantCulture);
 			if (typeof(Object).IsAssignableFrom(type)) return current;
