@@ -16,7 +16,7 @@ public class GuiAnim : MonoBehaviour
 	[HideInInspector]
 	public Vector3 showPos, hidePos;
 	Transform trans;
-	float tmpTime, deltaTime;
+	float animStartTime, deltaTime;
 	bool awaked;
 
 
@@ -101,7 +101,7 @@ public class GuiAnim : MonoBehaviour
 
 	public void Show()
 	{
-		tmpTime=Time.realtimeSinceStartup;
+		animStartTime=Time.realtimeSinceStartup;
 		show=true;
 		enabled=true;
 	}
@@ -116,14 +116,14 @@ public class GuiAnim : MonoBehaviour
 
 	public void Hide()
 	{
-		tmpTime=Time.realtimeSinceStartup;
+		animStartTime=Time.realtimeSinceStartup;
 		show=false;
 		enabled=true;
 	}
 
 	void Update()
 	{
-		deltaTime=Time.realtimeSinceStartup-tmpTime;
+		deltaTime=Time.realtimeSinceStartup-animStartTime;
 		if(useLocalPos)
 		{
 			if(show)

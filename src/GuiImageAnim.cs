@@ -10,7 +10,7 @@ public class GuiImageAnim : MonoBehaviour
 	public bool disableObjectOnHide = false;
 
 	public bool show = false;
-	float tmpTime = 0f;
+	float animStartTime = 0f;
 	float deltaTime = 0f;
     Image image = null;
 	Button button = null;
@@ -77,7 +77,7 @@ public class GuiImageAnim : MonoBehaviour
 		if(button)
 			button.interactable = true;
 		
-		tmpTime = Time.realtimeSinceStartup;
+		animStartTime = Time.realtimeSinceStartup;
 		show = true;
 		enabled = true;
 		image.enabled = true;
@@ -110,7 +110,7 @@ public class GuiImageAnim : MonoBehaviour
 		if(button)
 			button.interactable = false;
 		
-		tmpTime = Time.realtimeSinceStartup;
+		animStartTime = Time.realtimeSinceStartup;
 		show = false;
 		enabled = true;
 	}
@@ -135,7 +135,7 @@ public class GuiImageAnim : MonoBehaviour
 
 	void Update () 
 	{
-		deltaTime = Time.realtimeSinceStartup - tmpTime;
+		deltaTime = Time.realtimeSinceStartup - animStartTime;
 		
 		if(debug)
             Debug.LogError("show = " + show + ", image.color.a = " + image.color.a);

@@ -42,7 +42,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 	RectTransform trans;
     RectTransform canvasRect;
 
-    float tmpTime = 0f;
+    float animStartTime = 0f;
     float deltaTime = 0f;
 
     public bool DEBUG = false;
@@ -67,16 +67,16 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 
 		myButton = GetComponent<Button>();
 
-        Canvas c = GetComponentInParent<Canvas>();
+        Canvas canvas = GetComponentInParent<Canvas>();
 
-        if (c == null)
+        if (canvas == null)
         {
             gameObject.SetActive(false);
             Debug.LogError("canvas==null " + name);
             return;
         }
 
-        canvasRect = c.GetComponent<RectTransform>();
+        canvasRect = canvas.GetComponent<RectTransform>();
 
         awaked = true;
 
@@ -225,7 +225,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 		if(myButton && !dontChangeButton)
 			myButton.interactable = false;
 		
-		tmpTime = Time.realtimeSinceStartup;
+		animStartTime = Time.realtimeSinceStartup;
 		show = true;
 		enabled = true;
 
@@ -302,7 +302,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 		if(DEBUG)
 			Debug.LogError ("GuiAnim: Hide() >>>> name = "+name);
 
-        tmpTime = Time.realtimeSinceStartup;
+        animStartTime = Time.realtimeSinceStartup;
 		show = false;
 		enabled = true;
 		
@@ -311,7 +311,7 @@ public class GuiRectAnim : MonoBehaviour, IShowable
 
 	void Update () 
 	{
-		deltaTime = Time.realtimeSinceStartup - tmpTime;
+		deltaTime = Time.realtimeSinceStartup - animStartTime;
 			
 		if(show)
 		{
