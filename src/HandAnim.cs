@@ -137,14 +137,14 @@ public class HandAnim : MonoBehaviour
 
     bool CanShowTip()
     {
-        int c = GameDataManager.PlayerPrefsGetInt("tipsCounter", 0, true, true);
+        int tipsCounter = GameDataManager.PlayerPrefsGetInt("tipsCounter", 0, true, true);
 
-        GameDataManager.PlayerPrefsSetInt("tipsCounter", c + 1, true);
+        GameDataManager.PlayerPrefsSetInt("tipsCounter", tipsCounter + 1, true);
 
-        if (c < 3)
+        if (tipsCounter < 3)
             return true;
 
-        if ((c - 2) % 5 == 0)
+        if ((tipsCounter - 2) % 5 == 0)
             return true;
 
         return false;
