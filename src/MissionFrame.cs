@@ -66,24 +66,24 @@ public class MissionFrame : MonoBehaviour
 
         buttonDescription = trans.Find("TxtDexcription").GetComponent<Text>();
 
-		Transform tmp = trans.Find("TxtProgress");
-		if (tmp != null)
+		Transform child = trans.Find("TxtProgress");
+		if (child != null)
 		{
-			buttonMissionProgress = tmp.GetComponent<Text>();
+			buttonMissionProgress = child.GetComponent<Text>();
 		}
 
-        tmp = null;
-        tmp = trans.Find("ProgressFill");
-		if (tmp != null)
+        child = null;
+        child = trans.Find("ProgressFill");
+		if (child != null)
 		{
-			progressFill = tmp.GetComponent<Image>();
+			progressFill = child.GetComponent<Image>();
 		}
 
-		tmp = null;
-		tmp = trans.Find("ProgressBg");
-		if (tmp != null)
+		child = null;
+		child = trans.Find("ProgressBg");
+		if (child != null)
         {
-            progressFillBg = tmp.GetComponent<Image>();
+            progressFillBg = child.GetComponent<Image>();
         }
 
         frameBg = GetComponent<Image>();
