@@ -270,19 +270,19 @@ public class TutorialManager : MonoBehaviour
 	private IEnumerator BlinkGameOverProtectionMessageCor()
 	{
 		Transform trans = tutorialMessageAnim.transform;
-		Vector3 s0 = Vector3.one;
-		Vector3 s1 = s0 * 1.25f;
-		trans.localScale = s1;
+		Vector3 scale0 = Vector3.one;
+		Vector3 scale1 = scale0 * 1.25f;
+		trans.localScale = scale1;
 
-		float f = 0;
+		float factor = 0;
 		do 
 		{
 			yield return null;
-			f += Time.deltaTime * 6;
-			trans.localScale = Vector3.Lerp(s1, s0, f);
-		} while(f < 1);
+			factor += Time.deltaTime * 6;
+			trans.localScale = Vector3.Lerp(scale1, scale0, factor);
+		} while(factor < 1);
 
-		trans.localScale = s0;
+		trans.localScale = scale0;
 	}
 
 	public void ShowGameOverCause()
