@@ -7,7 +7,7 @@ public class MissionsIcon : MonoBehaviour
     private int currentState = 0;
 
     public float speed = 4;
-    Color c0,c1;
+    Color hideColor,showColor;
 
     public GameObject notificationObject;
     public Text notificationText;
@@ -28,15 +28,15 @@ public class MissionsIcon : MonoBehaviour
 
         awaked = true;
 
-        c1 = Color.white;
-        c0 = c1;
-        c0.a = 0;
+        showColor = Color.white;
+        hideColor = showColor;
+        hideColor.a = 0;
 
         for (int i = 0; i < images.Length; i++)
         {
             if (images[i] != null)
             {
-                images[i].color = c0;
+                images[i].color = hideColor;
                 images[i].enabled = false;
             }
         }
@@ -63,7 +63,7 @@ public class MissionsIcon : MonoBehaviour
         if (firstHardSet)
         {
             firstHardSet = false;
-            images[currentState].color = c1;
+            images[currentState].color = showColor;
         }
         enabled = true;
     }
@@ -138,11 +138,11 @@ public class MissionsIcon : MonoBehaviour
                 {
                     if (i == currentState)
                     {
-                        images[i].color = Color.Lerp(images[i].color, c1, Time.deltaTime * speed);
+                        images[i].color = Color.Lerp(images[i].color, showColor, Time.deltaTime * speed);
                     }
                     else
                     {
-                        images[i].color = Color.Lerp(images[i].color, c0, Time.deltaTime * speed);
+                        images[i].color = Color.Lerp(images[i].color, hideColor, Time.deltaTime * speed);
 
                         if (images[i].color.a < 0.05f)
                         {
