@@ -656,11 +656,11 @@ public class MissionsBoardController : MonoBehaviour
             {
                 nextStepTime = Time.realtimeSinceStartup + 1;
 
-                int nowSec = timeOfNextMissionsChange - GetNowSeconds();
+                int secondsLeft = timeOfNextMissionsChange - GetNowSeconds();
 
-                if (nowSec <= 0)
+                if (secondsLeft <= 0)
                 {
-                    UpdateTxt(nowSec);
+                    UpdateTxt(secondsLeft);
 
                     if(MissionsManager.Instance.AllMissionsAreDone 
                         && MissionsManager.Instance.WaitingForOpenChest)
@@ -686,7 +686,7 @@ public class MissionsBoardController : MonoBehaviour
                 }
                 else
                 {
-                    UpdateTxt(nowSec);
+                    UpdateTxt(secondsLeft);
                 }
             }
         }
