@@ -9,7 +9,7 @@ public class VideoTutorialSubPanel : VideoTutorialSubPanelBase
 
     [SerializeField] Text text;
 
-    RenderTexture rt;
+    RenderTexture renderTexture;
 
     protected override void Awake()
     {
@@ -41,18 +41,18 @@ public class VideoTutorialSubPanel : VideoTutorialSubPanelBase
 
         var rawImg = GetComponentInChildren<RawImage>();
 
-        rt = new RenderTexture(870, 1024, 0, RenderTextureFormat.ARGB32);
-        rawImg.texture = rt;
+        renderTexture = new RenderTexture(870, 1024, 0, RenderTextureFormat.ARGB32);
+        rawImg.texture = renderTexture;
         
-        player.targetTexture = rt;
+        player.targetTexture = renderTexture;
     }
 
     void OnDestroy()
     {
-        if (rt != null)
+        if (renderTexture != null)
         {
-            rt.Release();
-            Destroy(rt);
+            renderTexture.Release();
+            Destroy(renderTexture);
         }
     }
 
