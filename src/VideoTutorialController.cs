@@ -197,20 +197,20 @@ public class VideoTutorialController : MonoBehaviour
             for (int i = 0; i < clipsForLevelData.Count; i++)
             {
                 dotsImages[i] = Instantiate(dot, Vector3.zero, Quaternion.identity, parentDots).GetComponent<Image>();
-                var fI = i;
+                var dotIndex = i;
                 dotsImages[i].gameObject.SetActive(true);
-                dotsImages[i].GetComponent<Button>().onClick.AddListener(() => DotClicked(fI));
+                dotsImages[i].GetComponent<Button>().onClick.AddListener(() => DotClicked(dotIndex));
             }
 
             int distance = 80;
             int yPos = -800;
 
             int numDots = clipsForLevelData.Count;
-            bool bool_Even = false;
-            bool_Even = (numDots % 2 == 0);
+            bool isEven = false;
+            isEven = (numDots % 2 == 0);
 
             int initialX = -(numDots / 2) * distance;
-            if (bool_Even)
+            if (isEven)
             {
                 initialX = initialX + distance / 2;
             }
@@ -276,10 +276,10 @@ public class VideoTutorialController : MonoBehaviour
         subPanels[0].Initialize();
         subPanels[1].Initialize();
 
-        foreach (var p in specificPanels)
+        foreach (var panel in specificPanels)
         {
-            p.Initialize();
-            p.HideImmediately();
+            panel.Initialize();
+            panel.HideImmediately();
         }
 
         currentClipData = GetNextClipForLevel(currentLevelId);
