@@ -268,7 +268,7 @@ public class VideoTutorialController : MonoBehaviour
         backButton.SetActive(showAll);
         requestedExplicitly = true;
 
-        currentLevelId = showAll ? (LevelManager.LevelID) (-1) : (LevelManager.LevelID) LevelManager.Instance.currentLevelInfo.levelID;
+        currentLevelId = showAll ? (LevelManager.LevelID) (-1) : LevelManager.Instance.currentLevelInfo.levelID;
         panelSwapFlag = false;
         lockInput = true;
         _shownClipsVolatile = 0;
