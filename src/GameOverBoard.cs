@@ -97,8 +97,6 @@ public class GameOverBoard : MonoBehaviour {
 			string hatName    = Shop.Instance.CurrentHatName();
 			string difficulty = GameManager.Instance.UseHardMode ? "extreme" : "normal";
 			
-			int sessionId = CMPInfocCalls.infocSessionID;
-			
 			CMPInfocCalls.LevelData(
 						(int)LevelManager.Instance.currentLevelInfo.levelID,
 						LevelManager.Instance.currentLevelInfo.levelName,
@@ -110,7 +108,7 @@ public class GameOverBoard : MonoBehaviour {
 						(int)PerfectTimeManager.Instance.currentMaxCombo,
 						PerfectTimeManager.Instance.CrownsCount,
 						CMPInfocCalls.retryAmountForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, difficulty),
-						sessionId
+						CMPInfocCalls.infocSessionID
 			);
 		}		
 		CMPInfocCalls.retryAmountIncreaseForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, GameManager.Instance.UseHardMode ? "extreme" : "normal");
