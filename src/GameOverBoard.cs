@@ -119,7 +119,7 @@ public class GameOverBoard : MonoBehaviour {
 				
 		BoardManager.Instance.SwitchBoard(BoardManager.Board.gameOver);						
 		BoardManager.Instance.blockBackButton = true;
-		BoardManager.Instance.boards[2].HideControls();
+		BoardManager.Instance.boards[(int)BoardManager.Board.gameOver].HideControls();
 				
 		extremeTxt.SetActive(GameManager.Instance.UseHardMode);
 			
@@ -267,7 +267,7 @@ public class GameOverBoard : MonoBehaviour {
 		yield return new WaitForSeconds(0.5f);
 		
 		if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
-			BoardManager.Instance.boards[2].Show();
+			BoardManager.Instance.boards[(int)BoardManager.Board.gameOver].Show();
 		
 			ScreenshotController.Instance.ShowShareButtonIfNeed();		
 		}
