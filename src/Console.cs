@@ -119,7 +119,7 @@ public class Console : MonoBehaviour {
 	#region HELPERS
 	private string				findText										= "Plugin";
 	private const string PM_VERSION											= "2.60.0";
-	private string pmVersion													= "2.60.0";
+	private string pmVersion													= PM_VERSION;
 
 	private List<ConsoleMessage> messageStorage							= new List<ConsoleMessage>();
 	
