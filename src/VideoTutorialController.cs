@@ -76,7 +76,7 @@ public class VideoTutorialController : MonoBehaviour
         if (levelId == LevelManager.LevelID.none) return AllClips;
         return GameManager.Instance.UseHardMode
             ? TutorialClip.DarkMode
-            : (TutorialClip) LevelManager.Instance.GetLevelInfoWithID((int) levelId).tutorialClips;
+            : LevelManager.Instance.GetLevelInfoWithID((int) levelId).tutorialClips;
     }
 
     TutorialClipData GetNextClipForLevel(LevelManager.LevelID levelId)
