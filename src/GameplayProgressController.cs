@@ -187,8 +187,8 @@ public class GameplayProgressController : MonoBehaviour
             SoundManager.Instance.Play( SoundManager.Sound.hiscoreSound, false );
             hiscoreTxt.SetText( "new highscore!" );
             Color hiscoreTxtColor = GameColorManager.Instance.GetGUIHiscoreColor();
-            Color hiscoreTxtColor2 = new Color( hiscoreTxtColor.r, hiscoreTxtColor.g, hiscoreTxtColor.b, 0 );
-            hiscoreTxt.ShowAnim( hiscoreTxtColor, hiscoreTxtColor2, 1.0f, 1.66f, 1.0f, 3.0f );
+            Color hiscoreTxtFadedColor = new Color( hiscoreTxtColor.r, hiscoreTxtColor.g, hiscoreTxtColor.b, 0 );
+            hiscoreTxt.ShowAnim( hiscoreTxtColor, hiscoreTxtFadedColor, 1.0f, 1.66f, 1.0f, 3.0f );
             currentHiscoreMarkerBrick = null;
             pathMarkerHiscore.HideWithAnim();
             hiscoreParticle.Play();
