@@ -134,7 +134,7 @@ public class Scroller : MonoBehaviour {
 			break;
 		}
 
-		int expTmp = 5000;
+		int linesLeft = 5000;
 		while( true)
 		{
 			switch( scrollerType)
@@ -155,7 +155,7 @@ public class Scroller : MonoBehaviour {
 				break;
 			}
 			Debug.DrawLine( scrollerCamera.ScreenToWorldPoint( start), scrollerCamera.ScreenToWorldPoint( end), Color.green);
-			if( expTmp-- < 0)
+			if( linesLeft-- < 0)
 			{
 				Debug.LogError( "GalmeLor: ed exp");
 				break;
@@ -256,9 +256,9 @@ public class Scroller : MonoBehaviour {
 
                 for( int i=1; i<pozycje.Length; i++)
                 {
-                    Transform o = Object.Instantiate( scrollbarDotBgToInit).transform;
-                    o.parent = parent;
-                    o.localPosition = Vector3.Lerp( scrollbarIndicatorMaxRightPos, scrollbarIndicatorMaxLeftPos, (minPosition - pozycje[i]) / minPosition);
+                    Transform dotBg = Object.Instantiate( scrollbarDotBgToInit).transform;
+                    dotBg.parent = parent;
+                    dotBg.localPosition = Vector3.Lerp( scrollbarIndicatorMaxRightPos, scrollbarIndicatorMaxLeftPos, (minPosition - pozycje[i]) / minPosition);
                 }
             }
         }
@@ -586,23 +586,23 @@ public class Scroller : MonoBehaviour {
         return elem;
 	}
 
-    float NajblizszaPozycja( float a)
+    float NajblizszaPozycja( float position)
 	{
-		if( lerpFactor == 8) lerpFactor = 4; else return a;
+		if( lerpFactor == 8) lerpFactor = 4; else return position;
 
 		int elem = 0;
 		float minDis = float.MaxValue;
 
         for( int i = 0; i < itemsCount; i ++)
         {
-            if( minDis > Mathf.Abs( Mathf.Abs(a) - Mathf.Abs( pozycje[i])))
+            if( minDis > Mathf.Abs( Mathf.Abs(position) - Mathf.Abs( pozycje[i])))
             {
-                minDis = Mathf.Abs( Mathf.Abs( a) - Mathf.Abs( pozycje[i]));
+                minDis = Mathf.Abs( Mathf.Abs( position) - Mathf.Abs( pozycje[i]));
 
                 elem = i;
             }
         }
 
-        return pozycje.Length > 0 ? pozycje[elem] : a;
+        return pozycje.Length > 0 ? pozycje[elem] : position;
 	}
 }
