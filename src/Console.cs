@@ -562,9 +562,9 @@ public class Console : MonoBehaviour {
 				scrollToEndAfterRebuild = IsNearEnd();
 			}
 			while (message.Length > labelCapacityLimit) {
-				var m = message.Substring(0, labelCapacityLimit);
+				var partText = message.Substring(0, labelCapacityLimit);
 				message = message.Substring(labelCapacityLimit);
-				var msgPart = new ConsoleMessage(m, stackTrace, type);
+				var msgPart = new ConsoleMessage(partText, stackTrace, type);
 				messageStorage.Add(msgPart);
 			}
 			var msg = new ConsoleMessage(message, stackTrace, type);
