@@ -41,18 +41,18 @@ public class MissionsBoardController : MonoBehaviour
             GameDataManager.SetInt(GameDataManager.PrefsType.diamonds, diamonds);
             ExponeaManager.Instance.UpdateGameState(ExponeaManager.GameStateParameters.gems_balance, (int)diamonds);
 
-            string vlStr = diamonds.ToString("N0");
+            string diamondsString = diamonds.ToString("N0");
 
-            int ind = vlStr.Length;
-            if (ind >= diamondsFontSizes.Length)
+            int fontSizeIndex = diamondsString.Length;
+            if (fontSizeIndex >= diamondsFontSizes.Length)
             {
-                ind = diamondsFontSizes.Length - 1;
+                fontSizeIndex = diamondsFontSizes.Length - 1;
             }
 
             for (int i = 0; i < diamondsTxt.Length; i++)
             {
-                diamondsTxt[i].fontSize = diamondsFontSizes[ind];
-                diamondsTxt[i].text = vlStr;
+                diamondsTxt[i].fontSize = diamondsFontSizes[fontSizeIndex];
+                diamondsTxt[i].text = diamondsString;
             }
         }
     }
