@@ -467,8 +467,7 @@ public class Scroller : MonoBehaviour {
             case Type.vertical: positionHelper.y = (pozycje[i] + currentCarousselRotation * fromFirstToLastItemDistance);break;
         }
 
-		int targetIndex = GetTargetIndex();
-        SelectItemIndex( targetIndex);
+        SelectItemIndex( GetTargetIndex());
     }
 
 	public void SetSliderPosImmediately( int i)
