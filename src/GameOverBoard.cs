@@ -97,8 +97,6 @@ public class GameOverBoard : MonoBehaviour {
 			string hatName    = Shop.Instance.CurrentHatName();
 			string difficulty = GameManager.Instance.UseHardMode ? "extreme" : "normal";
 			
-			int sessionId = CMPInfocCalls.infocSessionID;
-			
 			CMPInfocCalls.LevelData(
 						(int)LevelManager.Instance.currentLevelInfo.levelID,
 						LevelManager.Instance.currentLevelInfo.levelName,
@@ -110,7 +108,7 @@ public class GameOverBoard : MonoBehaviour {
 						(int)PerfectTimeManager.Instance.currentMaxCombo,
 						PerfectTimeManager.Instance.CrownsCount,
 						CMPInfocCalls.retryAmountForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, difficulty),
-						sessionId
+						CMPInfocCalls.infocSessionID
 			);
 		}		
 		CMPInfocCalls.retryAmountIncreaseForLevelID((int)LevelManager.Instance.currentLevelInfo.levelID, GameManager.Instance.UseHardMode ? "extreme" : "normal");
@@ -121,7 +119,7 @@ public class GameOverBoard : MonoBehaviour {
 				
 		BoardManager.Instance.SwitchBoard(BoardManager.Board.gameOver);						
 		BoardManager.Instance.blockBackButton = true;
-		BoardManager.Instance.boards[2].HideControls();
+		BoardManager.Instance.boards[(int)BoardManager.Board.gameOver].HideControls();
 				
 		extremeTxt.SetActive(GameManager.Instance.UseHardMode);
 			
@@ -269,7 +267,7 @@ public class GameOverBoard : MonoBehaviour {
 		yield return new WaitForSeconds(0.5f);
 		
 		if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
-			BoardManager.Instance.boards[2].Show();
+			BoardManager.Instance.boards[(int)BoardManager.Board.gameOver].Show();
 		
 			ScreenshotController.Instance.ShowShareButtonIfNeed();		
 		}
