@@ -379,20 +379,20 @@ public class GameManager : MonoBehaviour
 
         if (progress >= 100)
         {
-            string uf = UseHardMode ? "extreme" : "normal";
+            string difficulty = UseHardMode ? "extreme" : "normal";
 
             CMPInfocCalls.LevelComplete(
                 (int)LevelManager.Instance.currentLevelInfo.levelID,
                 LevelManager.Instance.currentLevelInfo.levelName,
-                uf, MissionsManager.Instance.PlayerLevel,
+                difficulty, MissionsManager.Instance.PlayerLevel,
                 CMPInfocCalls.retryAmountForLevelID(
                     (int)LevelManager.Instance.currentLevelInfo.levelID,
-                    uf),
+                    difficulty),
                     PerfectTimeManager.Instance.CrownsCount);
 
             CMPInfocCalls.retryAmountIncreaseForLevelID(
                 (int)LevelManager.Instance.currentLevelInfo.levelID,
-                uf);
+                difficulty);
         }
 
         IsPlaying = false;
