@@ -449,27 +449,27 @@ public class Shop : MonoBehaviour
         items.AddRange(Hats.Values);
 
         var rollUnique = UnityEngine.Random.Range(0f, 1f) < tickets.uniqueItem;
-        var ignoreRarity = new bool[rarityChances.Length];
-        var anyIgnored = false;
+        var allowedRarity = new bool[rarityChances.Length];
+        var anyAllowed = false;
 
         if (rollUnique)
         {
-            for (var i = 0; i < ignoreRarity.Length; i++)
+            for (var i = 0; i < allowedRarity.Length; i++)
             {
-                ignoreRarity[i] = items.Any(x => (int) x.rarity == i && !x.IsUnlocked);
+                allowedRarity[i] = items.Any(x => (int) x.rarity == i && !x.IsUnlocked);
 
-                if (ignoreRarity[i])
+                if (allowedRarity[i])
                 {
-                    anyIgnored = true;
+                    anyAllowed = true;
                 }
             }
         }
 
-        if (!anyIgnored)
+        if (!anyAllowed)
         {
-            for (var i = 0; i < ignoreRarity.Length; i++)
+            for (var i = 0; i < allowedRarity.Length; i++)
             {
-                ignoreRarity[i] = true;
+                allowedRarity[i] = true;
             }
         }
 
@@ -477,7 +477,7 @@ public class Shop : MonoBehaviour
 
         for (var i = 0; i < rarityChances.Length; i++)
         {
-            if (ignoreRarity[i])
+            if (allowedRarity[i])
             {
                 maxRarityChance += rarityChances[i];
             }
@@ -490,7 +490,7 @@ public class Shop : MonoBehaviour
 
         for (var i = 0; i < rarityChances.Length; i++)
         {
-            if (ignoreRarity[i])
+            if (allowedRarity[i])
             {
                 if (count + rarityChances[i] >= roll)
                 {
@@ -502,7 +502,7 @@ public class Shop : MonoBehaviour
             }
         }
 
-        items = rollUnique && anyIgnored
+        items = rollUnique && anyAllowed
             ? items.Where(x => x.rarity == result && !x.IsUnlocked).ToList()
             : items.Where(x => x.rarity == result).ToList();
 
