@@ -125,7 +125,7 @@ public class PluginsBinding : MonoBehaviour
 		Invoke ( "InitializeInapps", 3f );
 	}
 
-	private void HandleLevelLoadingStart ( int i1 )
+	private void HandleLevelLoadingStart ( int levelID )
 	{
 		if ( PluginManager.IsPluginManagerReady )
 		{
