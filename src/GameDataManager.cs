@@ -404,9 +404,9 @@ public class GameDataManager : MonoBehaviour
 
 		for(int i = 0; i < LevelManager.Instance.GetLevelInfoLength; i++)
 		{
-			int currentLevelIndex2 = LevelManager.Instance.GetLevelIndexWithLevelID(i);
+			int levelIndex = LevelManager.Instance.GetLevelIndexWithLevelID(i);
 			
-			if(currentLevelIndex2 <= (currentLevelIndex + 1))
+			if(levelIndex <= (currentLevelIndex + 1))
 			{
 				UnlockLevel(i);
 			}
