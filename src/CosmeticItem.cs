@@ -24,11 +24,6 @@ public class CosmeticItem
         Default
     }
 
-    public static class CosmeticType
-    {
-        public const ItemType Ball = ItemType.Ball;
-    }
-
     /// <summary>
     /// What Shop saves of an item: i - id, u - unlocked parts (-1 when the whole item is unlocked).
     /// </summary>

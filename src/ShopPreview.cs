@@ -122,7 +122,7 @@ public class ShopPreview :MonoBehaviour, IShowable
                 LeanTween.cancel(ltWorker.id);
             }
             
-            selectedSlot = item.itemType == CosmeticItem.CosmeticType.Ball ? ballSlots[Shop.Instance.GetBallIndexFromId(item.id)] : hatSlots[Shop.Instance.GetHatIndexFromId(item.id)];
+            selectedSlot = item.itemType == CosmeticItem.ItemType.Ball ? ballSlots[Shop.Instance.GetBallIndexFromId(item.id)] : hatSlots[Shop.Instance.GetHatIndexFromId(item.id)];
 
             if (!IsScrollerVisible)
                 return;
@@ -133,7 +133,7 @@ public class ShopPreview :MonoBehaviour, IShowable
         
         public void UpdateItemPreview(CosmeticItem item)
         {
-            if (item.itemType == CosmeticItem.CosmeticType.Ball)
+            if (item.itemType == CosmeticItem.ItemType.Ball)
             {
                 ballSlots[Shop.Instance.GetBallIndexFromId(item.id)].UpdatePartIcons();
             }
