@@ -481,7 +481,7 @@ public class ShopPreview :MonoBehaviour, IShowable
             
             lotteryTransform.gameObject.SetActive(true);
             perspectiveCamera.transform.position = lotteryTransform.transform.position;
-            perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-10f);
+            perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-CameraDistanceToObject);
             lotteryTransform.localScale = Vector3.one;
             
             lastState = Shop.ShopState.Lottery;
@@ -547,7 +547,7 @@ public class ShopPreview :MonoBehaviour, IShowable
                         previewTransform.gameObject.SetActive(true);
                         
                         perspectiveCamera.transform.position = previewTransform.transform.position;
-                        perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-10f);
+                        perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-CameraDistanceToObject);
                         previewTransform.localScale = Vector3.zero;
                         LeanTween.scale(previewTransform.gameObject, Vector3.one, 0.5f).setEaseOutCubic();
                         
@@ -561,7 +561,7 @@ public class ShopPreview :MonoBehaviour, IShowable
                         SetCamerasActive(true, false);
                         
                         perspectiveCamera.transform.position = lotteryTransform.transform.position;
-                        perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-10f);
+                        perspectiveCamera.transform.localPosition += new Vector3(0f,0f,-CameraDistanceToObject);
                         lotteryTransform.localScale = Vector3.zero;
                         lotteryTransform.gameObject.SetActive(true);
                         
@@ -588,7 +588,7 @@ public class ShopPreview :MonoBehaviour, IShowable
                         }
                         
                         orthoCamera.transform.position = newItemTransform.position;
-                        orthoCamera.transform.localPosition += new Vector3(0f, 0f, -10f);
+                        orthoCamera.transform.localPosition += new Vector3(0f, 0f, -CameraDistanceToObject);
                         
                         LeanTween.delayedCall(perspectiveCamera.gameObject, 0.5f, () =>
                         {
