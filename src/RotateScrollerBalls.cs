@@ -11,7 +11,7 @@ public class RotateScrollerBalls : MonoBehaviour
     private int selectedBall, prevSelectedBall;
 
     private Vector3 vZero;
-    private Quaternion ident;
+    private Quaternion defaultLocalRotation;
     public Vector3 defaultRotation;
 
     private Scroller scroller;
@@ -32,7 +32,7 @@ public class RotateScrollerBalls : MonoBehaviour
         selectedBall = 0;
         prevSelectedBall = -1;
         vZero = Vector3.zero;
-        ident = Quaternion.Euler(defaultRotation);
+        defaultLocalRotation = Quaternion.Euler(defaultRotation);
     }
     
     private void HandleItemSelected(int index)
@@ -65,7 +65,7 @@ public class RotateScrollerBalls : MonoBehaviour
     {
         if (prevSelectedBall != -1 && !(dontRotateFirst && prevSelectedBall == 0))
         {
-	        items[prevSelectedBall].localRotation = Quaternion.Lerp(items[prevSelectedBall].localRotation, ident,
+	        items[prevSelectedBall].localRotation = Quaternion.Lerp(items[prevSelectedBall].localRotation, defaultLocalRotation,
                 Time.deltaTime * lerpRotationFactor);
         }
 
