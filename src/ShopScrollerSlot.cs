@@ -168,10 +168,10 @@ public class ShopScrollerSlot : MonoBehaviour
             return;
         }
 
-        int uParts = item.unlockedParts;
+        int unlockedParts = item.unlockedParts;
         for (int i = 0; i < partMeshes.Length; i++)
         {
-            if (i + 1 <= uParts)
+            if (i + 1 <= unlockedParts)
             {
                 partMeshes[i].sharedMesh = ShopSlotMeshBuilder.GetUnlockedSlotPart(item.rarity);
                 partMeshes[i].transform.localPosition = new Vector3(0f, 0f, UnlockedPartDepth);
