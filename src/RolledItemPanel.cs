@@ -213,27 +213,27 @@ public class RolledItemPanel : MonoBehaviour
 		var isBall = RolledItem.itemType == CosmeticItem.ItemType.Ball;
 		rarityLabel.GetComponentInChildren<Text>().text = CosmeticItem.RarityName(RolledItem.rarity).ToUpper();
 		rarityLabel.color = CosmeticItem.Colors.GetRarityColor(RolledItem.rarity, true);
-		string textA, textB;
+		string headline, itemName;
 		if (isItemNew)
 		{
 			if (RolledItem.IsUnlocked)
 			{
-				textA = isBall ? "NEW BALL!" : "NEW HAT!";
-				textB = RolledItem.itemName;
+				headline = isBall ? "NEW BALL!" : "NEW HAT!";
+				itemName = RolledItem.itemName;
 			}
 			else
 			{
-				textA = "NEW PART!";
-				textB = RolledItem.ItemNameWithProgress;
+				headline = "NEW PART!";
+				itemName = RolledItem.ItemNameWithProgress;
 			}
 		}
 		else
 		{
-			textA = "DUPLICATE";
-			textB = RolledItem.itemName;
+			headline = "DUPLICATE";
+			itemName = RolledItem.itemName;
 		}
-		duplicateText.text = textA;
-		itemNameText.text = textB;
+		duplicateText.text = headline;
+		itemNameText.text = itemName;
 		
 		for (var i = 0; i < labelsParents.Length; i++)
 		{
