@@ -84,45 +84,45 @@ public static class ShopSlotMeshBuilder
 
         for (int i = 0; i < 4; ++i)
         {
-            float f1, f2;
+            float fx0, fx1;
             if (i < 2)
             {
-                f1 = 0;
-                f2 = 0.5f;
+                fx0 = 0;
+                fx1 = 0.5f;
             }
             else
             {
-                f1 = 0.5f;
-                f2 = 1;
+                fx0 = 0.5f;
+                fx1 = 1;
             }
 
-            float f3, f4;
+            float fy0, fy1;
             if (i == 0 || i == 3)
             {
-                f3 = 0f;
-                f4 = 0.5f;
+                fy0 = 0f;
+                fy1 = 0.5f;
             }
             else
             {
-                f3 = 0.5f;
-                f4 = 1;
+                fy0 = 0.5f;
+                fy1 = 1;
             }
 
-            Verts[0].x = Mathf.Lerp(posCorners.x, posCorners.z, f1);
+            Verts[0].x = Mathf.Lerp(posCorners.x, posCorners.z, fx0);
             Verts[1].x = Verts[0].x;
-            Verts[2].x = Mathf.Lerp(posCorners.x, posCorners.z, f2);
+            Verts[2].x = Mathf.Lerp(posCorners.x, posCorners.z, fx1);
             Verts[3].x = Verts[2].x;
-            Verts[0].y = Mathf.Lerp(posCorners.y, posCorners.w, f3);
-            Verts[1].y = Mathf.Lerp(posCorners.y, posCorners.w, f4);
+            Verts[0].y = Mathf.Lerp(posCorners.y, posCorners.w, fy0);
+            Verts[1].y = Mathf.Lerp(posCorners.y, posCorners.w, fy1);
             Verts[2].y = Verts[1].y;
             Verts[3].y = Verts[0].y;
 
-            Uvs[0].x = Mathf.Lerp(uvXmin, uvXmax, f1);
+            Uvs[0].x = Mathf.Lerp(uvXmin, uvXmax, fx0);
             Uvs[1].x = Uvs[0].x;
-            Uvs[2].x = Mathf.Lerp(uvXmin, uvXmax, f2);
+            Uvs[2].x = Mathf.Lerp(uvXmin, uvXmax, fx1);
             Uvs[3].x = Uvs[2].x;
-            Uvs[0].y = Mathf.Lerp(uvYmin, uvYmax, f3);
-            Uvs[1].y = Mathf.Lerp(uvYmin, uvYmax, f4);
+            Uvs[0].y = Mathf.Lerp(uvYmin, uvYmax, fy0);
+            Uvs[1].y = Mathf.Lerp(uvYmin, uvYmax, fy1);
             Uvs[2].y = Uvs[1].y;
             Uvs[3].y = Uvs[0].y;
 
