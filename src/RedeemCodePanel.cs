@@ -119,32 +119,32 @@ public class RedeemCodePanel : MonoBehaviour
 				gdm.UnlockLevel(i);
 			
 			// Progress
-			var l = LevelManager.Instance.GetLevelInfoWithID(i);
-			var v = gdm.GetLevelProgress(i, false);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.progress, i, Math.Max(v, data.progress[i]));
+			var levelInfo = LevelManager.Instance.GetLevelInfoWithID(i);
+			var saved = gdm.GetLevelProgress(i, false);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.progress, i, Math.Max(saved, data.progress[i]));
 			
-			v = gdm.GetLevelProgress(i, true);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.progressExtreme, i, Math.Max(v, data.progressDarkMode[i]));
+			saved = gdm.GetLevelProgress(i, true);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.progressExtreme, i, Math.Max(saved, data.progressDarkMode[i]));
 			
 			// Combo
-			v = gdm.GetLevelMaxCombo(i, false);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.maxCombo, i, Math.Max(v, data.combo[i]));
+			saved = gdm.GetLevelMaxCombo(i, false);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.maxCombo, i, Math.Max(saved, data.combo[i]));
 			
-			v = gdm.GetLevelMaxCombo(i, true);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.maxComboExtreme, i, Math.Max(v, data.comboDarkMode[i]));
+			saved = gdm.GetLevelMaxCombo(i, true);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.maxComboExtreme, i, Math.Max(saved, data.comboDarkMode[i]));
 			
-			var b = gdm.IsLevelPerfectCombo(i, false);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectCombo, i, (b || data.combo[i] == l.maxCombo) ? 1 : 0);
+			var savedPerfect = gdm.IsLevelPerfectCombo(i, false);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectCombo, i, (savedPerfect || data.combo[i] == levelInfo.maxCombo) ? 1 : 0);
 			
-			b = gdm.IsLevelPerfectCombo(i, true);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectComboExtreme, i, (b || data.comboDarkMode[i] == l.maxCombo) ? 1 : 0);
+			savedPerfect = gdm.IsLevelPerfectCombo(i, true);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.isPerfectComboExtreme, i, (savedPerfect || data.comboDarkMode[i] == levelInfo.maxCombo) ? 1 : 0);
 			
 			// Notes
-			v = gdm.GetLevelCrowns(i, false);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.crowns, i, Math.Max(v, data.notes[i]));
+			saved = gdm.GetLevelCrowns(i, false);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.crowns, i, Math.Max(saved, data.notes[i]));
 			
-			v = gdm.GetLevelCrowns(i, true);
-			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.crownsExtreme, i, Math.Max(v, data.notesDarkMode[i]));
+			saved = gdm.GetLevelCrowns(i, true);
+			gdm.SetIntPerLevelPrefs(GameDataManager.PrefsType.crownsExtreme, i, Math.Max(saved, data.notesDarkMode[i]));
 		}
 
 		// Balls
