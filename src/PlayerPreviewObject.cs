@@ -64,7 +64,7 @@ public class PlayerPreviewObject : MonoBehaviour {
         
     }
 
-    public void SetHatPreview(int id)
+    public void SetHatPreview(int index)
     {
         if (!initialized)
         {
@@ -75,7 +75,7 @@ public class PlayerPreviewObject : MonoBehaviour {
 
         for (int i = 0; i < hatPreviews.Length; i++)
         {
-            hatPreviews[i].SetActive(id == i);
+            hatPreviews[i].SetActive(index == i);
         }
 
 
@@ -84,7 +84,7 @@ public class PlayerPreviewObject : MonoBehaviour {
     Vector3 scale0;
     Vector3 scale1;
 
-    IEnumerator AnimShowBall(int id)
+    IEnumerator AnimShowBall(int index)
     {
         Transform trans = null;
         for (int i = 0; i < ballPreviews.Length; i++)
@@ -106,12 +106,12 @@ public class PlayerPreviewObject : MonoBehaviour {
             yield return null;
         } while (f < 1);
 
-        ballPreviews[id].transform.localScale = scale0;
-        SetBallPreview(id, false);
+        ballPreviews[index].transform.localScale = scale0;
+        SetBallPreview(index, false);
 
        
         trans.localScale = scale1;
-        trans = ballPreviews[id].transform;
+        trans = ballPreviews[index].transform;
 
         f = 0;
         do
