@@ -293,14 +293,12 @@ public class MissionsManager : MonoBehaviour
 
 	int GetMissionIndexForMissionPerLevel( int missionID, int levelID )
 	{
-		int missionValueIndex = GameDataManager.PlayerPrefsGetInt( "missionValueIndex" + missionID + "level" + levelID, 0, true, true );
-		return missionValueIndex;
+		return GameDataManager.PlayerPrefsGetInt( "missionValueIndex" + missionID + "level" + levelID, 0, true, true );
 	}
 
 	int GetMissionIndex( int missionID )
 	{
-		int missionValueIndex = GameDataManager.PlayerPrefsGetInt( "missionValueIndex" + missionID , 0, true, true );
-		return missionValueIndex;
+		return GameDataManager.PlayerPrefsGetInt( "missionValueIndex" + missionID , 0, true, true );
 	}
 
 	void RevertMissionValueIndex( int missionID )
