@@ -747,7 +747,7 @@ public class GameManager : MonoBehaviour
     {
         yield return new WaitForSecondsRealtime(delay);
 
-        BoardManager.Instance.boards[10].Show();
+        BoardManager.Instance.boards[(int)BoardManager.Board.tutorial].Show();
         BoardManager.Instance.blockBackButton = false;
     }
 
@@ -876,7 +876,7 @@ public class GameManager : MonoBehaviour
 
     IEnumerator ShowEnergyTutorialPopup()
     {
-        BoardManager.Instance.boards[7].HideControls();
+        BoardManager.Instance.boards[(int)BoardManager.Board.energy].HideControls();
 
         yield return new WaitForSecondsRealtime(1.2f);
 

@@ -966,7 +966,7 @@ public class Shop : MonoBehaviour
 
         if (state != ShopState.NewItemPanel)
         {
-            BoardManager.Instance.boards[4].Show();
+            BoardManager.Instance.boards[(int)BoardManager.Board.shop].Show();
             SoundManager.Instance.Play(SoundManager.Sound.switchShopState);
             HideCommonUi();
         }
@@ -1083,7 +1083,7 @@ public class Shop : MonoBehaviour
         }
 
         ticketButtons.Hide();
-        BoardManager.Instance.boards[4].HideControls();
+        BoardManager.Instance.boards[(int)BoardManager.Board.shop].HideControls();
 
 
         if (ticketType == 0)
