@@ -436,11 +436,11 @@ public class Shop : MonoBehaviour
 
     private CosmeticItem RollItem(int ticketType)
     {
-        var tickets = ticketType == 0 ? lootCrateParams.silverTicket : lootCrateParams.goldTicket;
+        var ticketChances = ticketType == 0 ? lootCrateParams.silverTicket : lootCrateParams.goldTicket;
 
         float[] rarityChances = new[]
         {
-            tickets.rarityNormal, tickets.rarityRare, tickets.rarityLegendary
+            ticketChances.rarityNormal, ticketChances.rarityRare, ticketChances.rarityLegendary
         };
 
         var items = new List<CosmeticItem>();
@@ -448,7 +448,7 @@ public class Shop : MonoBehaviour
         items.AddRange(Balls.Values);
         items.AddRange(Hats.Values);
 
-        var rollUnique = UnityEngine.Random.Range(0f, 1f) < tickets.uniqueItem;
+        var rollUnique = UnityEngine.Random.Range(0f, 1f) < ticketChances.uniqueItem;
         var allowedRarity = new bool[rarityChances.Length];
         var anyAllowed = false;
 
