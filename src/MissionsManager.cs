@@ -779,7 +779,7 @@ new MissionParameters( new int[]{ 20, 40, 60, 80, 100 }, MissionScope.perLevel, 
 
 	int GetUnlockedLevelRandomID()
 	{
-		int tmpID = -1;
+		int levelID = -1;
 
 		int exceptionsCount = 0;
 		do
@@ -789,9 +789,9 @@ new MissionParameters( new int[]{ 20, 40, 60, 80, 100 }, MissionScope.perLevel, 
 				Debug.LogError( "[GalmeLor] wd exp" );
 				break;
 			}
-			tmpID = UnityEngine.Random.Range (0, LevelManager.Instance.LevelsCount);
-		} while( !GameDataManager.Instance.IsLevelUnlocked ( tmpID ) );
-		return tmpID;
+			levelID = UnityEngine.Random.Range (0, LevelManager.Instance.LevelsCount);
+		} while( !GameDataManager.Instance.IsLevelUnlocked ( levelID ) );
+		return levelID;
 	}
 
 	int GetLevelRandomID()
