@@ -244,29 +244,29 @@ public class GameOverBoard : MonoBehaviour {
 			longestCombo.color = GameColorManager.Instance.highlightTextGUIColor;
 			longestCombo.text = Translator.GetValidatedString("perfectCombo").ToUpper() + " x " + PerfectTimeManager.Instance.currentMaxCombo;
 		
-			if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
+			if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver) {
 				ParticlesManager.Instance.ShowParticles(GameColorManager.Instance.highlightTextGUIColor, longestComboBg.transform.position, 125);
 				SoundManager.Instance.Play(SoundManager.Sound.crown, 1.0f, 1.45f);	
 			}
 			
 		}
 		
-		if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver && MissionsManager.Instance.AllMissionsAreDone && MissionsManager.Instance.WaitingForOpenChest) {
+		if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver && MissionsManager.Instance.AllMissionsAreDone && MissionsManager.Instance.WaitingForOpenChest) {
 			yield return new WaitForSeconds(0.2f);
 			ShowOpenChestAnim();
 						
-		}else if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver && GameManager.Instance.levelWin){
+		}else if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver && GameManager.Instance.levelWin){
 			yield return new WaitForSeconds(0.6f);
 			GameManager.Instance.rateMeController.ShowIfNeeded();
 		}
 		
-		if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
+		if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver) {
 			PluginsBinding.Instance.ShowGameEndAd(0.5f);
 		}
 		
 		yield return new WaitForSeconds(0.5f);
 		
-		if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
+		if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver) {
 			BoardManager.Instance.boards[(int)BoardManager.Board.gameOver].Show();
 		
 			ScreenshotController.Instance.ShowShareButtonIfNeed();		
@@ -306,7 +306,7 @@ public class GameOverBoard : MonoBehaviour {
 			
 			if(playParticle && factor > 0.5f) {
 				playParticle = false;
-				if(BoardManager.Instance.currentBoard == global::BoardManager.Board.gameOver) {
+				if(BoardManager.Instance.currentBoard == BoardManager.Board.gameOver) {
 					ParticlesManager.Instance.ShowParticles(Color.yellow, targetTrans.position, 50 + (crownIndex * 25));
 					SoundManager.Instance.Play(SoundManager.Sound.crown, 1.0f, (1.0f + (crownIndex * 0.15f)));
 				}
