@@ -206,8 +206,7 @@ public class VideoTutorialController : MonoBehaviour
             int yPos = -800;
 
             int numDots = clipsForLevelData.Count;
-            bool isEven = false;
-            isEven = (numDots % 2 == 0);
+            bool isEven = (numDots % 2 == 0);
 
             int initialX = -(numDots / 2) * distance;
             if (isEven)
